@@ -1,0 +1,298 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+/// <summary>
+/// Manages the deck editor scene: showing or hiding its containers, selecting tiles, and swapping
+/// tiles between slots on drag end.
+/// </summary>
+public class DeckbuiderHandler : MonoBehaviour {
+
+	public EditorSelectedInfo selectedInfo;
+	private DeckEditorController deckEditor;
+	private DeckEditorModel deckEditorModel;
+	
+
+
+	[HideInInspector]
+	public string selectedTileId;
+
+	public UnityEngine.Events.UnityAction doubleSelectAction;
+
+	private Vector3 deckOrigPos;
+	private Vector3 collectionOrigPos;
+	private Vector3 unit3dOrigPos;
+	private Vector3 unit3dOrigRot;
+	private Vector3 unit3dOrigScale;
+	
+	
+	public GameObject deck_container;
+	public GameObject collection_container;
+	private Tile unit3DTile;
+    public GameObject unit3D_container;
+    public DeckBuilderHudHandler hudHandler;
+
+	public event OnSelectedTileChanged onSelectedTileChanged;
+	public delegate void OnSelectedTileChanged(string tileId);
+
+	// Use this for initialization
+	void Awake()
+	{
+		// Original positions are stored in Awake so setShow can restore them after an off-screen
+		// shift.
+		this.deckOrigPos = deck_container.transform.position;
+		this.collectionOrigPos = collection_container.transform.position;
+
+		unit3dOrigPos = unit3D_container.transform.position;
+		unit3dOrigRot = unit3D_container.transform.eulerAngles;
+		unit3dOrigScale = unit3D_container.transform.localScale;
+
+		unit3DTile = unit3D_container.GetComponentInChildren<Tile>();
+	}
+
+	void Start () 
+	{
+
+        // The controller is only taken once the splash screen has started; until then deckEditor
+        // stays null.
+        if (Engine.Instance.checkIfSplashscreenStarted())
+        {
+            this.deckEditor = Engine.Instance.deckEditorController;
+        }
+	}
+
+	void Update () 
+	{
+	
+	}
+
+
+	public void setShow(bool show)
+	{    
+		if(show)
+		{
+			deck_container.transform.position = deckOrigPos;
+			collection_container.transform.position = collectionOrigPos;
+			unit3D_container.transform.position = unit3dOrigPos;
+			unit3D_container.transform.eulerAngles = unit3dOrigRot;
+			unit3D_container.transform.localScale = unit3dOrigScale;
+			unit3DTile.setUiMode(Tile.UiMode.editorSelected);
+			unit3DTile.lookAtAnimated(new Vector3(0,-20,0),0);
+			this.selectedInfo.setTile(this.selectedTileId);
+			Debug.Log("--------collectionOrigPos--------------");
+			Debug.Log(collectionOrigPos);
+			
+		}
+		else
+		{
+			// Hiding shifts the containers 1000 units along x instead of deactivating them.
+			deck_container.transform.position = deckOrigPos + new Vector3(1000,0,0);
+			collection_container.transform.position = collectionOrigPos + new Vector3(1000,0,0);
+			unit3D_container.transform.position = unit3dOrigPos + new Vector3(1000,0,0);
+		}
+
+        hudHandler.setShow(show);
+	}
+
+	private float dragThreshold = 0.3f;
+	private Vector3 startPos;
+	private bool dragSameAsPrevious;
+
+	public void TileDragStart(Dragable drag)
+	{
+		Debug.Log("-------------------TileDragStart----deckeditorHandler------------------");
+		this.startPos = drag.transform.position;
+		dragSameAsPrevious = false;
+		Tile tile = drag.GetComponent<Tile>();
+		if(tile)
+		{
+			tile.setUiMode(Tile.UiMode.editorDragging);
+		    // Lifts the dragged tile 0.2 units toward the camera.
+		    tile.drag.offset = dragOffset;
+
+			((EditorSlot)tile.slot).hideInfo();
+			// Dragging the already selected tile first clears the selection; a short drag then
+			// counts as a double select.
+			dragSameAsPrevious = this.selectedTileId == tile.tileId;
+			if(dragSameAsPrevious)
+			{
+				fireOnSelectedTileChanged(null);
+			}
+		}
+	}
+	
+	private Vector3 rayDir = new Vector3(0,0,1);
+	private Vector3 dragOffset = new Vector3(0,0,-0.2f);
+
+	public void TileDrag(Dragable drag)
+	{
+	}
+
+	public void TileDragEnd(Dragable drag)
+	{
+		Tile tile = drag.GetComponent<Tile>();
+
+		tile.setUiMode(Tile.UiMode.editor);
+		
+		const float animLength = 0.25f;
+		// A drag shorter than dragThreshold is treated as a click.
+		if(Vector3.Distance(startPos,drag.transform.position) < dragThreshold)
+		{
+			if(dragSameAsPrevious)
+			{
+				if(this.doubleSelectAction != null)
+				{
+					doubleSelectAction();
+				}
+			}
+			else
+			{
+				setSelectedTileId(tile.tileId);
+			}
+		}
+
+		// Casts from the dropped tile along +z, up to 10 units, to find the tile lying under it.
+		Ray ray = new Ray(drag.transform.position,rayDir);
+		RaycastHit hitInfo;
+		if(Physics.Raycast(ray,out hitInfo,10))
+		{
+			Transform t = hitInfo.transform;
+			Tile targetTile = t.GetComponent<Tile>();
+			if(targetTile)
+			{
+				// Only moves the tiles if the controller accepts the swap; otherwise the tile
+				// returns to its old parent.
+				bool swaped = this.deckEditor.SwapEditorTile(tile.tileId,targetTile.tileId);
+
+				if(swaped)
+				{
+					//swap tiles
+					Transform prevParent = tile.transform.parent;
+					Transform newParent = targetTile.transform.parent;
+					// The statuses are read before either is written so the two tiles exchange
+					// them.
+					TileStatus prevTileStatus = tile.Status;
+					TileStatus newTileStatus = targetTile.Status;
+					
+					tile.Status = newTileStatus;
+					tile.setNewParent(newParent);
+					tile.MoveToParent(animLength);
+					
+					targetTile.Status = prevTileStatus;
+					targetTile.setNewParent(prevParent);
+					targetTile.MoveToParent(animLength);
+
+					// Collection slots show icons for the tile they now hold; deck slots do not.
+					if(tile.slot.type == SlotType.Collection)
+					{
+						((EditorSlot)tile.slot).setinfo(deckEditor.GetTileById(tile.tileId));
+						((EditorSlot)tile.slot).showInfo();
+					}
+					if(targetTile.slot.type == SlotType.Collection)
+					{
+						((EditorSlot)targetTile.slot).setinfo(deckEditor.GetTileById(targetTile.tileId));
+						((EditorSlot)targetTile.slot).showInfo();
+					}
+				}
+				else
+				{
+					tile.MoveToParent(animLength);
+					if(tile.slot.type == SlotType.Collection)
+					{
+						((EditorSlot)tile.slot).showInfo();
+					}
+				}
+			}
+			else
+			{
+				//tile not selected
+				tile.MoveToParent(animLength);
+				if(tile.slot.type == SlotType.Collection)
+				{
+					((EditorSlot)tile.slot).showInfo();
+				}
+			}
+		}
+		else
+		{
+			//ray not hit
+			tile.MoveToParent(animLength);
+			if(tile.slot.type == SlotType.Collection)
+			{
+				((EditorSlot)tile.slot).showInfo();
+			}
+		}
+		
+		// Delayed by the move animation length so listeners react after the tiles settle.
+		fireOnSelectedTileChanged(selectedTileId,animLength);
+
+	}
+
+	public void setSelectedTileId(string tileId)
+	{
+		this.selectedTileId = tileId;
+		this.selectedInfo.setTile(tileId);
+
+        AudioManager.Instance.PlaySound(SfxSingle.button_click, 1, 0);
+
+		fireOnSelectedTileChanged(tileId);
+	}
+
+	private Coroutine tileChangedDelayCo;
+	/// <summary>
+	/// A delay of zero or less fires at once; any new call cancels a pending delayed fire, so only
+	/// the latest selection is reported.
+	/// </summary>
+	private void fireOnSelectedTileChanged(string tileId,float delay = -1)
+	{
+		if(tileChangedDelayCo != null)
+		{
+			StopCoroutine(tileChangedDelayCo);
+	}
+		if(delay > 0)
+		{
+			tileChangedDelayCo = StartCoroutine(delayedFireOnSelectedTileChanged(tileId,delay));
+		}
+		else
+		{
+			if(this.onSelectedTileChanged != null)
+			{
+				this.onSelectedTileChanged(tileId);
+			}
+		}
+	}
+
+	private System.Collections.IEnumerator delayedFireOnSelectedTileChanged(string tileId,float delay)
+	{
+		yield return new WaitForSeconds(delay);
+		if(this.onSelectedTileChanged != null)
+		{
+			this.onSelectedTileChanged(tileId);
+		}
+	}
+	
+    public void startLocalMatch()
+    {
+        DialogConfirmDetails dce = new DialogConfirmDetails();
+
+        dce.title = "Start practice match";
+        dce.content = "Are you sure you want to start practice match";
+        // On confirm a local match is created before the match-making scene loads.
+        dce.buttonYes = new DialogButtonDetails()
+        {
+            buttonTitle = Localization.getLocalization("btn_yes"),
+            action = delegate()
+            {
+                Engine.Instance.createLocalMatch();
+                Engine.Instance.sceneHelper.LoadScene("MatchMaking");
+            }
+        };
+        dce.buttonNo = new DialogButtonDetails()
+        {
+            buttonTitle = Localization.getLocalization("btn_no")
+        };
+
+        DialogSystem.instance.createDialog(dce);
+    }
+}

@@ -1,0 +1,56 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Eases the chat spacing and keeps the list at the bottom while new items come in.
+/// </summary>
+public class FeedbackWIndowHelper : MonoBehaviour
+{ 
+    public ScrollRect chatScrollRect;
+    VerticalLayoutGroupReverse vert;
+    bool set;
+
+	void Start () {
+        vert = GetComponent<VerticalLayoutGroupReverse>();
+	}
+
+    /// <summary>
+    /// Elasticity is set to zero while the spacing changes and restored at the end, so the scroll
+    /// view does not bounce from the content moving under it.
+    /// </summary>
+    public IEnumerator setSpacingManually()
+    {
+        float elasticity = chatScrollRect.elasticity;
+        chatScrollRect.elasticity = 0f;
+        print("setting spacing manually");
+        float start = 50;
+        float t = 0;
+        float time = 0.4f;
+
+        // t grows by deltaTime / 0.4 but stops at 0.4, so the loop ends after about 0.16 s with
+        // the spacing near 38, not 20.
+        while (t < 0.4f)
+        {
+            t += Time.deltaTime / time;
+            vert.spacing = Mathf.Lerp(start, 20, t);
+            chatScrollRect.verticalNormalizedPosition = 0;
+            yield return null;
+        }
+        chatScrollRect.verticalNormalizedPosition = 0;
+        chatScrollRect.elasticity = elasticity;
+    }
+
+    public IEnumerator scrollDown()
+    {
+        yield return setSpacingManually();
+        while (chatScrollRect.verticalNormalizedPosition > 0)
+        {
+            // Subtracting 1 from a 0..1 position reaches 0 or less in a single step.
+            chatScrollRect.verticalNormalizedPosition--;
+            yield return new WaitForSeconds(0.01f);
+        }
+        chatScrollRect.verticalNormalizedPosition = 0;
+    }
+}

@@ -1,0 +1,78 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.UI;
+
+/// <summary>
+/// Singleton that queues toasts and shows them one at a time in the order they were created.
+/// </summary>
+public class IngameToastSystem : MonoBehaviour {
+
+	public string toastBasicPath;
+	public Transform container;
+
+    private static object _lock = new object();
+    private static IngameToastSystem m_instance;
+	private System.Collections.Generic.List<IngameToastBasic> toastStack = new System.Collections.Generic.List<IngameToastBasic>();
+	
+	public static IngameToastSystem instance {
+		get { return m_instance; }
+	}
+
+	private void Awake() {
+        if (m_instance == null) {
+            lock (_lock) {
+                if (m_instance == null) {
+                    m_instance = this;
+                    DontDestroyOnLoad(this);
+                }  
+                else {
+                    Destroy(gameObject);
+                }
+            }
+        } else {
+            Destroy(gameObject);
+        }
+	}
+
+	private void Start() {
+		StartCoroutine(showloop());
+	}
+
+	/// <summary>
+	/// Each toast holds the slot for its show, duration and hide times before the next one starts.
+	/// The loop yields every frame, even when the queue is empty.
+	/// </summary>
+	private IEnumerator showloop() {
+        while(true) {
+            if(toastStack.Count > 0) {
+                IngameToastBasic dtoast = toastStack[0];
+                toastStack.RemoveAt(0);
+
+                dtoast.show();
+                yield return new WaitForSeconds(dtoast.duration + dtoast.showTime);
+                dtoast.hideAndDestroy();
+                yield return new WaitForSeconds(dtoast.hideTime);
+            }
+            yield return null;
+        }
+
+	}
+
+	public void createAndShowBasicToast(string text, toastIconType icon, float time = 5f) {
+		GameObject prefabObj = (GameObject)Resources.Load(toastBasicPath);
+		GameObject tobj = (GameObject)Instantiate(prefabObj);
+
+		IngameToastBasic toast = tobj.GetComponent<IngameToastBasic>();
+		RectTransform tobjRect = tobj.GetComponent<RectTransform>();
+
+		toast.text = text;
+		toast.iconType = icon;
+		toast.duration = time;
+
+		// The toast is queued here but only becomes visible when showloop reaches it. It is placed
+		// 250 units above the container's anchor.
+		tobjRect.SetParent(container, true); 
+		tobjRect.anchoredPosition = new Vector2(0f, 250f); 
+		toastStack.Add(toast);
+	}
+}
