@@ -1,5 +1,4 @@
 using System.Collections;
-using ValmeniaTween;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -32,6 +32,9 @@ public static class ClientConfig {
 	public static Color disabled = new Color(0.9411765f, 0.4f, 0.4f, 1f); //F06666
 	public static Color highlight = new Color(0.25490198f, 0.5411765f, 0.93333334f, 1f); //418AEE
 
+	//Game server address from the GAME_SERVER_URL setting; null when it is not set
+	public static string gameServerUrl { get { string url = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL"); return string.IsNullOrEmpty(url) ? null : url; } }
+
 	//Urls
 	public static string iosStoreUrl = "http://studio.example/games/permia-duels";
 	public static string androidStoreUrl = "http://studio.example/games/permia-duels";

@@ -42,8 +42,8 @@ public class ConnectionManager : MonoBehaviour
         public string protocol;
     }
     #region variables
-    private socketInfo mSecureSocketInfo = new socketInfo(new Uri("wss://game-server.example/permia_duels2/v1.0"), string.Empty, "aaa");
-    private socketInfo mGameSocketInfo = new socketInfo(new Uri("wss://game-server.example/permia_duels2/v1.0"), string.Empty, "permia_duels2");
+    private socketInfo mSecureSocketInfo = new socketInfo(new Uri(ClientConfig.gameServerUrl ?? "wss://game-server.example/permia_duels2/v1.0"), string.Empty, "aaa");
+    private socketInfo mGameSocketInfo = new socketInfo(new Uri(ClientConfig.gameServerUrl ?? "wss://game-server.example/permia_duels2/v1.0"), string.Empty, "permia_duels2");
     private bool mOfflineMode;
     private Dictionary<string, Func<string, MessageBase>> mServerMessages = new Dictionary<string, Func<string, MessageBase>>();
     private List<MessageSerializer> mAccountMessages = new List<MessageSerializer>();
@@ -260,6 +260,7 @@ public class ConnectionManager : MonoBehaviour
         mServerMessages.Add("matchMakingEnded", ServerMessageMatchMakingEnded.createMessage);
         mServerMessages.Add("endMatchMakingFailed", ServerMessageEndMatchMakingFailed.createMessage);
         mServerMessages.Add("askForRating", ServerMessageAskForRating.createMessage);
+        mServerMessages.Add("profileInfo", ServerMessageProfileInfo.createMessage);
 
         mServerMessages.Add("accountRegistered", ServerMessageAccountRegistered.createMessage);
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ValmeniaTween;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;

@@ -86,7 +86,7 @@ public class PlayerHandHandler : MonoBehaviour {
 
     private Camera boardCamera;
 
-    private CameraHandler cameraHandler;
+    private CameraController cameraHandler;
 
     private MatchController mMatch;
 
@@ -143,7 +143,7 @@ public class PlayerHandHandler : MonoBehaviour {
     // Use this for initialization
     void Start() {
         boardCamera = Camera.main;
-        cameraHandler = boardCamera.GetComponent<CameraHandler>();
+        cameraHandler = boardCamera.GetComponent<CameraController>();
 
         if(Engine.Instance.checkIfSplashscreenStarted()) {
             var highLightIns = Object.Instantiate(highligthPrefab);

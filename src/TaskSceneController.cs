@@ -330,7 +330,7 @@ public class TaskSceneController : MonoBehaviour
 	/// dragged is true when the swipe handler has already changed the page. moveToView is then
 	/// skipped, so the handler's own index stands.
 	/// </summary>
-	public void changeView(TaskType type, bool dragged)
+	public void changeView(TaskType type, bool dragged = false)
     {
         switch (type)
         {

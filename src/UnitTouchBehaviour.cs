@@ -19,7 +19,7 @@ public class UnitTouchBehaviour : MonoBehaviour {
     Animator mAnim;
     int mTriggerBrag;
     #endregion
-    CameraHandler mCameraZoomer;
+    CameraController mCameraZoomer;
     Plane mPlane;
 
     #region billboard
@@ -34,7 +34,7 @@ public class UnitTouchBehaviour : MonoBehaviour {
     void Start()
     {
         mTriggerBrag = Animator.StringToHash("triggerBrag");
-        mCameraZoomer = Camera.main.GetComponent<CameraHandler>();
+        mCameraZoomer = Camera.main.GetComponent<CameraController>();
 
         follow = false;
         if (mAnim == null)

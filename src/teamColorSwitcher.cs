@@ -54,7 +54,7 @@ public class teamColorSwitcher : MonoBehaviour
     public void updateColor(TileOwner newOwner)
     {
         tileOwner = newOwner;
-        if (tileOwner == TileOwner.YOU)
+        if (tileOwner == TileOwner.player)
         {
             // Only animates when the colour differs from the target; the type check compares
             // against the hex colour, not the type colour.

@@ -41,10 +41,11 @@ namespace TMPro
             var current = delegates.First;
             while (current != null)
             {
+                // Next is read before the callback runs, so a callback that removes its own node
+                // does not end the call.
+                var next = current.Next;
                 current.Value();
-                // Next is read after the callback runs. If the callback removes its own node, that
-                // node's Next is null and the remaining callbacks are skipped.
-                current = current.Next;
+                current = next;
             }
         }
     }
@@ -78,8 +79,9 @@ namespace TMPro
             var current = delegates.First;
             while (current != null)
             {
+                var next = current.Next;
                 current.Value(a);
-                current = current.Next;
+                current = next;
             }
         }
     }
@@ -115,8 +117,9 @@ namespace TMPro
             var current = delegates.First;
             while (current != null)
             {
+                var next = current.Next;
                 current.Value(a, b);
-                current = current.Next;
+                current = next;
             }
         }
     }
@@ -151,8 +154,9 @@ namespace TMPro
             var current = delegates.First;
             while (current != null)
             {
+                var next = current.Next;
                 current.Value(a, b, c);
-                current = current.Next;
+                current = next;
             }
         }
     }

@@ -13,7 +13,9 @@ namespace BestHTTP.Caching
 
         public int GetHashCode(Uri uri)
         {
-            return uri.ToString().GetHashCode();
+            // Hashes the same parts that Equals compares, so URIs that differ only in the fragment
+            // get the same hash.
+            return uri.GetComponents(UriComponents.HttpRequestUrl, UriFormat.SafeUnescaped).GetHashCode();
         }
     }
 }

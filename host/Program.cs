@@ -1,0 +1,508 @@
+// The start program: does the engine's part of starting the game. It fills the scene table,
+// loads the first scene, runs the main loop in real time and reads typed commands (the player's
+// taps and drags) from standard input. The game's log goes to standard output.
+using System.Collections;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
+
+static class Program
+{
+    static volatile bool quitting;
+    static float waitUntil = -1f;
+    static ManualResetEventSlim waitDone;
+
+    static int Main()
+    {
+        Scenes.Register();
+        SceneManager.LoadScene(Scenes.First);
+
+        var reader = new Thread(ReadCommands) { IsBackground = true, Name = "commands" };
+        reader.Start();
+
+        EngineLoop.RunUntil(() =>
+        {
+            if (waitDone != null && Time.time >= waitUntil)
+            {
+                var done = waitDone;
+                waitDone = null;
+                done.Set();
+            }
+            return quitting;
+        }, float.MaxValue);
+        Console.Out.Flush();
+        // sockets and timers of the game may still hold threads
+        Environment.Exit(0);
+        return 0;
+    }
+
+    /// <summary>
+    /// Runs on its own thread; each command is posted into the main loop, so commands run between
+    /// frames in the order they came. `wait S` holds the next command back while the loop runs S
+    /// seconds. The end of the input quits as `quit` does.
+    /// </summary>
+    static void ReadCommands()
+    {
+        string line;
+        while (!quitting && (line = Console.In.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            string[] words = Split(line);
+            if (words[0] == "wait")
+            {
+                float seconds;
+                if (words.Length != 2 || !float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+                {
+                    string bad = line;
+                    EngineLoop.Post(() => { Echo(bad); Console.WriteLine("error: wait needs the number of seconds"); });
+                    continue;
+                }
+                var done = new ManualResetEventSlim();
+                string echo = line;
+                EngineLoop.Post(() => { Echo(echo); waitUntil = Time.time + seconds; waitDone = done; });
+                done.Wait();
+                continue;
+            }
+            string cmd = line;
+            EngineLoop.Post(() => Execute(cmd));
+            if (words[0] == "quit")
+            {
+                return;
+            }
+        }
+        EngineLoop.Post(() => Execute("quit"));
+    }
+
+    static void Echo(string line)
+    {
+        Console.WriteLine("> " + line);
+    }
+
+    static void Execute(string line)
+    {
+        if (quitting)
+        {
+            return;
+        }
+        Echo(line);
+        string[] w = Split(line);
+        try
+        {
+            switch (w[0])
+            {
+                case "call":
+                    Call(w);
+                    break;
+                case "drag":
+                    if (w.Length != 3) throw new HostError("usage: drag TILE SLOT");
+                    Drag(w[1], w[2]);
+                    break;
+                case "click":
+                    if (w.Length != 2) throw new HostError("usage: click OBJECTNAME");
+                    Click(w[1]);
+                    break;
+                case "key":
+                    if (w.Length != 2) throw new HostError("usage: key NAME");
+                    Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+                    break;
+                case "show":
+                    Show();
+                    break;
+                case "quit":
+                    quitting = true;
+                    EngineLoop.Quit();
+                    break;
+                default:
+                    throw new HostError("unknown command (call, drag, click, key, show, wait, quit)");
+            }
+        }
+        catch (Exception e)
+        {
+            while (e is TargetInvocationException && e.InnerException != null)
+            {
+                e = e.InnerException;
+            }
+            Console.WriteLine(e is HostError ? "error: " + e.Message : "error: " + e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+        }
+    }
+
+    class HostError : Exception
+    {
+        public HostError(string message) : base(message) { }
+    }
+
+    /// <summary>
+    /// Words split at blanks; "double quotes" keep blanks inside one word.
+    /// </summary>
+    static string[] Split(string line)
+    {
+        var words = new List<string>();
+        var sb = new StringBuilder();
+        bool quoted = false, any = false;
+        foreach (char c in line)
+        {
+            if (c == '"') { quoted = !quoted; any = true; continue; }
+            if (char.IsWhiteSpace(c) && !quoted)
+            {
+                if (any) { words.Add(sb.ToString()); sb.Clear(); any = false; }
+                continue;
+            }
+            sb.Append(c);
+            any = true;
+        }
+        if (any) words.Add(sb.ToString());
+        return words.ToArray();
+    }
+
+    // ---- call -------------------------------------------------------------------------------
+
+    /// <summary>
+    /// call Type.method [args] | call Type@ObjectName.method [args] | call Type.field.method [args]:
+    /// the live object of that type (the one on the named object), then fields or properties, then
+    /// the public method (static ones too).
+    /// </summary>
+    static void Call(string[] w)
+    {
+        if (w.Length < 2) throw new HostError("usage: call Type.method [args]");
+        string[] path = w[1].Split('.');
+        if (path.Length < 2) throw new HostError("usage: call Type.method [args]");
+        string typeName = path[0], objectName = null;
+        int at = typeName.IndexOf('@');
+        if (at >= 0)
+        {
+            objectName = typeName.Substring(at + 1);
+            typeName = typeName.Substring(0, at);
+        }
+        Type type = FindType(typeName);
+        string[] args = w.Skip(2).ToArray();
+        string methodName = path[path.Length - 1];
+
+        object target = null;
+        Type targetType = type;
+        bool needInstance = path.Length > 2 || !HasStatic(type, methodName, args.Length);
+        if (needInstance)
+        {
+            target = FindLive(type, objectName);
+            for (int i = 1; i < path.Length - 1; i++)
+            {
+                target = GetMember(target, path[i]);
+                if (target == null) throw new HostError(path[i] + " is null");
+            }
+            targetType = target.GetType();
+        }
+
+        var flags = BindingFlags.Public | BindingFlags.FlattenHierarchy | (target == null ? BindingFlags.Static : BindingFlags.Instance | BindingFlags.Static);
+        object[] converted = null;
+        MethodInfo method = null;
+        foreach (MethodInfo m in targetType.GetMethods(flags).Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Any(p => p.ParameterType == typeof(string)) ? 1 : 0))
+        {
+            converted = Convert(m.GetParameters(), args);
+            if (converted != null) { method = m; break; }
+        }
+        if (method == null)
+        {
+            throw new HostError("no public method " + targetType.Name + "." + methodName + " taking " + args.Length + " argument(s) like those");
+        }
+        object result = method.Invoke(method.IsStatic ? null : target, converted);
+        if (result is IEnumerator routine && target is MonoBehaviour mb)
+        {
+            mb.StartCoroutine(routine);
+        }
+        else if (method.ReturnType != typeof(void))
+        {
+            Console.WriteLine("= " + Describe(result));
+        }
+    }
+
+    static bool HasStatic(Type type, string name, int argCount)
+    {
+        return type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+            .Any(m => m.Name == name && m.GetParameters().Length >= argCount);
+    }
+
+    static Type FindType(string name)
+    {
+        Type found = null;
+        foreach (Assembly a in new[] { typeof(Engine).Assembly, typeof(GameObject).Assembly })
+        {
+            found = a.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name);
+            if (found != null) return found;
+        }
+        throw new HostError("no type " + name);
+    }
+
+    static object FindLive(Type type, string objectName)
+    {
+        if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            throw new HostError(type.Name + " is not an engine object; only its static methods can be called");
+        }
+        if (objectName != null)
+        {
+            GameObject go = GameObject.Find(objectName);
+            if (go == null) throw new HostError("no active object named " + objectName);
+            if (type == typeof(GameObject)) return go;
+            Component c = Own(go, type);
+            if (c == null) throw new HostError(objectName + " has no " + type.Name);
+            return c;
+        }
+        UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(type);
+        if (live == null) throw new HostError("no live " + type.Name);
+        return live;
+    }
+
+    static object GetMember(object target, string name)
+    {
+        Type t = target.GetType();
+        var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        for (Type k = t; k != null; k = k.BaseType)
+        {
+            FieldInfo f = k.GetField(name, flags | BindingFlags.DeclaredOnly);
+            if (f != null) return f.GetValue(target);
+            PropertyInfo p = k.GetProperty(name, flags | BindingFlags.DeclaredOnly);
+            if (p != null && p.GetIndexParameters().Length == 0) return p.GetValue(target);
+        }
+        throw new HostError(t.Name + " has no member " + name);
+    }
+
+    /// <summary>
+    /// Converts the typed words to the parameters; null when they do not fit. Missing trailing
+    /// words take the parameters' defaults.
+    /// </summary>
+    static object[] Convert(ParameterInfo[] ps, string[] args)
+    {
+        if (args.Length > ps.Length) return null;
+        var result = new object[ps.Length];
+        for (int i = 0; i < ps.Length; i++)
+        {
+            if (i >= args.Length)
+            {
+                if (!ps[i].HasDefaultValue) return null;
+                result[i] = ps[i].DefaultValue;
+                continue;
+            }
+            object v;
+            if (!TryConvert(args[i], ps[i].ParameterType, out v)) return null;
+            result[i] = v;
+        }
+        return result;
+    }
+
+    static bool TryConvert(string s, Type t, out object value)
+    {
+        var inv = System.Globalization.CultureInfo.InvariantCulture;
+        value = null;
+        Type u = Nullable.GetUnderlyingType(t) ?? t;
+        if (s == "null" && (!u.IsValueType || u != t)) return true;
+        try
+        {
+            if (u == typeof(string)) { value = s; return true; }
+            if (u.IsEnum)
+            {
+                object e;
+                if (!Enum.TryParse(u, s, true, out e) || !Enum.IsDefined(u, e) && !char.IsDigit(s[0]) && s[0] != '-') return false;
+                value = e;
+                return true;
+            }
+            if (u == typeof(bool)) { bool b; if (!bool.TryParse(s, out b)) return false; value = b; return true; }
+            if (u.IsPrimitive || u == typeof(decimal)) { value = System.Convert.ChangeType(s, u, inv); return true; }
+            if (typeof(UnityEngine.Object).IsAssignableFrom(u))
+            {
+                GameObject go = GameObject.Find(s);
+                if (go == null) return false;
+                value = u == typeof(GameObject) ? go : (object)Own(go, u);
+                return value != null;
+            }
+        }
+        catch (FormatException) { return false; }
+        catch (OverflowException) { return false; }
+        return false;
+    }
+
+    static string Describe(object o)
+    {
+        if (o == null) return "null";
+        if (o is string s) return s;
+        if (o is IEnumerable e && !(o is UnityEngine.Object))
+        {
+            return "[" + string.Join(", ", e.Cast<object>().Select(Describe)) + "]";
+        }
+        if (o is UnityEngine.Object uo) return uo.name + " (" + o.GetType().Name + ")";
+        return o.ToString();
+    }
+
+    // ---- drag -------------------------------------------------------------------------------
+
+    /// <summary>
+    /// Plays the hand tile with that game tile id to a board slot (its index 0-16, its board id
+    /// "x,y,z" or its object name) through the game's own drag handlers: the drag start on the
+    /// tile (Dragable.OnMouseDown -> PlayerHandHandler.TileDragStart), the tile moved onto the slot
+    /// (PlayerHandHandler.TileDrag), and the hand's release (PlayerHandHandler.OnMouseUp ->
+    /// Dragable.OnMouseUp -> TileDragEnd, which plays to the closest terrain slot).
+    /// </summary>
+    static void Drag(string tileId, string slotName)
+    {
+        var hand = UnityEngine.Object.FindObjectOfType<PlayerHandHandler>();
+        var scene = UnityEngine.Object.FindObjectOfType<MatchSceneController>();
+        if (hand == null || scene == null) throw new HostError("no match on screen");
+        Tile tile = hand.handTiles.Find(t => t != null && t.tileId == tileId && t.Status == TileStatus.hand);
+        if (tile == null)
+        {
+            throw new HostError("no tile " + tileId + " in the hand (hand: " + string.Join(" ", hand.handTiles.Where(t => t != null && t.Status == TileStatus.hand).Select(t => t.tileId + "=" + t.unitName)) + ")");
+        }
+        TerrainSlot slot = FindSlot(scene, slotName);
+        if (!tile.drag.dragEnabled) throw new HostError("the hand is not enabled (not your turn?)");
+
+        Type h = typeof(PlayerHandHandler);
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        // The hand's own drag state as OnMouseDrag leaves it when a vertical move picks a tile.
+        h.GetField("mDragTile", flags).SetValue(hand, tile);
+        FieldInfo state = h.GetField("mCurState", flags);
+        state.SetValue(hand, Enum.Parse(state.FieldType, "drag"));
+        h.GetField("mDoFireFocus", flags).SetValue(hand, false);
+        h.GetField("mStartTime", flags).SetValue(hand, Time.time);
+
+        tile.drag.OnMouseDown();
+        if (!tile.drag.isDragging) throw new HostError("the tile does not start dragging (a dialog open?)");
+        hand.FireOnTileDragStarted(tile.tileId);
+        hand.FireOnTileFocus(tile.tileId);
+
+        tile.transform.position = slot.transform.position;
+        h.GetMethod("TileDrag", flags).Invoke(hand, new object[] { tile.drag });
+        h.GetMethod("OnMouseUp", flags).Invoke(hand, null);
+    }
+
+    static TerrainSlot FindSlot(MatchSceneController scene, string name)
+    {
+        int index;
+        TerrainSlot[] slots = scene.mBoardSlots;
+        if (int.TryParse(name, out index))
+        {
+            if (index < 0 || index >= slots.Length) throw new HostError("slot index 0-" + (slots.Length - 1));
+            return slots[index];
+        }
+        TerrainSlot found = slots.FirstOrDefault(s => s != null && (s.boardId == name || s.name == name));
+        if (found == null) throw new HostError("no board slot " + name);
+        return found;
+    }
+
+    /// <summary>
+    /// The component of that type the object holds, without making one on a blank object as
+    /// GetComponent does.
+    /// </summary>
+    static Component Own(GameObject go, Type type)
+    {
+        return go.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType);
+    }
+
+    // ---- click ------------------------------------------------------------------------------
+
+    /// <summary>
+    /// Taps the active button (or toggle) on the object of that name.
+    /// </summary>
+    static void Click(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        if (go == null) throw new HostError("no active object named " + name);
+        if (EventSystem.current != null)
+        {
+            EventSystem.current.SetSelectedGameObject(go);
+        }
+        Button b = (Button)Own(go, typeof(Button));
+        if (b != null)
+        {
+            if (!b.interactable) throw new HostError(name + " is not interactable");
+            b.onClick.Invoke();
+            return;
+        }
+        Toggle t = (Toggle)Own(go, typeof(Toggle));
+        if (t != null)
+        {
+            t.isOn = !t.isOn;
+            return;
+        }
+        throw new HostError(name + " has no Button or Toggle");
+    }
+
+    // ---- show -------------------------------------------------------------------------------
+
+    /// <summary>
+    /// The texts that active text components show, grouped by their root object (each with its
+    /// path under the root, which `click` takes for buttons), the tiles and board of a match, and
+    /// the open dialogs.
+    /// </summary>
+    static void Show()
+    {
+        Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+        var groups = new Dictionary<Transform, List<string>>();
+        var order = new List<Transform>();
+        void add(Component c, string text)
+        {
+            if (c == null || !c.gameObject.activeInHierarchy || string.IsNullOrEmpty(text)) return;
+            for (Transform p = c.transform; p != null; p = p.parent)
+            {
+                if (Own(p.gameObject, typeof(Tile)) != null) return;
+            }
+            Transform root = c.transform.root;
+            if (!groups.ContainsKey(root)) { groups[root] = new List<string>(); order.Add(root); }
+            groups[root].Add("  " + PathUnder(c.transform) + ": " + text.Replace("\n", " / "));
+        }
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<Text>()) add(t, t.text);
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>()) add(t, t.text);
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<TextMeshPro>()) add(t, t.text);
+        foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>())
+        {
+            if (b.interactable) add(b, "[button]");
+        }
+        foreach (Transform root in order)
+        {
+            Console.WriteLine(root.name + ":");
+            foreach (string l in groups[root]) Console.WriteLine(l);
+        }
+
+        var scene = UnityEngine.Object.FindObjectOfType<MatchSceneController>();
+        if (scene != null)
+        {
+            var board = new List<string>();
+            foreach (TerrainSlot s in scene.mBoardSlots)
+            {
+                if (s == null || string.IsNullOrEmpty(s.boardId)) continue;
+                Tile t = s.GetComponentInChildren<Tile>();
+                board.Add(s.hexId + "(" + s.boardId + (s.special != TerrainType.Normal ? " " + s.special : "")
+                    + (s.tag != "Slot" && s.tag != "Untagged" ? " " + s.tag : "") + (t != null ? " tile " + t.tileId : "") + ")");
+            }
+            Console.WriteLine("board: " + string.Join(" ", board));
+            foreach (Tile t in UnityEngine.Object.FindObjectsOfType<Tile>())
+            {
+                if (t.gameObject.isBlank || string.IsNullOrEmpty(t.tileId) && t.Status == TileStatus.opponent) continue;
+                Console.WriteLine("  tile " + t.tileId + " " + t.unitName + " " + t.Status + " owner " + t.ownerId
+                    + " power " + string.Join("/", new[] { t.powerN, t.powerNE, t.powerSE, t.powerS, t.powerSW, t.powerNW }.Select(p => p != null ? p.text : "-"))
+                    + " in " + (t.transform.parent != null ? t.transform.parent.name : "-"));
+            }
+        }
+
+        DialogSystem ds = DialogSystem.instance;
+        if (ds != null)
+        {
+            var stack = (IList)typeof(DialogSystem).GetField("dialogStack", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ds);
+            var open = stack.Cast<DialogBase>().Where(d => d != null).Select(d => d.name + (d.baseDetails != null ? " (" + d.baseDetails.type + ")" : "")).ToList();
+            Console.WriteLine("dialogs: " + (open.Count == 0 ? "none" : string.Join(", ", open)));
+        }
+    }
+
+    static string PathUnder(Transform t)
+    {
+        if (t.parent == null) return t.name;
+        string path = t.name;
+        for (t = t.parent; t.parent != null; t = t.parent) path = t.name + "/" + path;
+        return path;
+    }
+}

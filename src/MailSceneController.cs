@@ -1,0 +1,267 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The mail scene: an inbox with one MailItemHelper per message, newest on top, and a feedback
+/// chat with the developers. views are the scene's pages: 0 the inbox, 1 the feedback chat, 2 a
+/// new feedback message, 3 a reply to a mail (MailItemHelper.reply opens it).
+/// </summary>
+public class MailSceneController : MonoBehaviour
+{
+    public GameObject[] views;
+
+    public Transform inboxContent;
+    public GameObject mailItemPrefab;
+
+    public Transform chatContent;
+    public GameObject chatItemPrefab;
+    public FeedbackWIndowHelper chatWindow;
+
+    public TMPro.TextMeshProUGUI replyTitle;
+    public TMPro.TextMeshProUGUI replyText;
+
+    private const int chatView = 1;
+
+    private MailController mMail;
+    private PlayerController mPlayer;
+    private MailItemHelper mActiveItem;
+    private MailItemHelper mClaimingItem;
+    private string mReplyTitle;
+    private int mView;
+
+    void Start()
+    {
+        if (Engine.Instance.checkIfSplashscreenStarted())
+        {
+            mMail = Engine.Instance.mailController;
+            mPlayer = Engine.Instance.playerController;
+            mMail.onInboxUpdate += refresh;
+            mPlayer.onRewardClaimed += rewardClaimed;
+            mPlayer.onRewardClaimFailed += rewardClaimFailed;
+            Engine.Instance.platformInterface.backButtonPress += backButton;
+            refresh();
+            switchView(0);
+        }
+    }
+
+    void OnDestroy()
+    {
+        if (mMail != null)
+        {
+            mMail.onInboxUpdate -= refresh;
+            mPlayer.onRewardClaimed -= rewardClaimed;
+            mPlayer.onRewardClaimFailed -= rewardClaimFailed;
+        }
+        if (Engine.Instance != null)
+        {
+            Engine.Instance.platformInterface.backButtonPress -= backButton;
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the inbox and the chat from MailController's lists.
+    /// </summary>
+    private void refresh()
+    {
+        mActiveItem = null;
+        mClaimingItem = null;
+        clear(inboxContent);
+        if (inboxContent != null && mailItemPrefab != null)
+        {
+            for (int i = mMail.messages.Count - 1; i >= 0; i--)
+            {
+                MailItemHelper item = Instantiate(mailItemPrefab, inboxContent).GetComponent<MailItemHelper>();
+                item.mMailSceneController = this;
+                item.localMessageID = i;
+                item.setupMail(mMail.messages[i]);
+            }
+        }
+
+        clear(chatContent);
+        if (chatContent != null && chatItemPrefab != null)
+        {
+            foreach (MailMessage mail in mMail.feedbackMessages)
+            {
+                ChatItemHelper chat = Instantiate(chatItemPrefab, chatContent).GetComponent<ChatItemHelper>();
+                chat.messageId = mail.messageId;
+                chat.setupChatItem(mail, DateTimeOffset.FromUnixTimeSeconds(mail.timeStamp).LocalDateTime);
+            }
+        }
+        if (mView == chatView && chatWindow != null && chatWindow.gameObject.activeInHierarchy)
+        {
+            StartCoroutine(chatWindow.scrollDown());
+        }
+    }
+
+    private static void clear(Transform content)
+    {
+        if (content != null)
+        {
+            for (int i = content.childCount - 1; i >= 0; i--)
+            {
+                Destroy(content.GetChild(i).gameObject);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Opens the tapped mail and shows its buttons, or closes it when it was open. Only one mail is
+    /// open at a time; an unread mail is marked read here and at the server.
+    /// </summary>
+    public void activateMessage(MailItemHelper item)
+    {
+        if (mActiveItem != null && mActiveItem != item)
+        {
+            setOpen(mActiveItem, false);
+        }
+        setOpen(item, !item.active);
+        mActiveItem = item.active ? item : null;
+
+        if (item.active && !item.isRead)
+        {
+            item.setMessageAsRead();
+            mMail.sendMessageShownMessage(item.getMessageID());
+        }
+    }
+
+    /// <summary>
+    /// An open mail swaps the footer's first child (the closed look) for its second (the buttons).
+    /// </summary>
+    private static void setOpen(MailItemHelper item, bool open)
+    {
+        item.active = open;
+        if (item.footer != null && item.footer.childCount > 1)
+        {
+            item.footer.GetChild(0).gameObject.SetActive(!open);
+            item.footer.GetChild(1).gameObject.SetActive(open);
+        }
+    }
+
+    /// <summary>
+    /// Deletes the mail at the server and from the inbox.
+    /// </summary>
+    public void removeMessageFromInbox(MailItemHelper item)
+    {
+        string id = item.getMessageID();
+        mMail.sendRemoveMessage(id);
+        mMail.messages.RemoveAll(m => m.messageId == id);
+        mMail.updateInbox();
+    }
+
+    /// <summary>
+    /// Prepares an answer to a mail: its title becomes "Re: title" and its text is quoted.
+    /// </summary>
+    public void setupReply(string title, string text)
+    {
+        mReplyTitle = "Re: " + title;
+        if (replyTitle != null)
+        {
+            replyTitle.text = mReplyTitle;
+        }
+        if (replyText != null)
+        {
+            replyText.text = text;
+        }
+    }
+
+    /// <summary>
+    /// Shows views[view] and hides the others. The chat marks its messages read and scrolls to the
+    /// newest; the inbox drops a reply that was not sent.
+    /// </summary>
+    public void switchView(int view)
+    {
+        mView = view;
+        if (views != null)
+        {
+            for (int i = 0; i < views.Length; i++)
+            {
+                if (views[i] != null)
+                {
+                    views[i].SetActive(i == view);
+                }
+            }
+        }
+
+        if (view == 0)
+        {
+            mReplyTitle = null;
+        }
+        else if (view == chatView)
+        {
+            mMail.setChatMessagesAsShown();
+            if (chatWindow != null && chatWindow.gameObject.activeInHierarchy)
+            {
+                StartCoroutine(chatWindow.scrollDown());
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sends text to the developers, as the answer set up by setupReply or as new feedback, and
+    /// shows the chat. The server's answer brings the message back into the chat.
+    /// </summary>
+    public void sendFeedback(string text)
+    {
+        if (string.IsNullOrEmpty(text))
+        {
+            return;
+        }
+        mMail.sendFeedbackMessage(mReplyTitle ?? "Feedback", text);
+        mReplyTitle = null;
+        switchView(chatView);
+    }
+
+    /// <summary>
+    /// Claims the mail's reward; its button stays off while the claim is answered. A mail without a
+    /// reward, or a claim while another is open, does nothing.
+    /// </summary>
+    public void claimRewards(MailReward reward, MailItemHelper item)
+    {
+        if (reward == null || mClaimingItem != null)
+        {
+            return;
+        }
+        mClaimingItem = item;
+        item.claimRewardsButton.interactable = false;
+        mMail.claimReward(reward);
+    }
+
+    private void rewardClaimed(ServerMessageRewardClaimed msg)
+    {
+        if (mClaimingItem != null)
+        {
+            mClaimingItem.claimRewardsButton.gameObject.SetActive(false);
+            mClaimingItem = null;
+        }
+    }
+
+    private void rewardClaimFailed(string cause)
+    {
+        if (mClaimingItem == null)
+        {
+            return;
+        }
+        mClaimingItem.claimRewardsButton.interactable = true;
+        mClaimingItem = null;
+
+        DialogConfirmDetails details = new DialogConfirmDetails();
+        details.title = Localization.getLocalization("dialog_claim_failed_title");
+        details.content = Localization.getLocalization(cause);
+        DialogSystem.instance.createDialog(details);
+    }
+
+    /// <summary>
+    /// Goes back to the inbox from the other views, and from the inbox to the main menu.
+    /// </summary>
+    public void backButton()
+    {
+        if (mView != 0)
+        {
+            switchView(0);
+        }
+        else
+        {
+            Engine.Instance.sceneHelper.LoadScene("MainMenu");
+        }
+    }
+}

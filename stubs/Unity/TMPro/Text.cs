@@ -1,0 +1,26 @@
+// Stand-in for the text-mesh types (TMPro) used by this project: text components that keep
+// their values; nothing is laid out or drawn.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+        public float fontSize { get; set; } = 36f;
+
+        public float alpha
+        {
+            get { return color.a; }
+            set { Color c = color; c.a = value; color = c; }
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text
+    {
+        public int sortingOrder { get; set; }
+    }
+}
