@@ -130,7 +130,8 @@ static class Program
             {
                 e = e.InnerException;
             }
-            Console.WriteLine(e is HostError ? "error: " + e.Message : "error: " + e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+            string at = e.StackTrace == null ? "" : e.StackTrace.Split('\n')[0].Trim();
+            Console.WriteLine(e is HostError ? "error: " + e.Message : "error: " + e.GetType().Name + ": " + e.Message + " (" + at + ")");
         }
     }
 
@@ -165,8 +166,9 @@ static class Program
     // ---- call -------------------------------------------------------------------------------
 
     /// <summary>
-    /// call Type.method [args] | call Type@ObjectName.method [args] | call Type.field.method [args]:
-    /// the live object of that type (the one on the named object), then fields or properties, then
+    /// call Type.method [args] | call Type@ObjectName.method [args] | call Type#N.method [args] |
+    /// call Type.field.method [args]: the live object of that type (the one on the named object, the
+    /// Nth one from 0), then fields or properties, then
     /// the public method (static ones too).
     /// </summary>
     static void Call(string[] w)
@@ -175,10 +177,10 @@ static class Program
         string[] path = w[1].Split('.');
         if (path.Length < 2) throw new HostError("usage: call Type.method [args]");
         string typeName = path[0], objectName = null;
-        int at = typeName.IndexOf('@');
+        int at = typeName.IndexOfAny(new[] { '@', '#' });
         if (at >= 0)
         {
-            objectName = typeName.Substring(at + 1);
+            objectName = typeName.Substring(typeName[at] == '@' ? at + 1 : at);
             typeName = typeName.Substring(0, at);
         }
         Type type = FindType(typeName);
@@ -245,7 +247,7 @@ static class Program
         {
             throw new HostError(type.Name + " is not an engine object; only its static methods can be called");
         }
-        if (objectName != null)
+        if (objectName != null && !objectName.StartsWith("#"))
         {
             GameObject go = GameObject.Find(objectName);
             if (go == null) throw new HostError("no active object named " + objectName);
@@ -253,6 +255,14 @@ static class Program
             Component c = Own(go, type);
             if (c == null) throw new HostError(objectName + " has no " + type.Name);
             return c;
+        }
+        if (objectName != null && objectName.StartsWith("#"))
+        {
+            // Type#N: the Nth (from 0) live one of that type in scene order, e.g. the Nth shop item
+            Component[] all = UnityEngine.Object.FindObjectsOfType<Component>().Where(type.IsInstanceOfType).ToArray();
+            int n;
+            if (!int.TryParse(objectName.Substring(1), out n) || n < 0 || n >= all.Length) throw new HostError("no live " + type.Name + objectName + " (" + all.Length + " live)");
+            return all[n];
         }
         UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(type);
         if (live == null) throw new HostError("no live " + type.Name);
@@ -319,6 +329,13 @@ static class Program
                 GameObject go = GameObject.Find(s);
                 if (go == null) return false;
                 value = u == typeof(GameObject) ? go : (object)Own(go, u);
+                return value != null;
+            }
+            if (u == typeof(UnitTile))
+            {
+                // a unit of the player's collection by its tile id
+                DeckEditorController editor = UnityEngine.Object.FindObjectOfType<DeckEditorController>();
+                value = editor != null ? editor.GetTileById(s) : null;
                 return value != null;
             }
         }
@@ -449,7 +466,8 @@ static class Program
             if (c == null || !c.gameObject.activeInHierarchy || string.IsNullOrEmpty(text)) return;
             for (Transform p = c.transform; p != null; p = p.parent)
             {
-                if (Own(p.gameObject, typeof(Tile)) != null) return;
+                // a tile's numbers are listed with the tiles; a button's label on the button
+                if (Own(p.gameObject, typeof(Tile)) != null || !(c is Button) && Own(p.gameObject, typeof(Button)) != null) return;
             }
             Transform root = c.transform.root;
             if (!groups.ContainsKey(root)) { groups[root] = new List<string>(); order.Add(root); }
@@ -460,7 +478,9 @@ static class Program
         foreach (var t in UnityEngine.Object.FindObjectsOfType<TextMeshPro>()) add(t, t.text);
         foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>())
         {
-            if (b.interactable) add(b, "[button]");
+            string label = string.Join(" ", b.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text)
+                .Concat(b.GetComponentsInChildren<Text>().Select(t => t.text)).Where(t => !string.IsNullOrEmpty(t)));
+            add(b, (b.interactable ? "[button] " : "[button, off] ") + label);
         }
         foreach (Transform root in order)
         {
@@ -487,6 +507,20 @@ static class Program
                     + " power " + string.Join("/", new[] { t.powerN, t.powerNE, t.powerSE, t.powerS, t.powerSW, t.powerNW }.Select(p => p != null ? p.text : "-"))
                     + " in " + (t.transform.parent != null ? t.transform.parent.name : "-"));
             }
+        }
+
+        DeckEditorController deckEditor = UnityEngine.Object.FindObjectOfType<DeckEditorController>();
+        if (deckEditor != null && SceneManager.GetActiveScene().name == "DeckEditor")
+        {
+            // the tiles that the deck and the (filtered) collection rows show
+            string unit(string id)
+            {
+                UnitTile u = deckEditor.GetTileById(id);
+                return u == null ? id : id + " " + u.name + " r" + u.rarity + " L" + u.level;
+            }
+            Console.WriteLine("deck: " + string.Join(", ", Enumerable.Range(0, deckEditor.deckUnitCount).Select(i => unit(deckEditor.DeckIdByIndex(i)))));
+            Console.WriteLine("collection (" + deckEditor.filteredCollectionUnitCount + " of " + deckEditor.collectionUnitCount + "): "
+                + string.Join(", ", Enumerable.Range(0, deckEditor.filteredCollectionUnitCount).Select(i => unit(deckEditor.FilteredCollectionIdByIndex(i)))));
         }
 
         DialogSystem ds = DialogSystem.instance;

@@ -93,6 +93,16 @@ static class Scenes
     }
 
     /// <summary>
+    /// For a reference that the game sets at run time (null in the real prefab): an inert script
+    /// on an asset that is never instantiated, so that no blank with a running script of that type
+    /// is made in each clone.
+    /// </summary>
+    static T Unset<T>() where T : Component
+    {
+        return EngineLoop.CreatePrefab("(unset " + typeof(T).Name + ")").AddComponent<T>();
+    }
+
+    /// <summary>
     /// A private [SerializeField] field of a game script.
     /// </summary>
     static void SetField(object target, string field, object value)
@@ -146,7 +156,7 @@ static class Scenes
             GameObject model = Prefab(m, "AnimPrefabs/" + m);
             GameObject body = Go("Body", model.transform);
             model.AddComponent<Animator>();
-            model.AddComponent<UnitEffectHandler>();
+            model.AddComponent<UnitEffectHandler>().tile = Unset<Tile>();
             model.AddComponent<UnitTouchBehaviour>();
             body.AddComponent<MeshRenderer>();
             body.AddComponent<hitHelper>();
@@ -177,8 +187,7 @@ static class Scenes
         // a unit as a UI tile (booster eggs, tutorial rewards, upgrade sacrifices)
         uiTilePrefab = Prefab("UiTile");
         uiTilePrefab.AddComponent<Image>();
-        uiTilePrefab.AddComponent<Button>();
-        uiTilePrefab.AddComponent<SimpleUiTile>();
+        uiTilePrefab.AddComponent<SimpleUiTile>();   // no Button: UpgradehudHandler adds its own
 
         // shop items (ShopSceneManager)
         boosterItemPrefab = Prefab("BoosterItem");
@@ -190,15 +199,21 @@ static class Scenes
         qualItemPrefab = Prefab("QualItem");
         qualItemPrefab.AddComponent<QualShopItem>().imgs = Sprites("Shop/qual_", 6);
 
-        // the task scene's rows
+        // the task scene's rows (TaskSceneController sets their controller)
+        TaskSceneController taskScene = Unset<TaskSceneController>();
         taskPrefab = Prefab("TaskItem");
-        taskPrefab.AddComponent<TaskItem>().images = Sprites("Tasks/task_", 3);
+        TaskItem task = taskPrefab.AddComponent<TaskItem>();
+        task.images = Sprites("Tasks/task_", 3);
+        task.tasksceneController = taskScene;
         achievementPrefab = Prefab("AchievementItem");
         AchievementItem achievement = achievementPrefab.AddComponent<AchievementItem>();
         achievement.images = Sprites("Tasks/achievement_", 3);
         achievement.trophies = Enumerable.Range(0, 5).Select(i => Go("Trophy" + i, achievementPrefab.transform)).ToArray();
+        achievement.tasksceneController = taskScene;
         nextQuestPrefab = Prefab("NextQuestItem");
-        nextQuestPrefab.AddComponent<NextQuestTaskItem>().images = Sprites("Tasks/task_", 3);
+        NextQuestTaskItem nextQuest = nextQuestPrefab.AddComponent<NextQuestTaskItem>();
+        nextQuest.images = Sprites("Tasks/task_", 3);
+        nextQuest.tasksceneController = taskScene;
         chestPrefab = Prefab("ChestItem");
         GameObject chestAnimation = Go("animationObject", chestPrefab.transform);
         Button openChest = Button("openButtonChest", chestPrefab.transform, "");
@@ -212,7 +227,7 @@ static class Scenes
         chest.openedBackgrounds = Sprites("Tasks/chest_open_", 4);
         chest.keyBackgrounds = Sprites("Tasks/key_", 4);
 
-        // the mail scene's rows
+        // the mail scene's rows (MailSceneController sets their controller)
         mailItemPrefab = Prefab("MailItem");
         GameObject footer = Go("footer", mailItemPrefab.transform);
         Go("Closed", footer.transform);
@@ -221,6 +236,7 @@ static class Scenes
         GameObject typeIcon = Go("messageTypeIcon", mailItemPrefab.transform);
         mailItemPrefab.AddComponent<Animator>();
         MailItemHelper mail = mailItemPrefab.AddComponent<MailItemHelper>();
+        mail.mMailSceneController = Unset<MailSceneController>();
         mail.footer = footer.transform;
         mail.headerIcon = headerIcon.transform;
         mail.messageTypeIcon = typeIcon.transform;
@@ -565,7 +581,7 @@ static class Scenes
         GameObject collection = Go("CollectionContainer", null, 0f, -2f, 0f);
         collection.AddComponent<CollectionScroller>().container = Go("Content", collection.transform);
         GameObject unit3D = Go("Unit3DContainer", null, 3.6f, 1.6f, 4f);
-        Object.Instantiate(tilePrefab, unit3D.transform);
+        UnityEngine.Object.Instantiate(tilePrefab, unit3D.transform);
 
         Transform filterPanel = Go("Filters", canvas).transform;
         Filter[] filters = {
@@ -585,7 +601,7 @@ static class Scenes
 
         EditorSelectedInfo selected = Add<EditorSelectedInfo>("SelectedInfo");
         selected.slot = Add<Slot>("SelectedSlot", selected.transform);
-        selected.tile = Object.Instantiate(tilePrefab, selected.transform).GetComponent<Tile>();
+        selected.tile = UnityEngine.Object.Instantiate(tilePrefab, selected.transform).GetComponent<Tile>();
         selected.special_icons = Sprites("Icons/special_", 3);
         selected.rarity_icons = Sprites("Icons/rarity_", 4);
         selected.type_icons = Sprites("Icons/type_", 3);

@@ -269,6 +269,7 @@ public class ConnectionManager : MonoBehaviour
         mServerMessages.Add("tokenInventory", ServerMessageTokenInventory.createMessage);
         mServerMessages.Add("resumeConnectionFailed", ServerMessageResumeConnectionFailed.createMessage);
         mServerMessages.Add("resumeConnectionOk", ServerMessageResumeConnectionSuccess.createMessage);
+        mServerMessages.Add("resumeConnectionNeeded", ServerMessageResumeConnectionNeeded.createMessage);
         mServerMessages.Add("dailyRewards", ServerMessageDailyRewardsQuestUpdate.createMessage);
         mServerMessages.Add("dailyTokensClaimed", ServerMessageDailyTokenClaimed.createMessage);
         mServerMessages.Add("claimDailyTokensFailed", ServerMessageDailyTokensClaimFailed.createMessage);

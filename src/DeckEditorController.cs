@@ -556,20 +556,20 @@ public class DeckEditorController:MonoBehaviour {
             sacInfo.startLvl = (int)trainUnit.level;
             int totalExp = sacInfo.startExp + sacInfo.sacrificeValueTotal;
             // expLimits is indexed [rarity - 1][level - 1], so rarity must be at least 1; the last
-            // column is the exp needed for the top level, and the row length is taken from
-            // expLimits.Length.
-            if (totalExp >= trainInfo.expLimits [trainUnit.rarity - 1] [trainInfo.expLimits.Length - 1]) {
+            // column of the rarity's row is the exp needed for the top level.
+            int levels = trainInfo.expLimits [trainUnit.rarity - 1].Length;
+            if (totalExp >= trainInfo.expLimits [trainUnit.rarity - 1] [levels - 1]) {
                 sacInfo.isMaxLvl = true;
-                sacInfo.endLvl = trainInfo.expLimits.Length;
+                sacInfo.endLvl = levels;
                 sacInfo.expToNextLvl = 0;
                 // When capped, the total is trimmed to only the exp actually needed, so the
                 // preview never counts exp past the cap.
-                sacInfo.sacrificeValueTotal = trainInfo.expLimits [trainUnit.rarity - 1] [trainInfo.expLimits.Length - 1] - sacInfo.startExp;
+                sacInfo.sacrificeValueTotal = trainInfo.expLimits [trainUnit.rarity - 1] [levels - 1] - sacInfo.startExp;
             } else {
                 sacInfo.isMaxLvl = false;
                 // endLvl is the first index whose threshold totalExp has not reached. With
                 // thresholds {0, 100, 250} and totalExp 120, the loop stops at i = 2.
-                for (int i = 0; i < trainInfo.expLimits.Length; i++) {
+                for (int i = 0; i < levels; i++) {
                     if (totalExp < trainInfo.expLimits [trainUnit.rarity - 1] [i]) {
                         sacInfo.endLvl = i;
                         sacInfo.expToNextLvl = trainInfo.expLimits [trainUnit.rarity - 1] [i] - totalExp;

@@ -67,12 +67,18 @@ public class DeckFilterCategory : DeckFilterBase
       }
       else
       {
-        // Offset by one because slot 0 is taken by the event filter; with no event filter, index 0
-        // reads mValues[-1] here.
-        string value = mValues[index -1];
+        // Offset by one because slot 0 is taken by the event filter, when there is one.
+        string value = mValues[mEventFilter!=null ? index -1 : index];
+        UnitTile unit;
 
         for ( int i=filteredTileIds.Count-1; i>=0; --i )
         {
+          unit = allUnits[filteredTileIds[i]];
+
+          if ( unit != null && value.CompareTo( unit.origin )!=0 )
+          {
+            filteredTileIds.RemoveAt( i );
+          }
         }
       }
     }

@@ -72,6 +72,6 @@ public class EvenUiRewardTile : EventUiReward
 		count.text = reward.number.ToString();
 		tile.setTile(reward.tile);
 		// Runs after setTile so the rarity colouring applies to the tile just set.
-		tile.updateRarity(reward.rarity, true);
+		tile.updateRarity(reward.rarity);
 	}
 }

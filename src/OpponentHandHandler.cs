@@ -62,7 +62,8 @@ public class OpponentHandHandler : MonoBehaviour {
             tileObj = new GameObject[unitsCount];
             lerpTargets = new Vector3[unitsCount];
 
-            for(int i = 0; i < unitsCount; i++) {
+            // Only the missing tiles are made.
+            for(int i = mHandTiles.Count; i < unitsCount; i++) {
                 // testEnemySlots needs at least unitsCount entries.
                 GameObject slot = testEnemySlots[i];
                 tileObj[i] = Instantiate(tilePrefab);
@@ -92,8 +93,7 @@ public class OpponentHandHandler : MonoBehaviour {
     public void DealHand() {
         for(int i = 0; i < mHandTiles.Count; i++) {
             if(mHandTiles[i] != null) {
-                // Slot world positions are written into local positions.
-                mHandTiles[i].transform.localPosition = testEnemySlots[i].transform.position;
+                mHandTiles[i].transform.position = testEnemySlots[i].transform.position;
             }
         }
     }
@@ -137,7 +137,7 @@ public class OpponentHandHandler : MonoBehaviour {
         }
 
         GameObject slot = testEnemySlots[0];
-        // Needs tileObj to have been created by an earlier updateHandTiles.
+        tileObj = new GameObject[1];
         tileObj[0] = Instantiate(tilePrefab);
 
         tileObj[0].transform.SetParent(slot.transform);
@@ -153,10 +153,8 @@ public class OpponentHandHandler : MonoBehaviour {
 
             tile.Status = TileStatus.opponent;
             tile.animHide();
-
-            // This new tile stays in the hand list and, unlike the returned tile in the other
-            // branch, is not given the unit data.
-            mHandTiles.Add(tile);
+            tile.setTile(unitData, true);
+            tile.setOwner(TileOwner.opponent);
         }
         return tile;
     }

@@ -734,10 +734,13 @@ public class PlayerHandHandler : MonoBehaviour {
             mSetDragOffsetCoroutine = null;
         }
         if(mDragTile != null) {
-            string id = mDragTile.tileId;
-            mDragTile.drag.OnMouseUp();
-            mDragTile.drag.offset = Vector3.zero;
+            // Cleared before the drag ends: a legal drop calls DeActivateTileDrag, which runs
+            // OnMouseUp again.
+            Tile dragTile = mDragTile;
             mDragTile = null;
+            string id = dragTile.tileId;
+            dragTile.drag.OnMouseUp();
+            dragTile.drag.offset = Vector3.zero;
             FireOnTileDragEnded(id);
             // The deselect sound plays only when the tile was not over a terrain slot. TileDragEnd
             // resets lastHoverId after a hover.

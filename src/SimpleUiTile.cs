@@ -151,12 +151,11 @@ public class SimpleUiTile : MonoBehaviour {
 
     private void updateChipColor() {
         if (mUseRarityColors) {
-            // mRarity is 1-based while getFullBorder is 0-based, so subtracting 1 matches it.
-            // getRarityBorder is also given mRarity - 1, so it is shifted one step lower; rarity 1
-            // gives 0, which falls back to common.
-            bg.sprite = mFullTile ? RarityBorder.getFullBorder (mRarity - 1) : RarityBorder.getRarityBorder (mRarity - 1);
+            // mRarity is 1-based while getFullBorder is 0-based, so subtracting 1 matches it;
+            // getRarityBorder takes the 1-based rarity.
+            bg.sprite = mFullTile ? RarityBorder.getFullBorder (mRarity - 1) : RarityBorder.getRarityBorder (mRarity);
         } else {
-            bg.sprite = RarityBorder.getRarityBorder (mRarity - 1);
+            bg.sprite = RarityBorder.getRarityBorder (mRarity);
         }
     }
 

@@ -35,6 +35,14 @@ public class SplashState : MonoBehaviour
       Engine.Instance.createTutorialMatch();
       Engine.Instance.sceneHelper.LoadScene("MatchMaking");
     }
+    else if (currentTutorialProgress == TutorialPart.One)
+    {
+      Hashtable sceneArguments = new Hashtable();
+      sceneArguments.Add("tutorialPart", TutorialPart.One);
+
+      Engine.Instance.createTutorialMatch();
+      Engine.Instance.sceneHelper.LoadSceneWithArguments("MatchMaking", sceneArguments);
+    }
     else if (currentTutorialProgress == TutorialPart.Two)
     {
       Hashtable sceneArguments = new Hashtable();

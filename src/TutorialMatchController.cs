@@ -73,9 +73,8 @@ public class TutorialMatchController : MonoBehaviour
 
     IEnumerator getReferences()
     {
-        // Loops only while all three references are still null, so it stops as soon as any one of
-        // them is found; the others may still be null when the lines below use them.
-        while (mHandHandler == null && mMatchSceneController == null && mTutorialHudController == null)
+        // Loops until all three references are found.
+        while (mHandHandler == null || mMatchSceneController == null || mTutorialHudController == null)
         {
             mHandHandler = FindObjectOfType<PlayerHandHandler>();
             mMatchSceneController = FindObjectOfType<MatchSceneController>();
@@ -1000,9 +999,8 @@ public class TutorialMatchController : MonoBehaviour
 
     public IEnumerator showRewardDialogCR()
     {
-        // The wait ends as soon as any one condition fails, so the dialog may show before both
-        // server replies have arrived.
-        while (waitingForInventory && waitingForRegister && tempDeck.Count < 7)
+        // Waits until both server replies have arrived.
+        while (waitingForInventory || waitingForRegister || tempDeck.Count < 7)
         {
             yield return null;
         }
@@ -1543,8 +1541,7 @@ public class TutorialMatchController : MonoBehaviour
         validityReturn vr = checkMoveValidity(playerIndex, gameTileId, boardHexId);
         if (vr.isIllegalMove)
         {
-            // cause is added to the text without quotes.
-            string serializedData = "{'command':'illegalMove', 'cause':" + vr.cause + "}";
+            string serializedData = "{'command':'illegalMove', 'cause':'" + vr.cause + "'}";
             ServerMessageIllegalMove.createMessage(serializedData);
         }
         else

@@ -138,7 +138,7 @@ public class UpgradehudHandler : MonoBehaviour
 
 				UnitTile ut = deckEditor.GetTileById(sacrificeIds[i]);
 				tile.setUnit(ut);
-				tile.updateRarity(ut.rarity, true);
+				tile.updateRarity(ut.rarity);
 			}
 			// Tiles beyond the current count are destroyed from the end so indices stay valid
 			// during RemoveAt.

@@ -162,7 +162,7 @@ public partial class Server
             Reward r = p.rewards.FirstOrDefault(x => x.rewardId == id && x.level == level && (league == "" || x.league == league));
             if (r == null) { c.Send("claimRewardFailed", new { cause = "rewardNotFound", rewardId = id }); return; }
             p.rewards.Remove(r);
-            foreach (Prize z in r.pays) Grant(p, z, "reward");
+            foreach (Prize z in r.pays) Grant(p, z);
             string type = Config.Ach(id)?.type;
             if (type == "task") p.Count("tasksClaimed");
             if (type == "quest") p.Count("questsClaimed");
@@ -251,8 +251,8 @@ public partial class Server
     {
         int n = ++playerCount;
         var p = new PlayerState { token = token, pId = "p" + n, nick = "Player" + (1000 + n) };
-        foreach (string name in Config.StarterDeck) p.deck.Add(p.AddUnit(name, "starter", "old").tileId);
-        foreach (string name in Config.StarterExtra) p.AddUnit(name, "starter", "old");
+        foreach (string name in Config.StarterDeck) p.deck.Add(p.AddUnit(name, "old").tileId);
+        foreach (string name in Config.StarterExtra) p.AddUnit(name, "old");
         p.ranking.league = Config.LeagueOf(0);
         foreach (var a in Config.Achievements.Where(a => a.type == "real")) p.achievements[a.id] = new Achievement();
         AddMail(p, "info", "Welcome", "Welcome, " + p.nick + "! Build your deck of " + Config.DeckSize + " units and climb the leagues.", "new");
@@ -323,7 +323,7 @@ public partial class Server
         p.conn?.Send("dailyRewards", new { dailyRewards = Config.DailyJson(p), changedQuestId = questId, rewards = p.rewards });
 
     /// <summary>Hands out a prize; returns the units it added.</summary>
-    List<Unit> Grant(PlayerState p, Prize z, string origin)
+    List<Unit> Grant(PlayerState p, Prize z)
     {
         p.soft.coins += z.coins;
         p.qual += z.qual;
@@ -339,7 +339,7 @@ public partial class Server
                 string[] names = Config.NamesOf(z.randomRarity);
                 name = names[rng.Next(names.Length)];
             }
-            added.Add(p.AddUnit(name, origin, "new"));
+            added.Add(p.AddUnit(name, "new"));
         }
         return added;
     }
@@ -419,7 +419,7 @@ public partial class Server
                     var inside = new JArray();
                     foreach (Prize z in offer.chest)
                     {
-                        List<Unit> units = Grant(p, z, "chest");
+                        List<Unit> units = Grant(p, z);
                         if (z.tokens != null) inside.Add(JObject.FromObject(new { productId = "chestCt", chestTokens = z.tokens }, Json));
                         else if (units.Count > 0) inside.Add(JObject.FromObject(new { productId = "chestBooster", booster = units }, Json));
                         else inside.Add(JObject.FromObject(new { productId = "chestCurrency", coins = z.coins, qual = z.qual }, Json));
@@ -436,7 +436,7 @@ public partial class Server
                     {
                         string[] names = Config.NamesOf(r, offer.move);
                         if (names.Length == 0) names = Config.NamesOf(r);
-                        return p.AddUnit(names[rng.Next(names.Length)], "booster", "new");
+                        return p.AddUnit(names[rng.Next(names.Length)], "new");
                     }).ToList();
                     product["booster"] = JArray.FromObject(units, Json);
                 };

@@ -43,6 +43,8 @@ static class Config
         "epic_walk_inf1", "epic_fly_cav1" };
     public static readonly string[] StarterDeck = { "com_walk_inf1", "com_walk_ran1", "com_walk_cav1", "unc_walk_cav1", "rare_walk_inf1", "epic_walk_inf1" };
     public static readonly string[] StarterExtra = { "com_walk_inf1", "com_walk_inf2", "com_fly_cav1", "com_swim_inf1", "unc_swim_inf1", "epic_walk_inf1" };
+    // The category that a unit's origin names (the deck editor's category filter): these are beasts, the rest humanoid.
+    static readonly string[] NonHumanoid = { "com_fly_cav1", "unc_swim_cav1", "unc_fly_ran1", "rare_swim_ran1", "epic_fly_cav1" };
     public const int DeckSize = 6;
     static readonly string[] RarityNames = { "com", "unc", "rare", "epic" };
 
@@ -61,6 +63,7 @@ static class Config
             name = name, rarity = rarity, level = 1, exp = MinExp(rarity, 1),
             type = part[2].StartsWith("inf") ? "infantry" : part[2].StartsWith("ran") ? "ranged" : "cavalry",
             special = part[1] == "swim" ? "swimming" : part[1] == "fly" ? "flying" : null,
+            origin = NonHumanoid.Contains(name) ? "nonHumanoid" : "humanoid",
             power = new Powers { n = 1, ne = 1, se = 1, s = 1, sw = 1, nw = 1 },
             trainDirections = new Powers()
         };

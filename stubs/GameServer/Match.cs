@@ -415,7 +415,7 @@ public partial class Server
             if (league < mine.league)
             {
                 var z = new Prize { qual = 20 * (mine.league - league) };
-                Grant(p, z, "league");
+                Grant(p, z);
                 advance.Add(new { coins = z.coins, qual = z.qual, tile = z.tile, number = z.number });
             }
             mine.league = league;
@@ -440,7 +440,7 @@ public partial class Server
                 Prize[] pays = done < g.tier ? def.first[g.tier - 1] : def.normal;
                 foreach (Prize z in pays)
                 {
-                    Grant(p, z, "campaign");
+                    Grant(p, z);
                     rewards.Add(new { rewardId = def.id + "_tier" + g.tier, coins = z.coins, qual = z.qual });
                     advance.Add(new { coins = z.coins, qual = z.qual, tile = z.tile, number = z.number });
                 }

@@ -139,11 +139,10 @@ class PlayerState
     public int searchSerial;
     public object lastPurchase;
 
-    public Unit AddUnit(string name, string origin, string age, uint level = 1)
+    public Unit AddUnit(string name, string age, uint level = 1)
     {
         Unit u = Config.MakeUnit(name, level);
         u.tileId = "u" + nextUnitId++;
-        u.origin = origin;
         u.age = age;
         u.timeStamp = Config.Now();
         units[u.tileId] = u;

@@ -21,7 +21,7 @@ namespace Spine.Unity
     /// <summary>
     /// A skeleton drawn as a UI graphic; its AnimationState only logs.
     /// </summary>
-    public class SkeletonGraphic : Graphic
+    public class SkeletonGraphic : MaskableGraphic
     {
         public Spine.AnimationState AnimationState { get; } = new Spine.AnimationState();
     }

@@ -61,16 +61,12 @@ namespace UnityEngine
             return c;
         }
 
-        public static Object Instantiate(Object original) => EngineLoop.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => EngineLoop.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => EngineLoop.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => EngineLoop.Instantiate(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => EngineLoop.Instantiate(original, parent, false, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)EngineLoop.Instantiate(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineLoop.Instantiate(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)EngineLoop.Instantiate(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)EngineLoop.Instantiate(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)EngineLoop.Instantiate(original, parent, false, position, rotation);
+        public static Object Instantiate(Object original) => EngineLoop.Instantiate(original, null, null, null);
+        public static Object Instantiate(Object original, Transform parent) => EngineLoop.Instantiate(original, parent, null, null);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => EngineLoop.Instantiate(original, null, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)EngineLoop.Instantiate(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineLoop.Instantiate(original, parent, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)EngineLoop.Instantiate(original, null, position, rotation);
 
         public static void Destroy(Object obj) => EngineLoop.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => EngineLoop.Destroy(obj, t);
@@ -111,11 +107,6 @@ namespace UnityEngine
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
             EngineLoop.Register(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
         }
 
         public Transform transform => m_Transform;
@@ -166,11 +157,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             Component found = FindInChildren(this, typeof(T), includeInactive);
-            if (found == null && m_Blank) found = EngineLoop.BlankComponent(this, typeof(T));
+            if (found == null && m_Blank) found = FindInChildren(this, typeof(T), true) ?? EngineLoop.BlankComponent(this, typeof(T));
             return (T)(object)found;
         }
-
-        public Component GetComponentInChildren(Type type) => FindInChildren(this, type, false) ?? (m_Blank ? EngineLoop.BlankComponent(this, type) : null);
 
         static Component FindInChildren(GameObject go, Type type, bool includeInactive)
         {
@@ -208,11 +197,10 @@ namespace UnityEngine
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
                 foreach (Component c in t.m_GameObject.m_Components)
                     if (!c.m_Destroyed && c is T r) return r;
-            return m_Blank ? (T)(object)EngineLoop.BlankComponent(this, typeof(T)) : default(T);
+            return default(T);
         }
 
         public static GameObject Find(string name) => EngineLoop.FindGameObject(name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject g in EngineLoop.LiveGameObjects())
@@ -279,8 +267,6 @@ namespace UnityEngine
         public static void print(object message) => Debug.Log(message);
     }
 
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_Parent;
@@ -330,7 +316,7 @@ namespace UnityEngine
             return t;
         }
 
-        public bool IsChildOf(Transform p)
+        internal bool IsChildOf(Transform p)
         {
             for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true;
             return false;
@@ -362,13 +348,13 @@ namespace UnityEngine
 
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
-        public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
+        internal Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
+        internal Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -379,20 +365,10 @@ namespace UnityEngine
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : rotation * translation;
-        }
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
+        // along and about the transform's own axes
+        public void Translate(Vector3 translation) => position += rotation * translation;
+        public void Rotate(Vector3 eulers) => localRotation = m_LocalRotation * Quaternion.Euler(eulers);
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition)

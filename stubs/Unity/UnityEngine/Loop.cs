@@ -165,9 +165,6 @@ namespace UnityEngine
         /// <summary>Every GameObject of the loaded scenes (and DontDestroyOnLoad), active or not; no prefab assets.</summary>
         public static GameObject[] LiveObjects() => LiveGameObjects().ToArray();
 
-        /// <summary>True for a prefab asset (CreatePrefab) or an object under one.</summary>
-        public static bool IsPrefabAsset(GameObject go) => go != null && RootOf(go).m_Scene == AssetScene;
-
         // ---------------------------------------------------------------- registry and state
 
         internal static void Register(GameObject go)
@@ -193,6 +190,15 @@ namespace UnityEngine
             return list;
         }
 
+        static List<GameObject> LiveGameObjectsBlanksLast()
+        {
+            List<GameObject> list = LiveGameObjects();
+            List<GameObject> blanks = list.FindAll(g => g.m_Blank);
+            list.RemoveAll(g => g.m_Blank);
+            list.AddRange(blanks);
+            return list;
+        }
+
         static List<MonoBehaviour> RunningBehaviours()
         {
             List<MonoBehaviour> list = new List<MonoBehaviour>();
@@ -201,9 +207,10 @@ namespace UnityEngine
             return list;
         }
 
+        // Objects of the scenes first, blank placeholders after them.
         internal static IEnumerable<Object> FindObjects(Type type)
         {
-            foreach (GameObject g in LiveGameObjects())
+            foreach (GameObject g in LiveGameObjectsBlanksLast())
             {
                 if (!g.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(g)) yield return g;
@@ -217,7 +224,7 @@ namespace UnityEngine
             if (name == null) return null;
             bool rootOnly = name.StartsWith("/");
             string[] parts = name.Trim('/').Split('/');
-            foreach (GameObject g in LiveGameObjects())
+            foreach (GameObject g in LiveGameObjectsBlanksLast())
             {
                 if (g.m_Name != parts[0] || !g.activeInHierarchy) continue;
                 if (rootOnly && g.m_Transform.m_Parent != null) continue;
@@ -493,7 +500,7 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- instantiate
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if ((object)original == null || original.m_Destroyed)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -520,11 +527,6 @@ namespace UnityEngine
                 {
                     root.m_Transform.position = position.Value;
                     root.m_Transform.rotation = rotation ?? Quaternion.identity;
-                }
-                else if (worldSpace && parent != null)
-                {
-                    root.m_Transform.position = src.m_Transform.position;
-                    root.m_Transform.rotation = src.m_Transform.rotation;
                 }
             }
             finally { s_Suspend--; }
@@ -626,7 +628,7 @@ namespace UnityEngine
                 foreach (DictionaryEntry e in (IDictionary)v) nd[e.Key] = e.Value;
                 return nd;
             }
-            if (vt.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(vt))
+            if (IsPlainSerializable(vt))
             {
                 object copy = s_MemberwiseClone.Invoke(v, null);
                 for (Type t = vt; t != null && t != typeof(object); t = t.BaseType)
@@ -679,14 +681,19 @@ namespace UnityEngine
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
-            if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(ft)
-                && !ft.IsGenericType && ft.GetConstructor(Type.EmptyTypes) != null)
+            if (IsPlainSerializable(ft) && !ft.IsAbstract && !ft.IsGenericType && ft.GetConstructor(Type.EmptyTypes) != null)
             {
                 try { return Activator.CreateInstance(ft); }
                 catch (Exception) { return null; }
             }
             return null;
         }
+
+        // a [Serializable] class of the game or of the engine (not of the framework), which a scene holds by value
+        static bool IsPlainSerializable(Type t) =>
+            t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
+            && !typeof(Object).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly
+            && !(t.Namespace ?? "").StartsWith("System");
 
         static Object MakeBlank(Type ft, string name, GameObject owner, int depth)
         {
@@ -764,7 +771,7 @@ namespace UnityEngine
 
         static Type ConcreteType(Type t)
         {
-            if (t.IsInterface) return null;
+            if (t.IsInterface || t == typeof(Component) || t == typeof(Behaviour)) return null;
             if (!t.IsAbstract) return t;
             lock (s_Concrete)
             {
@@ -1112,8 +1119,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => m_Name;
         public int buildIndex => m_BuildIndex;
-        public bool IsValid() => m_Name != null && m_BuildIndex >= 0;
-        public override string ToString() => m_Name;
     }
 
     public static class SceneManager

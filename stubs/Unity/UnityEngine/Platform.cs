@@ -19,13 +19,10 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void LogWarning(object message) => Write("[warning] ", message);
-        public static void LogWarning(object message, Object context) => Write("[warning] ", message);
         public static void LogError(object message) => Write("[error] ", message);
-        public static void LogError(object message, Object context) => Write("[error] ", message);
-        public static void LogException(Exception exception) => Write("[exception] ", exception);
+        public static void LogException(Exception exception) => Write("[error] ", exception);
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
@@ -33,7 +30,6 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0,
-        OSXPlayer = 1,
         WindowsPlayer = 2,
         WindowsEditor = 7,
         IPhonePlayer = 8,
@@ -219,9 +215,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
-        public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 

@@ -152,8 +152,6 @@ namespace UnityEngine.UI
     public struct SpriteState
     {
         public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
     }
 
     public class Selectable : UIBehaviour
@@ -177,7 +175,6 @@ namespace UnityEngine.UI
 
         bool m_IsOn;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public ToggleGroup group { get; set; }
 
         public bool isOn
         {
@@ -190,8 +187,6 @@ namespace UnityEngine.UI
             }
         }
     }
-
-    public class ToggleGroup : UIBehaviour { }
 
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
@@ -234,16 +229,6 @@ namespace UnityEngine.UI
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
     }
-
-    public abstract class LayoutGroup : UIBehaviour { }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing { get; set; }
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 }
 
 namespace UnityEngine

@@ -1,0 +1,59 @@
+// Runs the game as the start program does: the engine stand-in's main loop with the host's scene
+// table, against the game-server stand-in on a free loopback port, with a fresh data folder.
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class GameRun : IDisposable
+{
+    static bool registered;
+    public readonly GameServer.Server Server;
+    public readonly string DataDir;
+
+    /// <param name="server">false: no server listens on the game's address</param>
+    public GameRun(bool server = true, Action<GameServer.Server> setup = null, string dataDir = null)
+    {
+        DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(DataDir);
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+        int port = GameServer.Server.FreePort();
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", "ws://127.0.0.1:" + port + "/");
+        if (server)
+        {
+            Server = new GameServer.Server(port);
+            setup?.Invoke(Server);
+            Server.Start();
+        }
+        Clear();
+        if (!registered)
+        {
+            Scenes.Register();
+            registered = true;
+        }
+    }
+
+    /// <summary>Loads the first scene, as the start program does.</summary>
+    public void Start() => SceneManager.LoadScene(Scenes.First);
+
+    public bool RunUntil(Func<bool> condition, float seconds = 30) => EngineLoop.RunUntil(condition, seconds);
+
+    public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    public static string ActiveScene => SceneManager.GetActiveScene().name;
+
+    public void Dispose()
+    {
+        Clear();
+        Server?.Dispose();
+        try { Directory.Delete(DataDir, true); } catch (IOException) { }
+    }
+
+    /// <summary>Destroys every object of the last run; the engine's quitting flag is static and outlives it.</summary>
+    static void Clear()
+    {
+        EngineLoop.Reset();
+        typeof(Engine).GetField("applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+    }
+}
