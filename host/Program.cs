@@ -249,8 +249,8 @@ static class Program
         }
         if (objectName != null && !objectName.StartsWith("#"))
         {
-            GameObject go = GameObject.Find(objectName);
-            if (go == null) throw new HostError("no active object named " + objectName);
+            GameObject go = Resolve(objectName);
+            if (go == null) throw new HostError("no active object " + objectName);
             if (type == typeof(GameObject)) return go;
             Component c = Own(go, type);
             if (c == null) throw new HostError(objectName + " has no " + type.Name);
@@ -326,7 +326,7 @@ static class Program
             if (u.IsPrimitive || u == typeof(decimal)) { value = System.Convert.ChangeType(s, u, inv); return true; }
             if (typeof(UnityEngine.Object).IsAssignableFrom(u))
             {
-                GameObject go = GameObject.Find(s);
+                GameObject go = Resolve(s);
                 if (go == null) return false;
                 value = u == typeof(GameObject) ? go : (object)Own(go, u);
                 return value != null;
@@ -427,8 +427,8 @@ static class Program
     /// </summary>
     static void Click(string name)
     {
-        GameObject go = GameObject.Find(name);
-        if (go == null) throw new HostError("no active object named " + name);
+        GameObject go = Resolve(name);
+        if (go == null) throw new HostError("no active object " + name);
         if (EventSystem.current != null)
         {
             EventSystem.current.SetSelectedGameObject(go);
@@ -532,11 +532,55 @@ static class Program
         }
     }
 
+    /// <summary>
+    /// The object's path under its root; among active siblings of the same name the k-th is
+    /// "Name#k", as Resolve reads it.
+    /// </summary>
     static string PathUnder(Transform t)
     {
         if (t.parent == null) return t.name;
-        string path = t.name;
-        for (t = t.parent; t.parent != null; t = t.parent) path = t.name + "/" + path;
+        string path = null;
+        for (; t.parent != null; t = t.parent)
+        {
+            string n = t.name;
+            var same = t.parent.Cast<Transform>().Where(c => c.name == n && c.gameObject.activeInHierarchy).ToList();
+            if (same.Count > 1) n += "#" + (same.IndexOf(t) + 1);
+            path = path == null ? n : n + "/" + path;
+        }
         return path;
+    }
+
+    /// <summary>
+    /// The active object at a path as show prints it: the first part names any active object (the
+    /// k-th of that name with "#k"), the next parts its children.
+    /// </summary>
+    static GameObject Resolve(string path)
+    {
+        string[] parts = path.Trim('/').Split('/');
+        int k;
+        string first = Part(parts[0], out k);
+        var starts = EngineLoop.LiveObjects().Where(g => g.activeInHierarchy && g.name == first).ToList();
+        if (k > 0) starts = starts.Skip(k - 1).Take(1).ToList();
+        foreach (GameObject start in starts)
+        {
+            Transform t = start.transform;
+            for (int i = 1; i < parts.Length && t != null; i++)
+            {
+                string n = Part(parts[i], out k);
+                var same = t.Cast<Transform>().Where(c => c.name == n && c.gameObject.activeInHierarchy).ToList();
+                t = same.Count >= Math.Max(k, 1) ? same[Math.Max(k, 1) - 1] : null;
+            }
+            if (t != null) return t.gameObject;
+        }
+        return null;
+    }
+
+    static string Part(string part, out int k)
+    {
+        int hash = part.LastIndexOf('#');
+        k = 0;
+        if (hash > 0 && int.TryParse(part.Substring(hash + 1), out k)) return part.Substring(0, hash);
+        k = 0;
+        return part;
     }
 }

@@ -293,7 +293,11 @@ static class Scenes
         tutorialDialog.buttonYes = tutorialYes;
         tutorialDialog.buttonYesText = tutorialYes.GetComponentInChildren<TextMeshProUGUI>();
 
-        Dialog<DialogTutorialRewards>().GetComponent<DialogTutorialRewards>().uiTilePrefab = uiTilePrefab;
+        GameObject tutorialRewards = Dialog<DialogTutorialRewards>();
+        DialogTutorialRewards tutorialRewardsDialog = tutorialRewards.GetComponent<DialogTutorialRewards>();
+        tutorialRewardsDialog.uiTilePrefab = uiTilePrefab;
+        tutorialRewardsDialog.continueButton = Button("continueButton", tutorialRewards.transform, "");
+        tutorialRewardsDialog.buttonText = tutorialRewardsDialog.continueButton.GetComponentInChildren<TextMeshProUGUI>();
     }
 
     static GameObject Dialog<T>() where T : DialogBase

@@ -133,6 +133,8 @@ public class CampaignController: MonoBehaviour {
 		// Replaces the whole table rather than merging, so campaigns missing from the latest
 		// message lose their difficulties.
 		mCampaignModel.difficulties = difficulties;
+		if(onCampaignDifficulties!=null)
+			onCampaignDifficulties();
 	}
 
 	//Finnishing campaign first time will have another kind of rewards

@@ -570,7 +570,7 @@ public class ConnectionManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Config is requested once per run. configRecv stays true through later reconnects.
+    /// Config and the campaign difficulties are requested once per run. configRecv stays true through later reconnects.
     /// </summary>
     private void OnPlayerRegistered(ServerMessagePlayerRegistered message)
     {
@@ -580,6 +580,7 @@ public class ConnectionManager : MonoBehaviour
             if (!configRecv)
             {
                 requestConfig();
+                requestCampaignDifficulties();
             }
         }
     }

@@ -275,7 +275,13 @@ public class DeckEditorController:MonoBehaviour {
 		}
 
 		// Refuses a swap that would bring a second top-rarity unit of the same name into the deck.
-		// Swaps inside the deck are allowed through.
+		// Swaps inside the deck are allowed through. The check reads tileA as the collection unit,
+		// so a deck unit dropped onto a collection unit is checked the same way round.
+		if(mDeckModel.deck.Contains(tileA) && !mDeckModel.deck.Contains(tileB)){
+			string deckTile = tileA;
+			tileA = tileB;
+			tileB = deckTile;
+		}
 		if(epicInDeck (tileA) && GetTileById(tileA).name != GetTileById(tileB).name && mDeckModel.deck.Contains (tileB)){
 			if(!mDeckModel.deck.Contains(tileA) || !mDeckModel.deck.Contains(tileB))
 			{

@@ -323,7 +323,7 @@ public class HudController : MonoBehaviour {
                 //reset position to top panel
                 timerRect.anchoredPosition = new Vector2(0f, 0f);
 
-                ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 1f, 1f);
+                StartCoroutine(ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 1f, 1f));
             }
             else if (playerTurn) {
                 CameraController cam = Camera.main.GetComponent<CameraController>();
@@ -337,11 +337,11 @@ public class HudController : MonoBehaviour {
 
                 OpponentTurnBar.SetActive(true);
 				OpponentTurnBar.GetComponentInChildren<TextMeshProUGUI>().text = "Your turn!";
-                ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 1f, 1f);
+                yield return StartCoroutine(ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 1f, 1f));
 
                 yield return new WaitForSeconds(0f);
 
-                ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 0f, 1f);
+                StartCoroutine(ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 0f, 1f));
 
                 yield return new WaitForSeconds(1f);
 
@@ -354,7 +354,7 @@ public class HudController : MonoBehaviour {
             else {
                 timerRect.transform.SetParent(timerParent);
                 timerRect.anchoredPosition = new Vector2(252f, 487.2f);
-                ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 0f, 1f);
+                StartCoroutine(ValmeniaTween.fade(OpponentTurnBar.GetComponent<SpriteRenderer>(), 0f, 1f));
             }
             timer.setMode(playerTurn);
         }

@@ -158,6 +158,11 @@ public class LocalMatchController : MonoBehaviour
 				player.nick = data.players [i].nick;
 				player.playerNumber = data.players [i].playerNumber;
 				player.score = data.players [i].score;
+				if (data.players [i].ranking != null) {
+					Ranking ranking = data.players [i].ranking;
+					player.ranking = new Ranking { score = ranking.score, previousScore = ranking.previousScore, lastResult = ranking.lastResult,
+						games = ranking.games, league = ranking.league, currentRank = ranking.currentRank };
+				}
 				clone.players [i] = player;
 			}
 		}
@@ -218,6 +223,8 @@ public class LocalMatchController : MonoBehaviour
 		demoGameData.players [1].handSize = 4;
 		demoGameData.players [1].playerNumber = 2;
 		demoGameData.players [1].autoplay = "disabled";
+		// A practice match leaves the ranking as it is; the end of the match reads it.
+		demoGameData.players [1].ranking = playerCont.player.ranking;
 
 		//Decide who starts, active player starts out with 1 bonus unit, total units:10
 		startingPlayer = UnityEngine.Random.Range (1, 3);
@@ -316,8 +323,8 @@ public class LocalMatchController : MonoBehaviour
 			}
 			for (int n = 0; n < bonusHexIndexes.Length; n++) {
 				if (bonusHexIndexes [n] == i) {
-					// With the upper bound excluded this gives 1, 2 or 3.
-					int random = UnityEngine.Random.Range (1, 4);
+					// With the upper bound excluded this gives 1 to 7.
+					int random = UnityEngine.Random.Range (1, 8);
 					if (random == 1) {
 						pair.Value.special = "forest";
 					} else if (random == 2) {
@@ -864,7 +871,7 @@ public class LocalMatchController : MonoBehaviour
 	{
 		validityReturn returnType = checkMoveValidity (playerIndex, gameTileId, boardHexId);
 		if (returnType.isIllegalMove) {
-			string msg = "{'command':'illegalMove', 'cause':" + returnType.cause + "}";
+			string msg = "{'command':'illegalMove', 'cause':'" + returnType.cause + "'}";
 			ServerMessageIllegalMove.createMessage (msg);
 			return;
 		}

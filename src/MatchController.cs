@@ -353,7 +353,7 @@ public class MatchController : MonoBehaviour {
 
         ServerMessageGameData.onMessage += OnGameData;
         ServerMessageIllegalMove.onMessage += OnIllegalMove;
-        ServerMessagePlayerRegistered.onMessage -= OnPlayerRegistered;
+        ServerMessagePlayerRegistered.onMessage += OnPlayerRegistered;
         ServerMessageAutoplayEnabled.onMessage += RecvEnableAutoplay;
         ServerMessageAutoplayDisabled.onMessage += RecvDisableAutoplay;
     }

@@ -62,6 +62,7 @@ public class MatchTimer : MonoBehaviour {
             break;
 
         case Mode.opponent:
+            resetIndicators();
             updateTimeCo = StartCoroutine(updateOpponentTime());
             break;
 

@@ -46,6 +46,7 @@ public class MatchmakingPageHandler : MonoBehaviour {
     		ServerMessageMatchMakingFailed.onMessage += OnMatchMakingFailed;
     		ServerMessageMatchMakingEnded.onMessage += OnMatchmakingEnded;
 			ServerMessageEndMatchMakingFailed.onMessage += OnMatchmakingEndFailed;
+			ServerMessagePlayCampaignFailed.onMessage += OnPlayCampaignFailed;
             Engine.Instance.platformInterface.backButtonPress += onBackButtonPress;
 
 			// Without a match controller the page returns to the previous scene at once.
@@ -85,6 +86,7 @@ public class MatchmakingPageHandler : MonoBehaviour {
 		ServerMessageMatchMakingFailed.onMessage -= OnMatchMakingFailed;
 		ServerMessageMatchMakingEnded.onMessage -= OnMatchmakingEnded;
 		ServerMessageEndMatchMakingFailed.onMessage -= OnMatchmakingEndFailed;
+		ServerMessagePlayCampaignFailed.onMessage -= OnPlayCampaignFailed;
         
         // The engine may already be destroyed during shutdown, so its platform interface is only
         // touched when it exists.

@@ -43,6 +43,35 @@ public sealed class GameRun : IDisposable
 
     public static string ActiveScene => SceneManager.GetActiveScene().name;
 
+    /// <summary>Starts the game again on the same data folder and server, as a new launch of the program does.</summary>
+    public void Restart()
+    {
+        Clear();
+        DropDestroyedHandlers();
+        Start();
+    }
+
+    /// <summary>
+    /// Removes the handlers of destroyed objects from the game's static events (the server messages'
+    /// onMessage): the objects of an earlier run that in the game live as long as the program.
+    /// </summary>
+    public static void DropDestroyedHandlers()
+    {
+        foreach (Type t in typeof(Engine).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsLiteral || f.IsInitOnly || !(f.GetValue(null) is Delegate d)) continue;
+                Delegate kept = null;
+                foreach (Delegate h in d.GetInvocationList())
+                {
+                    if (!(h.Target is UnityEngine.Object o) || o != null) kept = Delegate.Combine(kept, h);
+                }
+                f.SetValue(null, kept);
+            }
+        }
+    }
+
     public void Dispose()
     {
         Clear();
