@@ -10,7 +10,18 @@ root=$(cd "$(dirname "$0")" && pwd)
 data=$(realpath -m "${1:-./data}")
 mkdir -p "$data"
 
+host_dll="$root/host/bin/Release/net10.0/Host.dll"
+server_dll="$root/stubs/GameServer/bin/Release/net10.0/GameServer.dll"
+# built once: again only when a source is newer than the programs
+stale() {
+  [ -f "$1" ] || return 0
+  [ -n "$(find "${@:2}" -path '*/bin' -prune -o -path '*/obj' -prune -o -type f -newer "$1" -print -quit 2>/dev/null)" ]
+}
 for proj in host/Host.csproj stubs/GameServer/GameServer.csproj; do
+  case $proj in
+    host/*) stale "$host_dll" "$root/host" "$root/src" "$root/stubs/Unity" || continue ;;
+    *) stale "$server_dll" "$root/stubs/GameServer" || continue ;;
+  esac
   if ! out=$(dotnet build "$root/$proj" -c Release -nologo -v q -clp:ErrorsOnly 2>&1); then
     echo "$out" | grep -E "error" | sort -u >&2
     echo "start: build of $proj failed" >&2
@@ -35,7 +46,7 @@ url=""
 for try in 1 2 3 4 5 6 7 8 9 10; do
   port=$((20000 + RANDOM % 40000))
   (exec 4<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && continue   # taken
-  dotnet "$root/stubs/GameServer/bin/Release/net10.0/GameServer.dll" "$port" <&3 >"$log" 2>&1 &
+  dotnet "$server_dll" "$port" <&3 >"$log" 2>&1 &
   server=$!
   for i in $(seq 100); do
     url=$(grep -o "ws://127.0.0.1:[0-9]*/" "$log" | head -1)
@@ -53,4 +64,4 @@ if [ -z "$url" ]; then
 fi
 echo "start: game-server stand-in listening on $url, data in $data" >&2
 
-GAME_SERVER_URL="$url" GAME_DATA_DIR="$data" dotnet "$root/host/bin/Release/net10.0/Host.dll"
+GAME_SERVER_URL="$url" GAME_DATA_DIR="$data" dotnet "$host_dll"

@@ -166,9 +166,8 @@ static class Program
     // ---- call -------------------------------------------------------------------------------
 
     /// <summary>
-    /// call Type.method [args] | call Type@ObjectName.method [args] | call Type#N.method [args] |
-    /// call Type.field.method [args]: the live object of that type (the one on the named object, the
-    /// Nth one from 0), then fields or properties, then
+    /// call Type.method [args] | call Type@ObjectName.method [args] | call Type.field.method [args]:
+    /// the live object of that type (the one on the named object), then fields or properties, then
     /// the public method (static ones too).
     /// </summary>
     static void Call(string[] w)
@@ -177,10 +176,10 @@ static class Program
         string[] path = w[1].Split('.');
         if (path.Length < 2) throw new HostError("usage: call Type.method [args]");
         string typeName = path[0], objectName = null;
-        int at = typeName.IndexOfAny(new[] { '@', '#' });
+        int at = typeName.IndexOf('@');
         if (at >= 0)
         {
-            objectName = typeName.Substring(typeName[at] == '@' ? at + 1 : at);
+            objectName = typeName.Substring(at + 1);
             typeName = typeName.Substring(0, at);
         }
         Type type = FindType(typeName);
@@ -247,7 +246,7 @@ static class Program
         {
             throw new HostError(type.Name + " is not an engine object; only its static methods can be called");
         }
-        if (objectName != null && !objectName.StartsWith("#"))
+        if (objectName != null)
         {
             GameObject go = Resolve(objectName);
             if (go == null) throw new HostError("no active object " + objectName);
@@ -255,14 +254,6 @@ static class Program
             Component c = Own(go, type);
             if (c == null) throw new HostError(objectName + " has no " + type.Name);
             return c;
-        }
-        if (objectName != null && objectName.StartsWith("#"))
-        {
-            // Type#N: the Nth (from 0) live one of that type in scene order, e.g. the Nth shop item
-            Component[] all = UnityEngine.Object.FindObjectsOfType<Component>().Where(type.IsInstanceOfType).ToArray();
-            int n;
-            if (!int.TryParse(objectName.Substring(1), out n) || n < 0 || n >= all.Length) throw new HostError("no live " + type.Name + objectName + " (" + all.Length + " live)");
-            return all[n];
         }
         UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(type);
         if (live == null) throw new HostError("no live " + type.Name);

@@ -150,13 +150,15 @@ static class Scenes
         Prefab("RewardQual", "EventRewards/qual").AddComponent<EvenUiRewardQual>();
         Prefab("RewardTile", "EventRewards/tile").AddComponent<EvenUiRewardTile>();
 
-        // the units' 3D models by movement (Tile loads "AnimPrefabs/" + unit name, then these)
+        // the units' 3D models by movement (Tile loads "AnimPrefabs/" + unit name, then these);
+        // UnitEffectHandler finds its tile in Start
+        Tile modelTile = Unset<Tile>();
         foreach (string m in new[] { "default_land", "default_water", "default_air" })
         {
             GameObject model = Prefab(m, "AnimPrefabs/" + m);
             GameObject body = Go("Body", model.transform);
             model.AddComponent<Animator>();
-            model.AddComponent<UnitEffectHandler>().tile = Unset<Tile>();
+            model.AddComponent<UnitEffectHandler>().tile = modelTile;
             model.AddComponent<UnitTouchBehaviour>();
             body.AddComponent<MeshRenderer>();
             body.AddComponent<hitHelper>();
@@ -209,6 +211,11 @@ static class Scenes
         AchievementItem achievement = achievementPrefab.AddComponent<AchievementItem>();
         achievement.images = Sprites("Tasks/achievement_", 3);
         achievement.trophies = Enumerable.Range(0, 5).Select(i => Go("Trophy" + i, achievementPrefab.transform)).ToArray();
+        // an achievement row has no go or change button
+        achievement.goButton = Button("goButton", achievementPrefab.transform, "");
+        achievement.refreshButton = Button("refreshButton", achievementPrefab.transform, "");
+        achievement.goButton.gameObject.SetActive(false);
+        achievement.refreshButton.gameObject.SetActive(false);
         achievement.tasksceneController = taskScene;
         nextQuestPrefab = Prefab("NextQuestItem");
         NextQuestTaskItem nextQuest = nextQuestPrefab.AddComponent<NextQuestTaskItem>();
@@ -250,7 +257,7 @@ static class Scenes
 
     /// <summary>
     /// One prefab per dialog type, a GameObject with the game's dialog script at
-    /// Dialogs/ClassName. Most of their texts and buttons are blanks named after the fields.
+    /// Dialogs/ClassName. Their texts are blanks named after the fields.
     /// </summary>
     static void Dialogs()
     {
@@ -269,6 +276,10 @@ static class Scenes
         vs.AddComponent<Animator>();
         VsScreenAnimEnd animEnd = Add<VsScreenAnimEnd>("Animation", vs.transform);
         animEnd.dialog = vs.GetComponent<DialogBase>();
+        // the intro animation ends with the event that closes the dialog
+        AnimationClip intro = new AnimationClip { name = "VsIntro" };
+        intro.AddEvent(new AnimationEvent { time = 2.5f, functionName = "AnimationEnd" });
+        animEnd.gameObject.AddComponent<Animation>().clip = intro;
 
         GameObject booster = Dialog<DialogOpenBoosterPack>();
         GameObject egg = Go("Egg", booster.transform);
@@ -289,21 +300,28 @@ static class Scenes
             ball.SetActive(false);
         }
         tutorialDialog.images = Enumerable.Range(1, 5).Select(i => Go("Image" + i, tutorial.transform)).ToArray();
-        Button tutorialYes = Button("buttonYes", tutorial.transform, "");
-        tutorialDialog.buttonYes = tutorialYes;
-        tutorialDialog.buttonYesText = tutorialYes.GetComponentInChildren<TextMeshProUGUI>();
 
-        GameObject tutorialRewards = Dialog<DialogTutorialRewards>();
-        DialogTutorialRewards tutorialRewardsDialog = tutorialRewards.GetComponent<DialogTutorialRewards>();
-        tutorialRewardsDialog.uiTilePrefab = uiTilePrefab;
-        tutorialRewardsDialog.continueButton = Button("continueButton", tutorialRewards.transform, "");
-        tutorialRewardsDialog.buttonText = tutorialRewardsDialog.continueButton.GetComponentInChildren<TextMeshProUGUI>();
+        Dialog<DialogTutorialRewards>().GetComponent<DialogTutorialRewards>().uiTilePrefab = uiTilePrefab;
     }
 
+    /// <summary>
+    /// The dialog's buttons are real buttons with their label as a child (the label field is the
+    /// button's name + "Text", or buttonText for continueButton).
+    /// </summary>
     static GameObject Dialog<T>() where T : DialogBase
     {
         GameObject p = Prefab(typeof(T).Name, DialogPath + typeof(T).Name);
-        p.AddComponent<T>();
+        T dialog = p.AddComponent<T>();
+        foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(Button)))
+        {
+            Button b = Button(f.Name, p.transform, "");
+            f.SetValue(dialog, b);
+            FieldInfo label = typeof(T).GetField(f.Name == "continueButton" ? "buttonText" : f.Name + "Text");
+            if (label != null && label.FieldType == typeof(TextMeshProUGUI))
+            {
+                label.SetValue(dialog, b.GetComponentInChildren<TextMeshProUGUI>());
+            }
+        }
         return p;
     }
 
@@ -595,10 +613,16 @@ static class Scenes
             MakeFilter(filterPanel, "FilterNew", Filter.FilterType.isNew, "filter_new", "filter_new"),
             MakeFilter(filterPanel, "FilterCategory", Filter.FilterType.category, "filter_category", "category_humanoid", "category_nonHumanoid"),
         };
-        FilterReset reset = Add<FilterReset>("FilterReset", canvas);
+        // the buttons as the scene wires them: each filter and the reset are buttons on their script
+        Button resetButton = Button("FilterReset", canvas, "");
+        FilterReset reset = resetButton.gameObject.AddComponent<FilterReset>();
         reset.filters = filters;
-        reset.text = Add<TextMeshProUGUI>("Text", reset.transform);
-        Add<ToggleFiltersButton>("ToggleFilters", canvas).filterPanel = filterPanel.gameObject;
+        reset.text = resetButton.GetComponentInChildren<TextMeshProUGUI>();
+        resetButton.onClick.AddListener(reset.Click);
+        Button toggleButton = Button("ToggleFilters", canvas, "Filters");
+        ToggleFiltersButton toggle = toggleButton.gameObject.AddComponent<ToggleFiltersButton>();
+        toggle.filterPanel = filterPanel.gameObject;
+        toggleButton.onClick.AddListener(toggle.toggle);
 
         DeckBuilderHudHandler deckHud = Add<DeckBuilderHudHandler>("DeckBuilderHud", canvas);
         deckHud.reset = reset;
@@ -616,6 +640,7 @@ static class Scenes
         builder.collection_container = collection;
         builder.unit3D_container = unit3D;
         builder.hudHandler = deckHud;
+        Button("ButtonPractice", canvas, "Practice", builder.startLocalMatch);
 
         TileDetailHandler detail = Add<TileDetailHandler>("TileDetail", canvas);
         detail.special_icons = Sprites("Icons/special_", 3);
@@ -635,11 +660,13 @@ static class Scenes
 
     static Filter MakeFilter(Transform parent, string name, Filter.FilterType type, string disabledText, params string[] values)
     {
-        Filter f = Add<Filter>(name, parent);
+        Button b = Button(name, parent, "");
+        Filter f = b.gameObject.AddComponent<Filter>();
         f.type = type;
         f.disabledText = disabledText;
         f.textValues = values;
-        f.text = Add<TextMeshProUGUI>("Text", f.transform);
+        f.text = b.GetComponentInChildren<TextMeshProUGUI>();
+        b.onClick.AddListener(f.Click);
         return f;
     }
 
@@ -702,9 +729,10 @@ static class Scenes
         tasks.chestPrefab = chestPrefab;
         tasks.nextQuestPrefab = nextQuestPrefab;
         tasks.backButton = Button("ButtonBack", canvas, "Back");
-        tasks.tasksButton = Button("ButtonTasks", canvas, "Tasks");
-        tasks.keysButton = Button("ButtonKeys", canvas, "Keys");
-        tasks.achievementsButton = Button("ButtonAchievements", canvas, "Achievements");
+        // each tab: the button and, as its parent's child 1, the mark of the open tab
+        tasks.tasksButton = Tab("Tasks", canvas);
+        tasks.keysButton = Tab("Keys", canvas);
+        tasks.achievementsButton = Tab("Achievements", canvas);
 
         // the daily keys: the slow and the fast claim, each the other's pair
         Transform keys = Go("KeysPanel", snap.views[1]).transform;
@@ -713,6 +741,14 @@ static class Scenes
         KeyClaimHelper fast = KeyClaim("KeyClaimExotic", keys, KeyClaimMode.fast);
         slow.other = fast;
         fast.other = slow;
+    }
+
+    static Button Tab(string name, Transform parent)
+    {
+        Transform tab = Go("Tab" + name, parent).transform;
+        Button b = Button("Button" + name, tab, name);
+        Go("Selected", tab).AddComponent<Image>();
+        return b;
     }
 
     static KeyClaimHelper KeyClaim(string name, Transform parent, KeyClaimMode mode)
@@ -732,6 +768,7 @@ static class Scenes
     static void MailScene()
     {
         Transform canvas = Common();
+        Currencies(canvas);
         MailSceneController mail = Add<MailSceneController>("MailScene", canvas);
         string[] views = { "Inbox", "Chat", "NewFeedback", "Reply" };
         mail.views = views.Select(v => Go(v, canvas)).ToArray();
@@ -747,6 +784,10 @@ static class Scenes
         mail.replyText = Add<TextMeshProUGUI>("ReplyText", mail.views[3].transform);
         FeedbackHelper feedback = Add<FeedbackHelper>("Feedback", mail.views[2].transform);
         feedback.chatRect = mail.chatWindow.chatScrollRect.GetComponent<RectTransform>();
+        Button("ButtonInbox", canvas, "Inbox", () => mail.switchView(0));
+        Button("ButtonChat", canvas, "Feedback", () => mail.switchView(1));
+        Button("ButtonWrite", canvas, "Write", () => mail.switchView(2));
+        Button("ButtonBack", canvas, "Back", mail.backButton);
     }
 
     static void EventScene()

@@ -2,7 +2,9 @@ using System;
 
 /// <summary>
 /// The running league event. eventLeagues holds the minimum score of each league and
-/// topRewardAwardees how many players each reward tier of the top league pays.
+/// topRewardAwardees how many players each reward tier of the top league pays. advanceRewards and
+/// finalRewards are indexed by league - 1: what reaching the next league from that one pays, and
+/// what the season's end pays in it (EventWindow's two reward rows).
 /// </summary>
 [Serializable]
 public class EventInfo {
@@ -11,6 +13,8 @@ public class EventInfo {
     public int[] eventLeagues { get; set; }
     public int[] topRewardAwardees { get; set; }
     public BoostedUnit[] boostedUnits { get; set; }
+    public CampaignReward[][] advanceRewards { get; set; }
+    public CampaignReward[][] finalRewards { get; set; }
 }
 
 [Serializable]

@@ -57,14 +57,19 @@ public class DialogOpenChests : DialogBase
             .getLocalization("btn_close");
         for (int i = 0; i < chestDetails.chest.Length; i++)
         {
-            // Only the last product with a booster is kept. Each booster also adds another
+            // The units of every product with a booster go into one pack, opened by a single
             // openBooster listener on top of the close action.
             if (chestDetails.chest[i].booster != null)
             {
                 MonoBehaviour.print("<color=red>Open Boosterpack</color>");
                 this.booster.SetActive(true);
-                this.boosterPack = chestDetails.chest[i].booster;
-                actionButton.onClick.AddListener(() => this.openBooster());
+                if (this.boosterPack == null)
+                {
+                    actionButton.onClick.AddListener(() => this.openBooster());
+                }
+                List<UnitTile> units = new List<UnitTile>(this.boosterPack ?? new UnitTile[0]);
+                units.AddRange(chestDetails.chest[i].booster);
+                this.boosterPack = units.ToArray();
                 actionButton.GetComponentInChildren<TMPro.TextMeshProUGUI>()
                     .text = Localization.getLocalization("btn_open_booster");
             }

@@ -189,9 +189,15 @@ public class KeyClaimHelper : MonoBehaviour
     {
         while (currentState != KeyClaimState.ready)
         {
-            // The shown time comes from the rewards controller rather than the timer field, which
-            // only decides the state.
+            // The shown time comes from the rewards controller; the timer field follows it and
+            // decides the state, so the claim turns ready when the countdown reaches zero.
             TimeSpan left = currentMode.Equals(KeyClaimMode.fast) ? dailyRewardsController.nextFastTokenClaim : dailyRewardsController.nextSlowTokenClaim;
+            timer = (int)Math.Ceiling(left.TotalSeconds);
+            if (checkState() == KeyClaimState.ready)
+            {
+                setState(KeyClaimState.ready);
+                yield break;
+            }
             timerText.text = left.timeSpan2string();
             yield return new WaitForSeconds(1);
         }

@@ -315,7 +315,7 @@ public class MailController : MonoBehaviour {
                 //try to find natch in messages
                 bool found = feedbackMessages.Any(item => item.messageId == mail[i].messageId);
                 // Feedback that already exists is never replaced by the incoming copy; only its
-                // read state is sent to the server.
+                // read state is set here and sent to the server.
                 if (!found)
                 {
                     feedbackMessages.Add(mail[i]);
@@ -327,6 +327,7 @@ public class MailController : MonoBehaviour {
                         //dont like this, but need to somehow mark the shown also here, because
                         //we might get partial message updates from server now
                         sendMessageShownMessage(mail[i].messageId);
+                        feedbackMessages.First(item => item.messageId == mail[i].messageId).status = "shown";
                     }
                 }
             }

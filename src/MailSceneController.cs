@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -38,6 +40,7 @@ public class MailSceneController : MonoBehaviour
             mMail.onInboxUpdate += refresh;
             mPlayer.onRewardClaimed += rewardClaimed;
             mPlayer.onRewardClaimFailed += rewardClaimFailed;
+            ServerMessageFeedbackFailed.onMessage += feedbackFailed;
             Engine.Instance.platformInterface.backButtonPress += backButton;
             refresh();
             switchView(0);
@@ -51,6 +54,7 @@ public class MailSceneController : MonoBehaviour
             mMail.onInboxUpdate -= refresh;
             mPlayer.onRewardClaimed -= rewardClaimed;
             mPlayer.onRewardClaimFailed -= rewardClaimFailed;
+            ServerMessageFeedbackFailed.onMessage -= feedbackFailed;
         }
         if (Engine.Instance != null)
         {
@@ -59,7 +63,9 @@ public class MailSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Rebuilds the inbox and the chat from MailController's lists.
+    /// Rebuilds the inbox and the chat from MailController's lists. A mail shows its claim button
+    /// only while its reward waits to be claimed; messages that come in while the chat is open are
+    /// read there.
     /// </summary>
     private void refresh()
     {
@@ -74,6 +80,7 @@ public class MailSceneController : MonoBehaviour
                 item.mMailSceneController = this;
                 item.localMessageID = i;
                 item.setupMail(mMail.messages[i]);
+                item.claimRewardsButton.gameObject.SetActive(rewardPending(mMail.messages[i].rewardInfo));
             }
         }
 
@@ -87,10 +94,44 @@ public class MailSceneController : MonoBehaviour
                 chat.setupChatItem(mail, DateTimeOffset.FromUnixTimeSeconds(mail.timeStamp).LocalDateTime);
             }
         }
-        if (mView == chatView && chatWindow != null && chatWindow.gameObject.activeInHierarchy)
+        if (mView == chatView)
         {
-            StartCoroutine(chatWindow.scrollDown());
+            mMail.setChatMessagesAsShown();
+            scrollChat();
         }
+    }
+
+    private bool rewardPending(MailReward reward)
+    {
+        if (reward == null)
+        {
+            return false;
+        }
+        foreach (List<Reward> list in new[] { mPlayer.otherRewards, mPlayer.pvpEventRewards, mPlayer.campaignRewards })
+        {
+            if (list.Exists(r => r.rewardId == reward.rewardId && r.level == reward.level))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// The chat window scrolls from the next frame on, after its own Start has run.
+    /// </summary>
+    private void scrollChat()
+    {
+        if (chatWindow != null && chatWindow.gameObject.activeInHierarchy)
+        {
+            StartCoroutine(scrollChatLater());
+        }
+    }
+
+    private IEnumerator scrollChatLater()
+    {
+        yield return null;
+        yield return chatWindow.scrollDown();
     }
 
     private static void clear(Transform content)
@@ -189,10 +230,7 @@ public class MailSceneController : MonoBehaviour
         else if (view == chatView)
         {
             mMail.setChatMessagesAsShown();
-            if (chatWindow != null && chatWindow.gameObject.activeInHierarchy)
-            {
-                StartCoroutine(chatWindow.scrollDown());
-            }
+            scrollChat();
         }
     }
 
@@ -247,6 +285,17 @@ public class MailSceneController : MonoBehaviour
         DialogConfirmDetails details = new DialogConfirmDetails();
         details.title = Localization.getLocalization("dialog_claim_failed_title");
         details.content = Localization.getLocalization(cause);
+        DialogSystem.instance.createDialog(details);
+    }
+
+    /// <summary>
+    /// The server refused the feedback (e.g. an empty text).
+    /// </summary>
+    private void feedbackFailed(ServerMessageFeedbackFailed msg)
+    {
+        DialogConfirmDetails details = new DialogConfirmDetails();
+        details.title = Localization.getLocalization("dialog_feedback_failed_title");
+        details.content = Localization.getLocalization(msg.cause);
         DialogSystem.instance.createDialog(details);
     }
 

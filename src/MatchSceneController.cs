@@ -624,6 +624,12 @@ public class MatchSceneController : MonoBehaviour
     {
         Debug.Log("isPlayerTurn:" + isPlayerTurn);
 
+        // The turn bar and the turn timer follow the turn until the game ends.
+        if (!mMatchController.isGameEnded)
+        {
+            mHudController.handleTurnIndicator(isPlayerTurn);
+        }
+
         // Game has ended make sure all animations are done.
         if (mMatchController.isGameEnded && mMatchController.animationCount <= 0)
         {

@@ -50,13 +50,11 @@ public class PlatformInterface : MonoBehaviour {
 
 	private void Update() {
 		if (Input.GetKeyDown (KeyCode.Escape)) {
-			if( backButtonPress != null) {
-				if (mModalityActive) {
-					backButtonPressOnDialog ();
-				}
-				else if ( !mModalityActive ) {
-					backButtonPress ();
-				}
+			if (mModalityActive) {
+				if( backButtonPressOnDialog != null) backButtonPressOnDialog ();
+			}
+			else if ( backButtonPress != null ) {
+				backButtonPress ();
 			}
 		}
 	}

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Lists the offers of the chosen shop page, tells what an offer costs and what the player is
 /// missing, and buys through the server with the player's currencies. Missing coins or ability
 /// points are bought first with qual, at the rates of the config's costs. There is no store in
-/// this client: an offer priced in money is answered as unpaid.
+/// this client: an offer priced in money is sent without a receipt and the server answers unpaid.
 /// </summary>
 public class ShopController : MonoBehaviour
 {
@@ -202,8 +202,8 @@ public class ShopController : MonoBehaviour
     }
 
     /// <summary>
-    /// A new purchase replaces one still waiting for its answer. Money, no connection or nothing to
-    /// buy fail at once.
+    /// A new purchase replaces one still waiting for its answer. No connection or nothing to buy fail
+    /// at once; an offer priced in money goes to the server without a receipt, which refuses it.
     /// </summary>
     private void startPurchase(OfferConfig offer, List<Purchase> steps)
     {
@@ -213,10 +213,6 @@ public class ShopController : MonoBehaviour
         if (steps.Count == 0)
         {
             fail("nothing_to_buy");
-        }
-        else if (steps.Exists(p => p.currency == "euros"))
-        {
-            fail("unpaid");
         }
         else if (Engine.Instance.connection.offlineMode || Engine.Instance.playerController.player == null)
         {

@@ -45,7 +45,7 @@ public class TaskSceneController : MonoBehaviour
     private ViewSnapHandler snapHandler;
     /// <summary>
     /// Item whose claim is still waiting for a reply; while it is non-null, further claims are
-    /// ignored until rewardClaimed runs.
+    /// ignored until rewardClaimed or claimFailed runs.
     /// </summary>
     private TaskItem toBeClaimed;
     private ShopController shop;
@@ -162,7 +162,7 @@ public class TaskSceneController : MonoBehaviour
         print(offer.productId + " was succesfully purchased");
         // A product carrying a chest opens the chest dialog; anything else gets a generic success
         // message.
-        if (products != null)
+        if (products != null && products.chest != null)
         {
             DialogOpenChestsDetails detailsAlias = new DialogOpenChestsDetails();
             detailsAlias.chest = products.chest;
@@ -497,6 +497,7 @@ public class TaskSceneController : MonoBehaviour
     void claimFailed(string cause)
     {
         Debug.Log("OnMessageClaimFailed: " + cause);
+        toBeClaimed = null;
     }
     private void OnApplicationQuit()
     {
@@ -523,7 +524,10 @@ public class TaskSceneController : MonoBehaviour
             shop.onPurchaseSuccess -= purchaseSuccess;
             shop.onPurchaseFailed -= purchaseFail;
         }
-
+        if (Engine.Instance != null)
+        {
+            Engine.Instance.platformInterface.backButtonPress -= onBackButtonPress;
+        }
     }
 
     public void claimKeysSound(uint repeats)

@@ -43,6 +43,19 @@ public sealed class GameRun : IDisposable
 
     public static string ActiveScene => SceneManager.GetActiveScene().name;
 
+    /// <summary>The host's typed `drag TILE SLOT`: plays a hand tile to a board slot through the game's drag handlers.</summary>
+    public static void Drag(string tileId, string slot)
+    {
+        try
+        {
+            typeof(Scenes).Assembly.GetType("Program").GetMethod("Drag", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tileId, slot });
+        }
+        catch (TargetInvocationException e)
+        {
+            throw e.InnerException;
+        }
+    }
+
     /// <summary>Starts the game again on the same data folder and server, as a new launch of the program does.</summary>
     public void Restart()
     {

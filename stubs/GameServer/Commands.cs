@@ -210,8 +210,9 @@ public partial class Server
             PlayerState p = c.Player;
             string title = Str(m, "title").Trim(), text = Str(m, "text").Trim();
             if (text == "") { c.Send("sendFeedbackFailed", new { cause = "emptyFeedback" }); return; }
-            Mail sent = AddMail(p, "playerFeedback", title, text, "shown");
-            c.Send("messageFeedbackSent", new { mail = new[] { sent } });
+            AddMail(p, "playerFeedback", title, text, "shown");
+            // The answer carries the whole feedback chat as the server holds it, the new message last.
+            c.Send("messageFeedbackSent", new { mail = p.mail.Where(x => x.type == "playerFeedback" || x.type == "feedbackReply").ToArray() });
             Later(1, () =>
             {
                 Mail reply = AddMail(p, "feedbackReply", title == "" ? "Re: your feedback" : "Re: " + title,

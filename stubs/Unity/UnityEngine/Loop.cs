@@ -24,6 +24,7 @@ namespace UnityEngine
         static readonly List<GameObject> s_Objects = new List<GameObject>();
         static readonly List<Transform> s_Roots = new List<Transform>();
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+        static readonly List<Animation> s_Animations = new List<Animation>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly ConcurrentQueue<Action> s_Posted = new ConcurrentQueue<Action>();
@@ -73,6 +74,7 @@ namespace UnityEngine
             }
 
             CallEach(m => m.Update);
+            PlayAnimations();
             RunCoroutines(false);
             CallEach(m => m.LateUpdate);
             RunCoroutines(true);
@@ -416,6 +418,7 @@ namespace UnityEngine
             c.m_GameObject = go;
             go.m_Components.Add(c);
             if (c is MonoBehaviour mb) s_Behaviours.Add(mb);
+            if (c is Animation an) s_Animations.Add(an);
             return c;
         }
 
@@ -940,6 +943,30 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- messages
+
+        /// <summary>Advances each running Animation's clip by the frame and sends the events it passes to
+        /// the scripts on its GameObject (public or not, no arguments), as Unity's animation events do.</summary>
+        static void PlayAnimations()
+        {
+            s_Animations.RemoveAll(a => a.m_Destroyed);
+            foreach (Animation a in s_Animations.ToArray())
+            {
+                if (a.m_Done || a.m_Destroyed || !a.m_Enabled || a.clip == null || !IsRunning(a.m_GameObject)) continue;
+                float from = a.m_Time;
+                a.m_Time += Time.deltaTime;
+                a.m_Done = a.m_Time >= a.clip.length;
+                foreach (AnimationEvent ev in a.clip.m_Events.ToArray())
+                {
+                    if (ev.time < from || ev.time >= a.m_Time && !a.m_Done) continue;
+                    foreach (Component c in a.m_GameObject.m_Components.ToArray())
+                    {
+                        MethodInfo m = c is MonoBehaviour mb && !mb.m_Destroyed
+                            ? c.GetType().GetMethod(ev.functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) : null;
+                        if (m != null) Call((MonoBehaviour)c, m);
+                    }
+                }
+            }
+        }
 
         static void CallEach(Func<Messages, MethodInfo> pick)
         {

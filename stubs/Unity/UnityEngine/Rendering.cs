@@ -169,7 +169,35 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Object
     {
+        internal List<AnimationEvent> m_Events = new List<AnimationEvent>();
+
+        /// <summary>Here the time of the clip's last event.</summary>
         public float length { get; internal set; }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            m_Events.Add(evt);
+            if (evt.time > length) length = evt.time;
+        }
+    }
+
+    public sealed class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; }
+    }
+
+    /// <summary>
+    /// The legacy Animation component: it plays its clip once from the first frame its GameObject
+    /// runs, and when the clip's time passes an event it calls that method on the scripts of its
+    /// GameObject (an animation event). Nothing moves.
+    /// </summary>
+    public sealed class Animation : Behaviour
+    {
+        internal float m_Time;
+        internal bool m_Done;
+
+        public AnimationClip clip { get; set; }
     }
 
     public class RuntimeAnimatorController : Object
