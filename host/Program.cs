@@ -329,6 +329,21 @@ static class Program
                 value = editor != null ? editor.GetTileById(s) : null;
                 return value != null;
             }
+            if (u == typeof(LogItem))
+            {
+                // a game of the saved battle log by its index, 0 the newest
+                List<LogItem> games = OfflineDataController.loadBattleLog().games;
+                int i;
+                value = int.TryParse(s, out i) && i >= 0 && i < games.Count ? games[games.Count - 1 - i] : null;
+                return value != null;
+            }
+            if (u == typeof(Color))
+            {
+                // a named color: white, clear, red...
+                PropertyInfo named = typeof(Color).GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+                value = named != null && named.PropertyType == typeof(Color) ? named.GetValue(null) : null;
+                return value != null;
+            }
         }
         catch (FormatException) { return false; }
         catch (OverflowException) { return false; }
@@ -424,6 +439,8 @@ static class Program
         {
             EventSystem.current.SetSelectedGameObject(go);
         }
+        // the tap's release, which the game's click sounds listen for (AudioManager)
+        Input.ReleaseMouseButton();
         Button b = (Button)Own(go, typeof(Button));
         if (b != null)
         {

@@ -19,6 +19,8 @@ static class Scenes
     const string DialogPath = "Dialogs/";
     const string ToastPath = "Toasts/ToastBasic";
 
+    static BoostedUnitItem boostedUnitPrefab;
+    static GameObject starPrefab, skullPrefab;
     static GameObject tilePrefab, highlightPrefab, boosterItemPrefab, abilityItemPrefab, qualItemPrefab,
         taskPrefab, achievementPrefab, chestPrefab, nextQuestPrefab, mailItemPrefab, chatItemPrefab, uiTilePrefab;
     static GameObject[] terrainPrefabs;
@@ -149,6 +151,12 @@ static class Scenes
         Prefab("RewardCoins", "EventRewards/coins").AddComponent<EvenUiRewardCoins>();
         Prefab("RewardQual", "EventRewards/qual").AddComponent<EvenUiRewardQual>();
         Prefab("RewardTile", "EventRewards/tile").AddComponent<EvenUiRewardTile>();
+        boostedUnitPrefab = Prefab("BoostedUnitItem").AddComponent<BoostedUnitItem>();
+        // the battle log's marks of a game's stars (won) or skulls (lost)
+        starPrefab = Prefab("Star");
+        Add<TextMeshProUGUI>("Text", starPrefab.transform).text = "star";
+        skullPrefab = Prefab("Skull");
+        Add<TextMeshProUGUI>("Text", skullPrefab.transform).text = "skull";
 
         // the units' 3D models by movement (Tile loads "AnimPrefabs/" + unit name, then these);
         // UnitEffectHandler finds its tile in Start
@@ -799,6 +807,18 @@ static class Scenes
         events.infoView = Go("InfoView", canvas);
         Add<TextMeshProUGUI>("Text", events.infoView.transform).text = "Event info";
         events.infoView.SetActive(false);
+        events.boostedUnitPrefab = boostedUnitPrefab;
+        events.boostedUnitsHolder = Go("BoostedUnits", canvas).transform;
+
+        // rows that the battle log and the rankings fill (BattlelogHelper.setupItem, RankRowHelper.updateInfo)
+        Transform log = Go("Battlelog", canvas).transform;
+        for (int i = 0; i < 3; i++)
+        {
+            BattlelogHelper row = Add<BattlelogHelper>("Row" + i, log);
+            row.starPrefab = starPrefab;
+            row.skullPrefab = skullPrefab;
+        }
+        Add<RankRowHelper>("RankRow", Go("Rankings", canvas).transform);
     }
 
     static void CampaignMap()

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The league event scene: fills the event window from the config's current event and the
-/// player's league, asks the server for the time left, and runs the window's buttons.
+/// player's league (with that league's rewards) and lists the boosted units, asks the server for
+/// the time left, and runs the window's buttons.
 /// </summary>
 public class EventSceneController : MonoBehaviour
 {
@@ -15,6 +16,8 @@ public class EventSceneController : MonoBehaviour
 
     public EventWindow eventWindow;
     public GameObject infoView;
+    public BoostedUnitItem boostedUnitPrefab;
+    public Transform boostedUnitsHolder;
 
     void Start()
     {
@@ -28,9 +31,16 @@ public class EventSceneController : MonoBehaviour
             Player player = Engine.Instance.playerController.player;
             if (eventWindow != null && info != null && league != null && player != null)
             {
-                // The config holds no reward lists for the event, so both rows stay empty.
                 eventWindow.setupEventWindow(info.texts, league, (int)player.ranking.score,
-                    new List<CampaignReward>(), new List<CampaignReward>());
+                    leagueRewards(info.advanceRewards, league.leagueLevel), leagueRewards(info.finalRewards, league.leagueLevel));
+            }
+            if (league != null && league.boostedUnits != null && boostedUnitPrefab != null)
+            {
+                foreach (BoostedUnit unit in league.boostedUnits)
+                {
+                    BoostedUnitItem item = Instantiate(boostedUnitPrefab, boostedUnitsHolder);
+                    item.unitName.text = Localization.getLocalization("unit_name_" + unit.tile);
+                }
             }
             Engine.Instance.connection.requestSeasonTimeLeft();
         }
@@ -43,6 +53,19 @@ public class EventSceneController : MonoBehaviour
         {
             Engine.Instance.platformInterface.backButtonPress -= onBackButtonPress;
         }
+    }
+
+    /// <summary>
+    /// The rewards of a league (1 = the top) from a per-league table; none when the table has no
+    /// entry for it.
+    /// </summary>
+    private static List<CampaignReward> leagueRewards(CampaignReward[][] table, int league)
+    {
+        if (table == null || league < 1 || league > table.Length || table[league - 1] == null)
+        {
+            return new List<CampaignReward>();
+        }
+        return new List<CampaignReward>(table[league - 1]);
     }
 
     private void seasonTimeLeft(ServerMessageSeasonTimeLeft message)

@@ -15,7 +15,7 @@ public class DeckEditorTests
         GameRun.DropDestroyedHandlers();
         OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
         run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu", 30), "no main menu");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
         return run;
     }
 

@@ -16,7 +16,8 @@ public class ShopTests
         GameRun.DropDestroyedHandlers();
         OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
         run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu", 30), "no main menu");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null
+            && Engine.Instance.playerController.player != null, 30), "no main menu");
         return run;
     }
 

@@ -192,10 +192,13 @@ public partial class Server
             int i = p.quests.IndexOf(id);
             if (i >= 0 && !p.questChangedToday)
             {
-                string[] free = Config.Achievements.Where(a => a.type == "quest" && !p.quests.Contains(a.id)).Select(a => a.id).ToArray();
+                // The replacement is the next inactive quest after this one in the config's order (wrapping).
+                string[] pool = Config.Achievements.Where(a => a.type == "quest").Select(a => a.id).ToArray();
+                int at = Array.IndexOf(pool, id);
+                string[] free = pool.Skip(at + 1).Concat(pool.Take(at)).Where(q => !p.quests.Contains(q)).ToArray();
                 if (free.Length > 0)
                 {
-                    p.quests[i] = changed = free[rng.Next(free.Length)];
+                    p.quests[i] = changed = free[0];
                     p.questChangedToday = true;
                 }
             }
@@ -319,9 +322,15 @@ public partial class Server
         return finished;
     }
 
-    /// <summary>Pushes the daily state and the unclaimed rewards; a quest id names a quest whose progress changed.</summary>
-    void PushDaily(PlayerState p, string questId) =>
+    /// <summary>
+    /// Pushes the achievements' progress, then the daily state and the unclaimed rewards; a quest id
+    /// names a quest whose progress changed.
+    /// </summary>
+    void PushDaily(PlayerState p, string questId)
+    {
+        p.conn?.Send("achievements", new { achievements = p.achievements });
         p.conn?.Send("dailyRewards", new { dailyRewards = Config.DailyJson(p), changedQuestId = questId, rewards = p.rewards });
+    }
 
     /// <summary>Hands out a prize; returns the units it added.</summary>
     List<Unit> Grant(PlayerState p, Prize z)

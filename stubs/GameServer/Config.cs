@@ -158,6 +158,14 @@ static class Config
     public static readonly int[] EventLeagues = Enumerable.Range(0, 17).Select(i => 1600 - 100 * i).ToArray();
     public static readonly string[] BoostedUnits = { "com_walk_cav1", "unc_swim_cav1" };
     public static uint LeagueOf(uint score) => (uint)Array.FindIndex(EventLeagues, l => score >= l) + 1;
+    // What a league pays (index league - 1): each league climbed pays AdvanceQual (Match.End); the
+    // season's end pays coins by league, and qual too in the top four.
+    public const uint AdvanceQual = 20;
+    static object[][] AdvanceRewards() => EventLeagues.Select((_, i) => i == 0 ? new object[0]
+        : new[] { PrizeJson(new Prize { qual = AdvanceQual }) }).ToArray();
+    static object[][] FinalRewards() => EventLeagues.Select((_, i) => (i < 4
+        ? new[] { new Prize { coins = 50u * (uint)(EventLeagues.Length - i) }, new Prize { qual = 10u * (uint)(4 - i) } }
+        : new[] { new Prize { coins = 50u * (uint)(EventLeagues.Length - i) } }).Select(PrizeJson).ToArray()).ToArray();
 
     // Server bots: opponents in duels and rows of the rankings.
     public static readonly (string nick, string avatar, uint score)[] Bots = {
@@ -192,7 +200,9 @@ static class Config
                 texts = new { title = "Autumn League", text = "Win duels to climb from league 17 to league 1. Boosted units are this season's favourites." },
                 eventLeagues = EventLeagues,
                 topRewardAwardees = new[] { 1, 4, 5, 10 },
-                boostedUnits = BoostedUnits.Select(n => new { tile = n })
+                boostedUnits = BoostedUnits.Select(n => new { tile = n }),
+                advanceRewards = AdvanceRewards(),
+                finalRewards = FinalRewards()
             },
             offers = new { boosters = Boosters, abilities = Abilities, qual = Qual, chests = Chests },
             costs = new { coinsPerQual = CoinsPerQual, abilityPointsPerQual = AbilityPointsPerQual },

@@ -303,9 +303,12 @@ public partial class Server
         {
             PlayerState p = c.Player;
             if (p.match == null || p.match.Running) return;
+            bool campaign = p.match.campaignId != null;
             p.match.finalized = true;
             p.match = null;
             c.Send("gameFinalized", new { soft = p.soft, qualLeft = p.qual });
+            // The client reads campaign progress from the player's data only: a campaign game sends it anew.
+            if (campaign) { Rankings(); c.Send("playerData", new { player = p.Json() }); }
         });
         On("sendEmote", (c, m) =>
         {
@@ -414,7 +417,7 @@ public partial class Server
             uint league = Config.LeagueOf(mine.score);
             if (league < mine.league)
             {
-                var z = new Prize { qual = 20 * (mine.league - league) };
+                var z = new Prize { qual = Config.AdvanceQual * (mine.league - league) };
                 Grant(p, z);
                 advance.Add(new { coins = z.coins, qual = z.qual, tile = z.tile, number = z.number });
             }
@@ -438,11 +441,12 @@ public partial class Server
             {
                 uint done = p.campaign.TryGetValue(def.id, out uint t) ? t : 0;
                 Prize[] pays = done < g.tier ? def.first[g.tier - 1] : def.normal;
+                // Each prize once: coins and qual as end rewards, units as advance rewards (an end reward holds no unit).
                 foreach (Prize z in pays)
                 {
                     Grant(p, z);
-                    rewards.Add(new { rewardId = def.id + "_tier" + g.tier, coins = z.coins, qual = z.qual });
-                    advance.Add(new { coins = z.coins, qual = z.qual, tile = z.tile, number = z.number });
+                    if (z.tile == null) rewards.Add(new { rewardId = def.id + "_tier" + g.tier, coins = z.coins, qual = z.qual });
+                    else advance.Add(new { coins = z.coins, qual = z.qual, tile = z.tile, number = z.number });
                 }
                 p.campaign[def.id] = Math.Max(done, g.tier);
                 p.Count("campaignWins");

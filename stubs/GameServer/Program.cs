@@ -1,5 +1,6 @@
 // Game-server stand-in: the program. Usage: GameServer PORT [--maintenance TEXT]
-// (or env GAME_SERVER_PORT, GAME_SERVER_MAINTENANCE). Ends when standard input closes or on SIGINT/SIGTERM.
+// (or env GAME_SERVER_PORT, GAME_SERVER_MAINTENANCE; env GAME_SERVER_SEED seeds its random choices).
+// Ends when standard input closes or on SIGINT/SIGTERM.
 using System.Runtime.InteropServices;
 using GameServer;
 
@@ -10,6 +11,7 @@ int m = Array.IndexOf(args, "--maintenance");
 if (m >= 0 && m + 1 < args.Length) maintenance = args[m + 1];
 
 using var server = new Server(port) { Maintenance = string.IsNullOrEmpty(maintenance) ? null : maintenance, Log = true };
+if (int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_SEED"), out int seed)) server.Seed = seed;
 server.Start();
 Console.WriteLine("listening on " + server.Url);
 

@@ -218,17 +218,25 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    // No input devices: no mouse buttons, no touches. The host presses keys with PressKey.
+    // No input devices: no touches, no mouse position. The host presses keys with PressKey and
+    // releases a tap with ReleaseMouseButton.
     public static class Input
     {
         static readonly object s_Lock = new object();
         static HashSet<KeyCode> s_Queued = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+        static bool s_MouseUp;
 
         /// <summary>Engine stand-in only: GetKeyDown(key) is true during the next frame.</summary>
         public static void PressKey(KeyCode key)
         {
             lock (s_Lock) s_Queued.Add(key);
+        }
+
+        /// <summary>Engine stand-in only: a tap released now; GetMouseButtonUp(0) is true for the rest of this frame.</summary>
+        public static void ReleaseMouseButton()
+        {
+            lock (s_Lock) s_MouseUp = true;
         }
 
         internal static void BeginFrame()
@@ -237,6 +245,7 @@ namespace UnityEngine
             {
                 s_Down = s_Queued;
                 s_Queued = new HashSet<KeyCode>();
+                s_MouseUp = false;
             }
         }
 
@@ -246,12 +255,13 @@ namespace UnityEngine
             {
                 s_Down = new HashSet<KeyCode>();
                 s_Queued = new HashSet<KeyCode>();
+                s_MouseUp = false;
             }
         }
 
         public static bool GetKeyDown(KeyCode key) { lock (s_Lock) return s_Down.Contains(key); }
         public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButtonUp(int button) { lock (s_Lock) return button == 0 && s_MouseUp; }
         public static Vector3 mousePosition => Vector3.zero;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => new Touch();

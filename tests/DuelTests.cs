@@ -1,0 +1,66 @@
+// An online duel against the game-server stand-in's bot: matchmaking, a move dragged onto the board,
+// the rest on autoplay, and the end: the battle-log entry, the ranking and the currencies the
+// stand-in computed.
+
+public class DuelTests
+{
+    [Fact]
+    public void DuelPlayedToItsEnd_WritesBattleLogAndNewRanking()
+    {
+        using var run = new GameRun(setup: s =>
+        {
+            s.Log = false;
+            s.MatchmakingDelay = 0.1;
+            s.FirstMoveDelay = 0.1;
+            s.BotDelay = 0.05;
+        });
+        GameRun.DropDestroyedHandlers();
+        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
+        run.Start();
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
+        uint coinsBefore = Engine.Instance.playerController.player.soft.coins;
+
+        Engine.Instance.createDuelMatch();
+        Engine.Instance.sceneHelper.LoadScene("MatchMaking");
+        MatchController match = Engine.Instance.matchController;
+        PlayerHandHandler hand = null;
+        // The versus screen closes, then the player's hand is enabled on the player's turn.
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.isPlayerTurn
+            && (hand = GameRun.Find<PlayerHandHandler>()) != null && hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 20), "no turn of the player");
+        Assert.Equal(MatchController.MatchType.PVP, match.matchType);
+
+        // One move dragged to a hex the game's own check allows; the stand-in answers with the board.
+        Tile tile = hand.handTiles.Find(t => t != null && t.Status == TileStatus.hand);
+        BoardHex hex = match.board.Values.First(h => match.IsMoveLegal(match.GetUnit(tile.tileId), h));
+        GameRun.Drag(tile.tileId, hex.boardHexId);
+        Assert.True(run.RunUntil(() => match.gameData.tiles[tile.tileId].status == "board", 5), "the move did not reach the board");
+        Assert.Equal(hex.boardHexId, match.gameData.tiles[tile.tileId].location.boardHexId);
+
+        // The rest on autoplay, from the HUD's toggle.
+        GameRun.Find<HudController>().buttonAutoplay.isOn = true;
+        Assert.True(run.RunUntil(() => match.isGameEnded, 20), "the duel did not end");
+        Assert.True(match.isAutoplay);
+        Assert.Equal("gameEnded", match.gameData.gameStatus);
+
+        // The ranking and the battle-log entry as the stand-in computed them.
+        Ranking end = match.endRanking;
+        bool won = match.hasPlayerWon();
+        Assert.StartsWith(won ? "win" : "lose", end.lastResult);
+        Assert.Equal(1u, end.games);
+        Assert.Equal(end.score, Engine.Instance.playerController.player.ranking.score);
+        LogItem entry = Assert.Single(OfflineDataController.loadBattleLog().games);
+        Assert.Equal(end.lastResult, entry.result);
+        Assert.Equal(end.score, entry.playerNewScore);
+        Assert.Equal((int)end.score - (int)end.previousScore, entry.scoreChange);
+        Assert.Equal(match.getOpponentName(), entry.opponentName);
+
+        // The end rewards, paid with the finalized game; the end dialog leads to the event scene.
+        MatchReward reward = Assert.Single(match.endRewards);
+        Assert.Equal(won ? "duelWin" : "duelLoss", reward.rewardId);
+        Assert.True(run.RunUntil(() => Engine.Instance.playerController.player.soft.coins == coinsBefore + reward.coins, 5), "no game finalized");
+        DialogGameEnd dialog = null;
+        Assert.True(run.RunUntil(() => (dialog = GameRun.Find<DialogGameEnd>()) != null, 20), "no end dialog");
+        dialog.buttonContinue.onClick.Invoke();
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "EventScene", 5));
+    }
+}

@@ -1,0 +1,96 @@
+// The league event, rankings, battle log and profile: the player's league from the config's event
+// and the ranking (with the event scene's reward rows), the current rank from the rankings, the
+// battle log's newest 20 games, and a nick change through the game-server stand-in.
+
+public class EventTests
+{
+    static GameRun AtMainMenu()
+    {
+        var run = new GameRun(setup: s => s.Log = false);
+        GameRun.DropDestroyedHandlers();
+        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
+        run.Start();
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
+        return run;
+    }
+
+    [Fact]
+    public void OngoingEventFollowsConfigAndRanking_RankingsSetTheRank()
+    {
+        using GameRun run = AtMainMenu();
+        PlayerController players = Engine.Instance.playerController;
+        EventInfo info = Engine.Instance.connection.config.currentEvent;
+
+        // A new player (score 0) sits in the last league: between the last two minimum scores.
+        OngoingLeagueEventInfo league = players.ongoingEvent;
+        Assert.Equal(info.texts.title, league.name);
+        Assert.Equal(info.boostedUnits, league.boostedUnits);
+        Assert.Equal(info.eventLeagues.Length, league.leagueLevel);
+        Assert.Equal(info.eventLeagues[^2], league.eventLeagueMaxScore);
+        Assert.Equal(info.eventLeagues[^1], league.eventLeagueMinScore);
+
+        // The event scene shows that league and its rewards from the config.
+        Engine.Instance.sceneHelper.LoadScene("EventScene");
+        Assert.True(run.RunUntil(() => GameRun.Find<EventWindow>() != null && GameRun.Find<EventWindow>().progress.text != "", 5), "no event window");
+        EventWindow window = GameRun.Find<EventWindow>();
+        Assert.Equal("0/" + info.eventLeagues[^2], window.progress.text);
+        Assert.Equal(info.advanceRewards[league.leagueLevel - 1][0].qual.ToString(), window.rankHolder.GetComponentInChildren<EvenUiRewardQual>().qual.text);
+        Assert.Equal(info.finalRewards[league.leagueLevel - 1][0].coins.ToString(), window.eventHolder.GetComponentInChildren<EvenUiRewardCoins>().coins.text);
+
+        // A new ranking moves the player's league: league 3 lies between the 2nd and 3rd minimum.
+        players.updateRanking(new Ranking { score = (uint)info.eventLeagues[2] + 10, league = 3 });
+        Assert.Equal(3, players.ongoingEvent.leagueLevel);
+        Assert.Equal(info.eventLeagues[1], players.ongoingEvent.eventLeagueMaxScore);
+        Assert.Equal(info.eventLeagues[2], players.ongoingEvent.eventLeagueMinScore);
+
+        // The rankings set the player's place in the list.
+        players.player.ranking.currentRank = 0;
+        Engine.Instance.connection.requestRankings();
+        Assert.True(run.RunUntil(() => players.player.ranking.currentRank != 0, 5), "no rankings");
+        Assert.Equal(9u, players.player.ranking.currentRank);   // below the stand-in's eight bots
+    }
+
+    [Fact]
+    public void BattleLogKeepsTheNewest20Games()
+    {
+        using var run = new GameRun(server: false);
+        for (int i = 0; i < 25; i++)
+        {
+            OfflineDataController.addToBattlelogData(new LogItem { playerName = "game" + i, result = "win3", time = DateTime.Now });
+        }
+
+        List<LogItem> games = OfflineDataController.loadBattleLog().games;
+        Assert.Equal(20, games.Count);
+        Assert.Equal("game5", games[0].playerName);
+        Assert.Equal("game24", games[19].playerName);
+    }
+
+    [Fact]
+    public void NickChange_RejectedThenTaken()
+    {
+        using GameRun run = AtMainMenu();
+        string failCause = null, changed = null;
+        ServerMessagePlayerNickChangeFailed.OnMessage failed = m => failCause = m.cause;
+        ServerMessagePlayerNickChanged.OnMessage taken = m => changed = m.nick;
+        ServerMessagePlayerNickChangeFailed.onMessage += failed;
+        ServerMessagePlayerNickChanged.onMessage += taken;
+        try
+        {
+            Engine.Instance.connection.setNickname("no nick!");
+            Assert.True(run.RunUntil(() => failCause != null, 5), "no answer to the bad nick");
+            Assert.Equal("nickInvalidCharacters", failCause);
+
+            Engine.Instance.connection.setNickname("Newhero");
+            Assert.True(run.RunUntil(() => changed != null, 5), "no answer to the good nick");
+            Assert.Equal("Newhero", changed);
+
+            Engine.Instance.connection.requestPlayerData();
+            Assert.True(run.RunUntil(() => Engine.Instance.playerController.nick == "Newhero", 5), "the player data keeps the old nick");
+        }
+        finally
+        {
+            ServerMessagePlayerNickChangeFailed.onMessage -= failed;
+            ServerMessagePlayerNickChanged.onMessage -= taken;
+        }
+    }
+}
