@@ -27,8 +27,14 @@ public class EventSceneController : MonoBehaviour
             Engine.Instance.platformInterface.backButtonPress += onBackButtonPress;
 
             EventInfo info = Engine.Instance.connection.config == null ? null : Engine.Instance.connection.config.currentEvent;
-            OngoingLeagueEventInfo league = Engine.Instance.playerController.ongoingEvent;
             Player player = Engine.Instance.playerController.player;
+            // On a first run the player arrives before the config, so the league is not worked out
+            // yet: the player's ranking gives it now.
+            if (Engine.Instance.playerController.ongoingEvent == null && info != null && player != null)
+            {
+                Engine.Instance.playerController.updateRanking(player.ranking);
+            }
+            OngoingLeagueEventInfo league = Engine.Instance.playerController.ongoingEvent;
             if (eventWindow != null && info != null && league != null && player != null)
             {
                 eventWindow.setupEventWindow(info.texts, league, (int)player.ranking.score,

@@ -21,17 +21,16 @@ public class EventTests
         PlayerController players = Engine.Instance.playerController;
         EventInfo info = Engine.Instance.connection.config.currentEvent;
 
-        // A new player (score 0) sits in the last league: between the last two minimum scores.
+        // The event scene: a new player (score 0) sits in the last league, between the last two
+        // minimum scores, and the window shows it with its rewards from the config.
+        Engine.Instance.sceneHelper.LoadScene("EventScene");
+        Assert.True(run.RunUntil(() => GameRun.Find<EventWindow>() != null && GameRun.Find<EventWindow>().progress.text != "", 5), "no event window");
         OngoingLeagueEventInfo league = players.ongoingEvent;
         Assert.Equal(info.texts.title, league.name);
         Assert.Equal(info.boostedUnits, league.boostedUnits);
         Assert.Equal(info.eventLeagues.Length, league.leagueLevel);
         Assert.Equal(info.eventLeagues[^2], league.eventLeagueMaxScore);
         Assert.Equal(info.eventLeagues[^1], league.eventLeagueMinScore);
-
-        // The event scene shows that league and its rewards from the config.
-        Engine.Instance.sceneHelper.LoadScene("EventScene");
-        Assert.True(run.RunUntil(() => GameRun.Find<EventWindow>() != null && GameRun.Find<EventWindow>().progress.text != "", 5), "no event window");
         EventWindow window = GameRun.Find<EventWindow>();
         Assert.Equal("0/" + info.eventLeagues[^2], window.progress.text);
         Assert.Equal(info.advanceRewards[league.leagueLevel - 1][0].qual.ToString(), window.rankHolder.GetComponentInChildren<EvenUiRewardQual>().qual.text);
