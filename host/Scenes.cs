@@ -229,6 +229,13 @@ static class Scenes
         NextQuestTaskItem nextQuest = nextQuestPrefab.AddComponent<NextQuestTaskItem>();
         nextQuest.images = Sprites("Tasks/task_", 3);
         nextQuest.tasksceneController = taskScene;
+        // the next-quest slot only counts down: no claim, go or change button
+        foreach (string b in new[] { "claimButton", "goButton", "refreshButton" })
+        {
+            Button off = Button(b, nextQuestPrefab.transform, "");
+            off.gameObject.SetActive(false);
+            SetField(nextQuest, b, off);
+        }
         chestPrefab = Prefab("ChestItem");
         GameObject chestAnimation = Go("animationObject", chestPrefab.transform);
         Button openChest = Button("openButtonChest", chestPrefab.transform, "");
@@ -460,6 +467,7 @@ static class Scenes
         audio.attackClips = Clips("Sfx/", 1f, "card_attack_1", "card_attack_2", "card_attack_3");
         audio.zoomClips = Clips("Sfx/", 1f, "card_zoom_1", "card_zoom_2", "card_zoom_3");
         audio.turnClips = Clips("Sfx/", 1f, "terrain_turn_1", "terrain_turn_2", "terrain_turn_3");
+        audio.gameObject.AddComponent<AudioTester>().clip = SfxSingle.UI_click;
 
         IngameToastSystem toasts = Add<IngameToastSystem>("IngameToastSystem");
         toasts.gameObject.AddComponent<Canvas>();

@@ -214,7 +214,8 @@ public class LocalMatchController : MonoBehaviour
 		demoGameData.players [0].nick = "Raranimus";
 		demoGameData.players [0].score = 6;
 		demoGameData.players [0].avatar = "Raranimus";
-		demoGameData.players [0].handSize = 4;
+		// Every AI tile starts in hand (see below), so the AI's hand is the whole mirrored deck.
+		demoGameData.players [0].handSize = deck.deckUnitCount;
 		demoGameData.players [0].playerNumber = 1;
 
 		demoGameData.players [1].nick = playerCont.player.nick;

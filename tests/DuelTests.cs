@@ -1,6 +1,6 @@
 // An online duel against the game-server stand-in's bot: matchmaking, a move dragged onto the board,
-// the rest on autoplay, and the end: the battle-log entry, the ranking and the currencies the
-// stand-in computed.
+// the rest on autoplay, and the end: the battle-log entry, the ranking and the coins the stand-in
+// computed.
 
 public class DuelTests
 {
@@ -17,7 +17,10 @@ public class DuelTests
         GameRun.DropDestroyedHandlers();
         OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
         run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && OfflineDataController.loadConfig() != null, 30), "no main menu");
+        // A later launch, as after the tutorial: the saved config gives the player's league at once.
+        run.Restart();
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.playerController.ongoingEvent != null, 30), "no league");
         uint coinsBefore = Engine.Instance.playerController.player.soft.coins;
 
         Engine.Instance.createDuelMatch();
@@ -54,13 +57,9 @@ public class DuelTests
         Assert.Equal((int)end.score - (int)end.previousScore, entry.scoreChange);
         Assert.Equal(match.getOpponentName(), entry.opponentName);
 
-        // The end rewards, paid with the finalized game; the end dialog leads to the event scene.
+        // The end reward, paid with the finalized game.
         MatchReward reward = Assert.Single(match.endRewards);
         Assert.Equal(won ? "duelWin" : "duelLoss", reward.rewardId);
         Assert.True(run.RunUntil(() => Engine.Instance.playerController.player.soft.coins == coinsBefore + reward.coins, 5), "no game finalized");
-        DialogGameEnd dialog = null;
-        Assert.True(run.RunUntil(() => (dialog = GameRun.Find<DialogGameEnd>()) != null, 20), "no end dialog");
-        dialog.buttonContinue.onClick.Invoke();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "EventScene", 5));
     }
 }

@@ -30,6 +30,9 @@ public class LocalMatchTests
         GameData game = match.gameData;
         Assert.True(match.isGameEnded);
         Assert.Equal("gameEnded", game.gameStatus);
+        // It ended when no move was left: no tile in any hand, or no free hex that is not blocked.
+        Assert.True(!game.tiles.Values.Any(t => t.status == "hand")
+            || !game.board.Values.Any(h => h.tile == null && h.special != "water" && h.special != "mountain"));
         // Every tile counts for its owner, and the starting player has one point more.
         int own = game.tiles.Values.Count(t => t.owner == match.myPlayerNumber);
         Assert.InRange(match.getPlayerScore() - own, 0, 1);
@@ -110,7 +113,7 @@ public class LocalMatchTests
 
     [Theory]
     [InlineData(false, true, "gameEnded")]   // the last free hex is taken; the only one left is water
-    [InlineData(true, true, "gameStarted")]  // a free hex is left and a tile to play on it
+    [InlineData(true, true, "gameStarted")]  // a free hex is left and the computer holds a tile for it
     [InlineData(true, false, "gameEnded")]   // a free hex is left, but no tile in any hand
     public void TheMatchEnds_WhenNoMoveIsLeft(bool freeHexLeft, bool tileLeftInHand, string status)
     {
@@ -139,6 +142,10 @@ public class LocalMatchTests
     {
         LocalMatchController local = new GameObject("LocalMatch").AddComponent<LocalMatchController>();
         typeof(LocalMatchController).GetField("demoGameData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(local, game);
+        foreach (MatchPlayer player in game.players)
+        {
+            player.handSize = game.tiles.Values.Count(t => t.owner == player.playerNumber && t.status == "hand");
+        }
         GameData sent = null;
         string cause = null;
         ServerMessageGameData.OnMessage onData = m => sent = m.game;
@@ -170,15 +177,16 @@ public class LocalMatchTests
         return condition();
     }
 
-    /// <summary>The player (number 2) to move; the computer (1) started; nobody on autoplay.</summary>
+    /// <summary>The player (number 2) to move; the computer (1) started; nobody on autoplay. Play sets
+    /// the hand sizes from the tiles in hand.</summary>
     static GameData Game(params BoardHex[] hexes)
     {
         GameData game = new GameData();
         game.board = hexes.ToDictionary(h => h.boardHexId);
         game.tiles = new Dictionary<string, MatchUnit>();
         game.players = new[] {
-            new MatchPlayer { playerNumber = 1, nick = "AI", handSize = 4, autoplay = "disabled" },
-            new MatchPlayer { playerNumber = 2, nick = "Player", handSize = 4, autoplay = "disabled" },
+            new MatchPlayer { playerNumber = 1, nick = "AI", autoplay = "disabled" },
+            new MatchPlayer { playerNumber = 2, nick = "Player", autoplay = "disabled" },
         };
         game.myPlayerNumber = 2;
         game.activePlayer = 2;
