@@ -169,9 +169,9 @@ public class LocalMatchTests
     /// <summary>Steps the main loop in game time (no waiting in real time) until the condition holds.</summary>
     static bool StepUntil(Func<bool> condition, float gameSeconds)
     {
-        for (float t = 0f; t < gameSeconds; t += 0.1f)
+        for (float t = 0f; t < gameSeconds; t += 0.25f)
         {
-            EngineLoop.Step(0.1f);
+            EngineLoop.Step(0.25f);
             if (condition()) return true;
         }
         return condition();
