@@ -27,11 +27,33 @@ public sealed class GameRun : IDisposable
             Server.Start();
         }
         Clear();
+        DropDestroyedHandlers();
         if (!registered)
         {
             Scenes.Register();
             registered = true;
         }
+    }
+
+    /// <summary>
+    /// A fresh data folder whose tutorial is done, as TutorialMatchController leaves it; the
+    /// stand-in's log is off. The game is not started yet.
+    /// </summary>
+    public static GameRun DoneWithTutorial(bool server = true, Action<GameServer.Server> setup = null)
+    {
+        var run = new GameRun(server, s => { s.Log = false; setup?.Invoke(s); });
+        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
+        return run;
+    }
+
+    /// <summary>The game on a data folder whose tutorial is done, at the main menu with the config and the player.</summary>
+    public static GameRun AtMainMenu(Action<GameServer.Server> setup = null)
+    {
+        GameRun run = DoneWithTutorial(setup: setup);
+        run.Start();
+        Assert.True(run.RunUntil(() => ActiveScene == "MainMenu" && Engine.Instance.connection.config != null
+            && Engine.Instance.playerController.player != null, 30), "no main menu");
+        return run;
     }
 
     /// <summary>Loads the first scene, as the start program does.</summary>
