@@ -30,21 +30,14 @@ public class DialogConfirmPurchaseMissing : DialogConfirm
 
     /// <summary>
     /// The text that names what is missing and its price in qual, from the localization with the
-    /// parameters coins, abilityPoints and qual, or in plain English when it has no such text.
+    /// parameters coins, abilityPoints and qual.
     /// </summary>
     public static string describe(MissingCurrency missing)
     {
-        const string key = "dialog_purchase_missing_content";
         LocalizationParameter[] parameters = {
             new LocalizationParameter { Key = "coins", Value = missing.coins.ToString() },
             new LocalizationParameter { Key = "abilityPoints", Value = missing.abilityPoints.ToString() },
             new LocalizationParameter { Key = "qual", Value = missing.qualCost.ToString() } };
-        string text = Localization.getLocalization(key, parameters);
-        if (text == key)
-        {
-            text = "Missing " + missing.coins + " coins and " + missing.abilityPoints
-                + " ability points. Buy them for " + missing.qualCost + " qual?";
-        }
-        return text;
+        return Localization.getLocalization("dialog_purchase_missing_content", parameters);
     }
 }

@@ -281,11 +281,7 @@ public class MailSceneController : MonoBehaviour
         }
         mClaimingItem.claimRewardsButton.interactable = true;
         mClaimingItem = null;
-
-        DialogConfirmDetails details = new DialogConfirmDetails();
-        details.title = Localization.getLocalization("dialog_claim_failed_title");
-        details.content = Localization.getLocalization(cause);
-        DialogSystem.instance.createDialog(details);
+        showFailure("dialog_claim_failed_title", cause);
     }
 
     /// <summary>
@@ -293,9 +289,17 @@ public class MailSceneController : MonoBehaviour
     /// </summary>
     private void feedbackFailed(ServerMessageFeedbackFailed msg)
     {
+        showFailure("dialog_feedback_failed_title", msg.cause);
+    }
+
+    /// <summary>
+    /// A confirm dialog with the localized title and the localized cause.
+    /// </summary>
+    private static void showFailure(string titleKey, string cause)
+    {
         DialogConfirmDetails details = new DialogConfirmDetails();
-        details.title = Localization.getLocalization("dialog_feedback_failed_title");
-        details.content = Localization.getLocalization(msg.cause);
+        details.title = Localization.getLocalization(titleKey);
+        details.content = Localization.getLocalization(cause);
         DialogSystem.instance.createDialog(details);
     }
 

@@ -138,11 +138,19 @@ public class ShopController : MonoBehaviour
         missing.coins = (int)(coins > getBalance("coins") ? coins - getBalance("coins") : 0);
         missing.abilityPoints = (int)(abilityPoints > getBalance("abilityPoints") ? abilityPoints - getBalance("abilityPoints") : 0);
 
-        CostsConfig costs = Engine.Instance.connection.config == null ? null : Engine.Instance.connection.config.costs;
-        long qual = qualFor(missing.coins, costs == null ? 0 : costs.coinsPerQual)
-            + qualFor(missing.abilityPoints, costs == null ? 0 : costs.abilityPointsPerQual);
+        CostsConfig costs = getCosts();
+        long qual = qualFor(missing.coins, costs.coinsPerQual) + qualFor(missing.abilityPoints, costs.abilityPointsPerQual);
         missing.qualCost = (int)System.Math.Min(qual, int.MaxValue);
         return missing;
+    }
+
+    /// <summary>
+    /// The config's rates; none (0) before a config is there.
+    /// </summary>
+    private static CostsConfig getCosts()
+    {
+        ServerMessageGameConfig config = Engine.Instance.connection.config;
+        return config == null || config.costs == null ? new CostsConfig() : config.costs;
     }
 
     private static long qualFor(int amount, uint perQual)
@@ -190,14 +198,14 @@ public class ShopController : MonoBehaviour
     /// </summary>
     private void addMissing(List<Purchase> steps, MissingCurrency missing)
     {
-        CostsConfig costs = Engine.Instance.connection.config == null ? null : Engine.Instance.connection.config.costs;
+        CostsConfig costs = getCosts();
         if (missing.coins > 0)
         {
-            steps.Add(new Purchase { productId = "coins", currency = "qual", price = (uint)System.Math.Min(qualFor(missing.coins, costs == null ? 0 : costs.coinsPerQual), uint.MaxValue) });
+            steps.Add(new Purchase { productId = "coins", currency = "qual", price = (uint)System.Math.Min(qualFor(missing.coins, costs.coinsPerQual), uint.MaxValue) });
         }
         if (missing.abilityPoints > 0)
         {
-            steps.Add(new Purchase { productId = "abilityPoints", currency = "qual", price = (uint)System.Math.Min(qualFor(missing.abilityPoints, costs == null ? 0 : costs.abilityPointsPerQual), uint.MaxValue) });
+            steps.Add(new Purchase { productId = "abilityPoints", currency = "qual", price = (uint)System.Math.Min(qualFor(missing.abilityPoints, costs.abilityPointsPerQual), uint.MaxValue) });
         }
     }
 

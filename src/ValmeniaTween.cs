@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -50,49 +51,56 @@ public static class ValmeniaTween
         yield return evaluate(curve, 1f);
     }
 
-    public static IEnumerator moveTo(this Transform transform, Vector3 target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
+    /// <summary>
+    /// The tween itself: begin reads the start value when the coroutine starts and gives the step
+    /// that applies a curve value; a destroyed target ends it.
+    /// </summary>
+    private static IEnumerator run(UnityEngine.Object target, float time, ValmeniaTweenCurve curve, Func<Action<float>> begin)
     {
-        Vector3 start = transform.position;
+        Action<float> apply = begin();
         foreach (float v in steps(time, curve))
         {
-            if (!transform) yield break;
-            transform.position = Vector3.Lerp(start, target, v);
+            if (!target) yield break;
+            apply(v);
             yield return null;
         }
+    }
+
+    public static IEnumerator moveTo(this Transform transform, Vector3 target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
+    {
+        return run(transform, time, curve, () =>
+        {
+            Vector3 start = transform.position;
+            return v => transform.position = Vector3.Lerp(start, target, v);
+        });
     }
 
     public static IEnumerator moveToLocal(this Transform transform, Vector3 target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
     {
-        Vector3 start = transform.localPosition;
-        foreach (float v in steps(time, curve))
+        return run(transform, time, curve, () =>
         {
-            if (!transform) yield break;
-            transform.localPosition = Vector3.Lerp(start, target, v);
-            yield return null;
-        }
+            Vector3 start = transform.localPosition;
+            return v => transform.localPosition = Vector3.Lerp(start, target, v);
+        });
     }
 
     public static IEnumerator scale(this Transform transform, Vector3 target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
     {
-        Vector3 start = transform.localScale;
-        foreach (float v in steps(time, curve))
+        return run(transform, time, curve, () =>
         {
-            if (!transform) yield break;
-            transform.localScale = Vector3.Lerp(start, target, v);
-            yield return null;
-        }
+            Vector3 start = transform.localScale;
+            return v => transform.localScale = Vector3.Lerp(start, target, v);
+        });
     }
 
     public static IEnumerator rotateLocalEuler(this Transform transform, Vector3 target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
     {
-        Quaternion start = transform.localRotation;
-        Quaternion end = Quaternion.Euler(target);
-        foreach (float v in steps(time, curve))
+        return run(transform, time, curve, () =>
         {
-            if (!transform) yield break;
-            transform.localRotation = Quaternion.SlerpUnclamped(start, end, v);
-            yield return null;
-        }
+            Quaternion start = transform.localRotation;
+            Quaternion end = Quaternion.Euler(target);
+            return v => transform.localRotation = Quaternion.SlerpUnclamped(start, end, v);
+        });
     }
 
     /// <summary>
@@ -100,15 +108,11 @@ public static class ValmeniaTween
     /// </summary>
     public static IEnumerator fade(this Graphic graphic, float target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
     {
-        float start = graphic.color.a;
-        foreach (float v in steps(time, curve))
+        return run(graphic, time, curve, () =>
         {
-            if (!graphic) yield break;
-            Color c = graphic.color;
-            c.a = Mathf.Lerp(start, target, v);
-            graphic.color = c;
-            yield return null;
-        }
+            float start = graphic.color.a;
+            return v => graphic.color = withAlpha(graphic.color, Mathf.Lerp(start, target, v));
+        });
     }
 
     /// <summary>
@@ -116,14 +120,16 @@ public static class ValmeniaTween
     /// </summary>
     public static IEnumerator fade(this SpriteRenderer renderer, float target, float time, ValmeniaTweenCurve curve = ValmeniaTweenCurve.linear)
     {
-        float start = renderer.color.a;
-        foreach (float v in steps(time, curve))
+        return run(renderer, time, curve, () =>
         {
-            if (!renderer) yield break;
-            Color c = renderer.color;
-            c.a = Mathf.Lerp(start, target, v);
-            renderer.color = c;
-            yield return null;
-        }
+            float start = renderer.color.a;
+            return v => renderer.color = withAlpha(renderer.color, Mathf.Lerp(start, target, v));
+        });
+    }
+
+    private static Color withAlpha(Color color, float alpha)
+    {
+        color.a = alpha;
+        return color;
     }
 }

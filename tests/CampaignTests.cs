@@ -4,21 +4,12 @@
 
 public class CampaignTests
 {
-    /// <summary>The game on a data folder whose tutorial is done, at the main menu.</summary>
-    static GameRun StartAtMainMenu()
+    /// <summary>The game at the main menu, with the stand-in's bot quick.</summary>
+    static GameRun StartAtMainMenu() => GameRun.AtMainMenu(s =>
     {
-        var run = new GameRun(setup: s =>
-        {
-            s.Log = false;
-            s.FirstMoveDelay = 0.1;
-            s.BotDelay = 0.05;
-        });
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
-        return run;
-    }
+        s.FirstMoveDelay = 0.1;
+        s.BotDelay = 0.05;
+    });
 
     static void PlayCampaign(string campaignId)
     {

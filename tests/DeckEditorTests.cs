@@ -8,17 +8,6 @@ public class DeckEditorTests
     // The stand-in's starter units: the deck u1-u6, the collection u7-u12.
     static readonly string[] StarterDeck = { "u1", "u2", "u3", "u4", "u5", "u6" };
 
-    /// <summary>The game on a data folder whose tutorial is done, at the main menu.</summary>
-    static GameRun StartAtMainMenu()
-    {
-        var run = new GameRun(setup: s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
-        return run;
-    }
-
     /// <summary>Opens the deck editor and waits for the player's units from the stand-in.</summary>
     static DeckEditorController OpenEditor(GameRun run)
     {
@@ -40,7 +29,7 @@ public class DeckEditorTests
     [Fact]
     public void DeckIsFilteredSwappedSavedAndReadBackByANewSession()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         DeckEditorController editor = OpenEditor(run);
         Assert.Equal(StarterDeck, Deck(editor));
 
@@ -83,7 +72,7 @@ public class DeckEditorTests
     [Fact]
     public void TrainingGivesThePreviewedUnitAndTakesItsCoinsAndARefusalChangesNothing()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         DeckEditorController editor = OpenEditor(run);
         UpgradeHandler upgrade = GameRun.Find<UpgradeHandler>();
         PlayerController player = Engine.Instance.playerController;
@@ -187,7 +176,7 @@ public class DeckEditorTests
     [Fact]
     public void SacrificesAddRoundedExpForCoinsUpToTheTopLevel()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         DeckEditorController editor = Engine.Instance.deckEditorController;
         // the stand-in's table for rarity 1: level 1 100 exp, 2 110, 3 130, 4 160, 5 200 ... 20 2000, 21 2200
         editor.AddTile(new[]

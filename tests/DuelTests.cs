@@ -7,15 +7,12 @@ public class DuelTests
     [Fact]
     public void DuelPlayedToItsEnd_WritesBattleLogAndNewRanking()
     {
-        using var run = new GameRun(setup: s =>
+        using GameRun run = GameRun.DoneWithTutorial(setup: s =>
         {
-            s.Log = false;
             s.MatchmakingDelay = 0.1;
             s.FirstMoveDelay = 0.1;
             s.BotDelay = 0.05;
         });
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
         run.Start();
         Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && OfflineDataController.loadConfig() != null, 30), "no main menu");
         // A later launch, as after the tutorial: the saved config gives the player's league at once.

@@ -4,20 +4,10 @@
 
 public class EventTests
 {
-    static GameRun AtMainMenu()
-    {
-        var run = new GameRun(setup: s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
-        return run;
-    }
-
     [Fact]
     public void OngoingEventFollowsConfigAndRanking_RankingsSetTheRank()
     {
-        using GameRun run = AtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         PlayerController players = Engine.Instance.playerController;
         EventInfo info = Engine.Instance.connection.config.currentEvent;
 
@@ -67,7 +57,7 @@ public class EventTests
     [Fact]
     public void NickChange_RejectedThenTaken()
     {
-        using GameRun run = AtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         string failCause = null, changed = null;
         ServerMessagePlayerNickChangeFailed.OnMessage failed = m => failCause = m.cause;
         ServerMessagePlayerNickChanged.OnMessage taken = m => changed = m.nick;

@@ -4,22 +4,10 @@
 
 public class MailTests
 {
-    /// <summary>The game on a data folder whose tutorial is done, at the main menu.</summary>
-    static GameRun StartAtMainMenu()
-    {
-        var run = new GameRun(setup: s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null
-            && Engine.Instance.playerController.player != null, 30), "no main menu");
-        return run;
-    }
-
     [Fact]
     public void FeedbackAndAMailRewardChangeTheInboxAndItsCounts()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         MailController mail = Engine.Instance.mailController;
         PlayerController player = Engine.Instance.playerController;
 

@@ -36,11 +36,7 @@ public class PlatformTests
     [Fact]
     public void BackButtonClosesTheOpenDialogBeforeTheScene()
     {
-        using var run = new GameRun(setup: s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null, 30), "no main menu");
+        using GameRun run = GameRun.AtMainMenu();
 
         // The main menu has no back handler of its own: back closes the dialog.
         DialogBase dialog = OpenConfirm();

@@ -9,18 +9,6 @@ public class ShopTests
     // The stand-in's new player: 1000 coins, 100 ability points, 50 qual, keys 2 common and 1
     // uncommon; 10 coins or 2 ability points per qual.
 
-    /// <summary>The game on a data folder whose tutorial is done, at the main menu.</summary>
-    static GameRun StartAtMainMenu(Action<GameServer.Server> setup = null)
-    {
-        var run = new GameRun(setup: s => { s.Log = false; setup?.Invoke(s); });
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null
-            && Engine.Instance.playerController.player != null, 30), "no main menu");
-        return run;
-    }
-
     static OfferConfig Offer(ShopController shop, ShopOfferType type, string productId)
     {
         shop.setOfferType(type);
@@ -48,7 +36,7 @@ public class ShopTests
     [Fact]
     public void BoosterBoughtWithCoinsBringsItsUnitsAndTheNewBalance()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         ShopController shop = Engine.Instance.shopController;
         PlayerController player = Engine.Instance.playerController;
         OfferConfig booster = Offer(shop, ShopOfferType.boosters, "comBooster");
@@ -67,7 +55,7 @@ public class ShopTests
     [Fact]
     public void ClaimedKeyCountsDownToReadyAgain()
     {
-        using GameRun run = StartAtMainMenu(s => s.FastKeySeconds = 2);
+        using GameRun run = GameRun.AtMainMenu(s => s.FastKeySeconds = 2);
         Engine.Instance.sceneHelper.LoadScene("TaskScene");
         KeyClaimHelper fast = null, slow = null;
         Assert.True(run.RunUntil(() =>
@@ -94,7 +82,7 @@ public class ShopTests
     [Fact]
     public void AffordabilityAndMissingCurrencyFollowTheBalancesAndTheQualRates()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         ShopController shop = Engine.Instance.shopController;
 
         Assert.True(shop.canAfford(Offer(shop, ShopOfferType.boosters, "rareBooster")));      // 1000 coins
@@ -118,7 +106,7 @@ public class ShopTests
     [Fact]
     public void MissingCoinsAreBoughtWithQualAndRefusalsNameTheirCause()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         ShopController shop = Engine.Instance.shopController;
         PlayerController player = Engine.Instance.playerController;
 

@@ -4,19 +4,10 @@
 
 public class StartupTests
 {
-    /// <summary>A fresh data folder whose tutorial is done, as TutorialMatchController leaves it.</summary>
-    static GameRun DoneWithTutorial(bool server)
-    {
-        var run = new GameRun(server, s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        return run;
-    }
-
     [Fact]
     public void SplashConnectsAndOpensMainMenuWithThePlayer()
     {
-        using GameRun run = DoneWithTutorial(server: true);
+        using GameRun run = GameRun.DoneWithTutorial(server: true);
         run.Start();
 
         Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && OfflineDataController.loadConfig() != null, 30), "no main menu");
@@ -30,7 +21,7 @@ public class StartupTests
     [Fact]
     public void NoServerOpensConnectionErrorDialogAndRetryGoesBackThroughTheSplash()
     {
-        using GameRun run = DoneWithTutorial(server: false);
+        using GameRun run = GameRun.DoneWithTutorial(server: false);
         run.Start();
 
         Assert.True(run.RunUntil(() => GameRun.Find<DialogConnectionError>() != null, 30), "no connection-error dialog");

@@ -7,18 +7,6 @@ public class TaskTests
     // The stand-in's new player has 2 common and 1 uncommon key; the day's fast key is a common one,
     // the slow key an uncommon one, and the task "tac_claimKeys" (two key claims) pays 1 common key.
 
-    /// <summary>The game on a data folder whose tutorial is done, at the main menu.</summary>
-    static GameRun StartAtMainMenu()
-    {
-        var run = new GameRun(setup: s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
-        OfflineDataController.saveTutorialProgress(TutorialPart.Done, TutorialPhase.Done);
-        run.Start();
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.connection.config != null
-            && Engine.Instance.playerController.player != null, 30), "no main menu");
-        return run;
-    }
-
     /// <summary>Claims both daily keys, which finishes the task "tac_claimKeys".</summary>
     static void FinishKeysTask(GameRun run, PlayerController player)
     {
@@ -31,7 +19,7 @@ public class TaskTests
     [Fact]
     public void FinishedTaskClaimedThroughPlayerControllerPaysItsKeyAndLeavesTheList()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         PlayerController player = Engine.Instance.playerController;
         DailyRewardsController dailies = Engine.Instance.dailyRewardsController;
 
@@ -62,7 +50,7 @@ public class TaskTests
     [Fact]
     public void RefusedClaimInTheTaskSceneKeepsTheBalanceAndDoesNotHoldBackTheNextClaim()
     {
-        using GameRun run = StartAtMainMenu();
+        using GameRun run = GameRun.AtMainMenu();
         PlayerController player = Engine.Instance.playerController;
         FinishKeysTask(run, player);
         Engine.Instance.sceneHelper.LoadScene("TaskScene");

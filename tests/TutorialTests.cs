@@ -8,7 +8,6 @@ public class TutorialTests
     public void PartOne_LegalMoveWins_IllegalMoveIsRefused_SavesPartTwo()
     {
         using var run = new GameRun(true, s => s.Log = false);
-        GameRun.DropDestroyedHandlers();
         run.Start();
         PlayerHandHandler hand = null;
         Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match"

@@ -13,8 +13,6 @@ public partial class Server
 
     /// <summary>Seeds the server's random choices (boards, decks, bot moves, booster units).</summary>
     public int Seed { set { rng = new Random(value); } }
-    /// <summary>When set, a client version below it is refused with oldClientVersion.</summary>
-    public string MinimumVersion { get; set; }
 
     static string Str(JObject m, string key) => (string)m[key] ?? "";
 
@@ -33,13 +31,8 @@ public partial class Server
 
         On("registerPlayer", (c, m) =>
         {
-            string token = Str(m, "accesToken"), version = Str(m, "version");
+            string token = Str(m, "accesToken");
             if (token == "") { c.Send("playerRegistrationFailed", new { cause = "noAccessToken" }); return; }
-            if (MinimumVersion != null && OlderThan(version, MinimumVersion))
-            {
-                c.Send("playerRegistrationFailed", new { cause = "oldClientVersion", minimumVersion = MinimumVersion, clientVersion = version });
-                return;
-            }
             bool fresh = !players.TryGetValue(token, out PlayerState p);
             if (fresh) p = players[token] = NewPlayer(token);
             bool firstToday = p.day != DateTime.UtcNow.Date;
@@ -235,9 +228,6 @@ public partial class Server
         });
     }
 
-    static bool OlderThan(string version, string minimum) =>
-        Version.TryParse(version, out Version v) && Version.TryParse(minimum, out Version min) ? v < min : string.CompareOrdinal(version, minimum) < 0;
-
     /// <summary>This socket now carries the player's game messages and pushes.</summary>
     void Bind(Conn c, PlayerState p)
     {
@@ -337,7 +327,6 @@ public partial class Server
     {
         p.soft.coins += z.coins;
         p.qual += z.qual;
-        p.soft.abilityPoints += z.abilityPoints;
         if (z.tokens != null)
             foreach (string kind in new[] { "ctCom", "ctUnc", "ctRare", "ctEpic" }) p.soft.chestTokens[kind] += z.tokens[kind];
         var added = new List<Unit>();

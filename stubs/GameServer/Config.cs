@@ -6,7 +6,7 @@ namespace GameServer;
 
 class Offer
 {
-    public string productId, specialId, type;
+    public string productId, type;
     public uint quantity, coins, abilityPoints, ctCom, ctUnc, ctRare, ctEpic;
     public float euros;
     // Server side: the booster's unit rarities and movement, or the chest's contents.

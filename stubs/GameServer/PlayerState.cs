@@ -71,11 +71,11 @@ class Ranking
     public Ranking Clone() => (Ranking)MemberwiseClone();
 }
 
-/// <summary>What a reward pays: coins, qual, ability points, chest tokens, number units of a tile name,
-/// or number random units of a rarity.</summary>
+/// <summary>What a reward pays: coins, qual, chest tokens, number units of a tile name, or number random
+/// units of a rarity.</summary>
 class Prize
 {
-    public uint coins, qual, abilityPoints, number, randomRarity;
+    public uint coins, qual, number, randomRarity;
     public Tokens tokens;
     public string tile;
 }

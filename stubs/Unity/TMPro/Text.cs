@@ -8,13 +8,6 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
-        public float fontSize { get; set; } = 36f;
-
-        public float alpha
-        {
-            get { return color.a; }
-            set { Color c = color; c.a = value; color = c; }
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

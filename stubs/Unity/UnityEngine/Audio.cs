@@ -1,22 +1,12 @@
 // Stand-in for the Unity engine, written for this project: audio as values kept. Nothing is
 // played; a play is written to the log, and a source counts as playing for its clip's length.
-using System.Collections.Generic;
-
 namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> m_Values = new Dictionary<string, float>();
-
         internal AudioMixer() { }
 
-        public bool SetFloat(string name, float value)
-        {
-            m_Values[name] = value;
-            return true;
-        }
-
-        public bool GetFloat(string name, out float value) => m_Values.TryGetValue(name, out value);
+        public bool SetFloat(string name, float value) => true;
     }
 
     public class AudioMixerGroup : Object

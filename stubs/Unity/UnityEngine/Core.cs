@@ -70,7 +70,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => EngineLoop.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => EngineLoop.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => EngineLoop.DontDestroyOnLoad(target);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
@@ -322,7 +321,6 @@ namespace UnityEngine
             return false;
         }
 
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : EngineLoop.RootIndex(this);
         public void SetSiblingIndex(int index) => EngineLoop.SetSiblingIndex(this, index);
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
@@ -380,8 +378,6 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
 

@@ -34,9 +34,6 @@ namespace UnityEngine
         static List<Component> s_BuildCreated;
         static volatile bool s_QuitRequested;
 
-        /// <summary>True once Quit was called (Application.Quit or EngineLoop.Quit); Run/RunUntil return then.</summary>
-        public static bool QuitRequested => s_QuitRequested;
-
         internal static int SceneForNewObject => s_MakingPrefab ? AssetScene : SceneManager.s_Active.handle;
 
         // ---------------------------------------------------------------- the loop
@@ -134,8 +131,8 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in RunningBehaviours()) Call(mb, Messages.Of(mb).OnApplicationPause, paused);
         }
 
-        /// <summary>For tests: destroys every scene object, forgets loads, posts, coroutines, time, input and the
-        /// PlayerPrefs cache. The scene table, Resources registrations and prefab assets are kept.</summary>
+        /// <summary>For tests: destroys every scene object, forgets loads, posts, coroutines, time and input.
+        /// The scene table, Resources registrations and prefab assets are kept.</summary>
         public static void Reset()
         {
             while (s_Posted.TryDequeue(out _)) { }
@@ -150,8 +147,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             Time.Reset();
             Input.Reset();
-            SceneManager.s_Active = new Scene(0, "", -1);
-            PlayerPrefs.ClearCache();
+            SceneManager.s_Active = new Scene(0, "");
             s_QuitRequested = false;
         }
 
@@ -379,8 +375,6 @@ namespace UnityEngine
             else s_Roots.Add(t);
         }
 
-        internal static int RootIndex(Transform t) => s_Roots.IndexOf(t);
-
         internal static void SetSiblingIndex(Transform t, int index)
         {
             List<Transform> list = t.m_Parent != null ? t.m_Parent.m_Children : s_Roots;
@@ -561,8 +555,6 @@ namespace UnityEngine
             d.m_LocalPosition = s.m_LocalPosition;
             d.m_LocalRotation = s.m_LocalRotation;
             d.m_LocalScale = s.m_LocalScale;
-            d.anchorMin = s.anchorMin;
-            d.anchorMax = s.anchorMax;
             d.sizeDelta = s.sizeDelta;
             d.pivot = s.pivot;
             foreach (Component c in src.m_Components.ToArray())
@@ -907,7 +899,7 @@ namespace UnityEngine
 
         static void LoadSceneNow(string name)
         {
-            if (!SceneManager.TryGetScene(name, out int index, out Action build))
+            if (!SceneManager.TryGetScene(name, out Action build))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the scene table");
                 return;
@@ -917,7 +909,7 @@ namespace UnityEngine
                 GameObject g = t.m_GameObject;
                 if (!g.m_Destroyed && g.m_Scene != DontDestroyScene && g.m_Scene != AssetScene) DestroyNow(g);
             }
-            Scene scene = SceneManager.NewScene(name, index);
+            Scene scene = SceneManager.NewScene(name);
             SceneManager.s_Active = scene;
             Time.LevelLoaded();
 
@@ -1029,13 +1021,12 @@ namespace UnityEngine
 
     public static class Time
     {
-        static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime, s_LevelLoadTime;
+        static float s_Time, s_DeltaTime, s_UnscaledTime, s_LevelLoadTime;
         static int s_FrameCount;
 
         public static float time => s_Time;
         public static float deltaTime => s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
-        public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float realtimeSinceStartup => s_UnscaledTime;
         public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
         public static int frameCount => s_FrameCount;
@@ -1044,7 +1035,6 @@ namespace UnityEngine
         internal static void Advance(float dt)
         {
             s_FrameCount++;
-            s_UnscaledDeltaTime = dt;
             s_UnscaledTime += dt;
             s_DeltaTime = dt * timeScale;
             s_Time += s_DeltaTime;
@@ -1054,7 +1044,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_Time = s_DeltaTime = s_UnscaledTime = s_UnscaledDeltaTime = s_LevelLoadTime = 0f;
+            s_Time = s_DeltaTime = s_UnscaledTime = s_LevelLoadTime = 0f;
             s_FrameCount = 0;
             timeScale = 1f;
         }
@@ -1119,16 +1109,8 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
     }
 }
 
@@ -1140,24 +1122,22 @@ namespace UnityEngine.SceneManagement
     {
         internal readonly int handle;
         readonly string m_Name;
-        readonly int m_BuildIndex;
 
-        internal Scene(int handle, string name, int buildIndex) { this.handle = handle; m_Name = name; m_BuildIndex = buildIndex; }
+        internal Scene(int handle, string name) { this.handle = handle; m_Name = name; }
 
         public string name => m_Name;
-        public int buildIndex => m_BuildIndex;
     }
 
     public static class SceneManager
     {
         static readonly List<KeyValuePair<string, Action>> s_Table = new List<KeyValuePair<string, Action>>();
         static int s_NextHandle = 1;
-        internal static Scene s_Active = new Scene(0, "", -1);
+        internal static Scene s_Active = new Scene(0, "");
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         /// <summary>Engine stand-in only: the host's scene table. The build action makes the scene's root objects;
-        /// their messages wait until it returns and the blanks are filled. The order of adding is the build index.</summary>
+        /// their messages wait until it returns and the blanks are filled.</summary>
         public static void AddScene(string name, Action build)
         {
             for (int i = 0; i < s_Table.Count; i++)
@@ -1171,29 +1151,27 @@ namespace UnityEngine.SceneManagement
             s_Table.Add(new KeyValuePair<string, Action>(name, build));
         }
 
-        internal static bool TryGetScene(string name, out int index, out Action build)
+        internal static bool TryGetScene(string name, out Action build)
         {
             for (int i = 0; i < s_Table.Count; i++)
             {
                 if (s_Table[i].Key == name)
                 {
-                    index = i;
                     build = s_Table[i].Value;
                     return true;
                 }
             }
-            index = -1;
             build = null;
             return false;
         }
 
-        internal static Scene NewScene(string name, int index) => new Scene(s_NextHandle++, name, index);
+        internal static Scene NewScene(string name) => new Scene(s_NextHandle++, name);
 
         public static Scene GetActiveScene() => s_Active;
 
         public static void LoadScene(string sceneName)
         {
-            if (!TryGetScene(sceneName, out _, out _))
+            if (!TryGetScene(sceneName, out _))
             {
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the scene table");
                 return;

@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine, written for this project: Debug (standard output), Application,
-// PlayerPrefs and SystemInfo (files in persistentDataPath), Resources (assets the host registers,
-// blank art), Screen, Input (no devices; keys pressed by the host), the Android bridge (absent).
+// SystemInfo (a file in persistentDataPath), Resources (assets the host registers, blank art),
+// Screen, Input (no devices; keys pressed by the host), the Android bridge (absent).
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -19,7 +18,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write("", message);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void LogWarning(object message) => Write("[warning] ", message);
         public static void LogError(object message) => Write("[error] ", message);
         public static void LogException(Exception exception) => Write("[error] ", exception);
@@ -84,72 +82,6 @@ namespace UnityEngine
                     return nid;
                 }
             }
-        }
-    }
-
-    // Kept in playerprefs.json in persistentDataPath; written on every change.
-    public static class PlayerPrefs
-    {
-        sealed class Store
-        {
-            public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
-            public Dictionary<string, string> strings = new Dictionary<string, string>();
-        }
-
-        static readonly object s_Lock = new object();
-        static Store s_Store;
-        static string s_File;
-
-        static Store Get()
-        {
-            string file = Path.Combine(Application.persistentDataPath, "playerprefs.json");
-            if (s_Store != null && s_File == file) return s_Store;
-            s_File = file;
-            s_Store = null;
-            if (File.Exists(file))
-            {
-                try { s_Store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(file)); }
-                catch (Exception e) { Debug.LogWarning("PlayerPrefs: could not read " + file + ": " + e.Message); }
-            }
-            return s_Store ?? (s_Store = new Store());
-        }
-
-        internal static void ClearCache()
-        {
-            lock (s_Lock) { s_Store = null; s_File = null; }
-        }
-
-        public static void Save()
-        {
-            lock (s_Lock)
-            {
-                Store s = Get();
-                File.WriteAllText(s_File, JsonConvert.SerializeObject(s));
-            }
-        }
-
-        static void Change(Action<Store> change)
-        {
-            lock (s_Lock) change(Get());
-            Save();
-        }
-
-        public static void SetInt(string key, int value) => Change(s => { Remove(s, key); s.ints[key] = value; });
-        public static void SetFloat(string key, float value) => Change(s => { Remove(s, key); s.floats[key] = value; });
-        public static void SetString(string key, string value) => Change(s => { Remove(s, key); s.strings[key] = value; });
-        public static int GetInt(string key, int defaultValue = 0) { lock (s_Lock) return Get().ints.TryGetValue(key, out int v) ? v : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { lock (s_Lock) return Get().floats.TryGetValue(key, out float v) ? v : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { lock (s_Lock) return Get().strings.TryGetValue(key, out string v) ? v : defaultValue; }
-        public static bool HasKey(string key) { lock (s_Lock) { Store s = Get(); return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); } }
-        public static void DeleteKey(string key) => Change(s => Remove(s, key));
-        public static void DeleteAll() => Change(s => { s.ints.Clear(); s.floats.Clear(); s.strings.Clear(); });
-
-        static void Remove(Store s, string key)
-        {
-            s.ints.Remove(key);
-            s.floats.Remove(key);
-            s.strings.Remove(key);
         }
     }
 

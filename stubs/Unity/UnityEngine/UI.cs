@@ -24,7 +24,6 @@ namespace UnityEngine.Events
         List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
         public override void RemoveAllListeners() => m_Calls.Clear();
 
         public void Invoke()
@@ -46,7 +45,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
         public override void RemoveAllListeners() => m_Calls.Clear();
 
         public void Invoke(T0 arg0)
@@ -85,7 +83,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public GameObject pointerDrag { get; set; }
     }
 
@@ -133,9 +130,7 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
         public bool preserveAspect { get; set; }
-        float m_FillAmount = 1f;
 
         public void SetNativeSize()
         {
@@ -198,7 +193,6 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public float elasticity { get; set; } = 0.1f;
-        public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         public Vector2 normalizedPosition
@@ -212,19 +206,13 @@ namespace UnityEngine.UI
             }
         }
 
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
-
         public float verticalNormalizedPosition
         {
             get { return m_NormalizedPosition.y; }
             set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => velocity = Vector2.zero;
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
