@@ -49,17 +49,18 @@ namespace UnityEngine
             Time.Advance(dt);
             Input.BeginFrame();
 
-            int n = s_Posted.Count;
-            for (int i = 0; i < n && s_Posted.TryDequeue(out Action a); i++)
-            {
-                try { a(); } catch (Exception e) { Debug.LogException(e); }
-            }
-
+            // a scene load asked for during a frame (a posted tap too) takes effect at the next frame
             if (s_PendingLoads.Count > 0)
             {
                 string[] loads = s_PendingLoads.ToArray();
                 s_PendingLoads.Clear();
                 foreach (string scene in loads) LoadSceneNow(scene);
+            }
+
+            int n = s_Posted.Count;
+            for (int i = 0; i < n && s_Posted.TryDequeue(out Action a); i++)
+            {
+                try { a(); } catch (Exception e) { Debug.LogException(e); }
             }
 
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
