@@ -373,6 +373,11 @@ static class Program
     /// </summary>
     static void Drag(string tileId, string slotName)
     {
+        if (UnityEngine.Object.FindObjectOfType<DeckbuiderHandler>() != null)
+        {
+            DragEditorTile(tileId, slotName);
+            return;
+        }
         var hand = UnityEngine.Object.FindObjectOfType<PlayerHandHandler>();
         var scene = UnityEngine.Object.FindObjectOfType<MatchSceneController>();
         if (hand == null || scene == null) throw new HostError("no match on screen");
@@ -401,6 +406,28 @@ static class Program
         tile.transform.position = slot.transform.position;
         h.GetMethod("TileDrag", flags).Invoke(hand, new object[] { tile.drag });
         h.GetMethod("OnMouseUp", flags).Invoke(hand, null);
+    }
+
+    /// <summary>
+    /// Drops a deck editor tile onto another one through Dragable's own mouse handlers, which hand
+    /// it to DeckbuiderHandler (or to UpgradeHandler while training): the press, the tile where a
+    /// drag leaves it over the target (lifted by its drag offset), the release. A tile dropped on
+    /// itself is a tap.
+    /// </summary>
+    static void DragEditorTile(string tileId, string targetId)
+    {
+        Tile tile = EditorTile(tileId), target = EditorTile(targetId);
+        tile.drag.OnMouseDown();
+        if (!tile.drag.isDragging) throw new HostError("the tile does not start dragging (a dialog open?)");
+        if (target != tile) tile.transform.position = target.transform.position + tile.drag.offset;
+        tile.drag.OnMouseUp();
+    }
+
+    static Tile EditorTile(string tileId)
+    {
+        Tile tile = UnityEngine.Object.FindObjectsOfType<Tile>().FirstOrDefault(t => t.tileId == tileId && t.slot is EditorSlot);
+        if (tile == null) throw new HostError("no tile " + tileId + " in the deck or the collection");
+        return tile;
     }
 
     static TerrainSlot FindSlot(MatchSceneController scene, string name)
@@ -518,17 +545,19 @@ static class Program
         }
 
         DeckEditorController deckEditor = UnityEngine.Object.FindObjectOfType<DeckEditorController>();
-        if (deckEditor != null && SceneManager.GetActiveScene().name == "DeckEditor")
+        DeckbuiderHandler builder = UnityEngine.Object.FindObjectOfType<DeckbuiderHandler>();
+        if (deckEditor != null && builder != null)
         {
-            // the tiles that the deck and the (filtered) collection rows show
-            string unit(string id)
+            // the tiles laid in the deck's and the (filtered) collection's slots, in slot order
+            // and the sacrifices picked for a training
+            List<string> sacrifices = UnityEngine.Object.FindObjectOfType<UpgradeHandler>()?.sacrificeTileIds ?? new List<string>();
+            string tiles(GameObject row) => string.Join(", ", row.GetComponentsInChildren<Tile>().Select(t =>
             {
-                UnitTile u = deckEditor.GetTileById(id);
-                return u == null ? id : id + " " + u.name + " r" + u.rarity + " L" + u.level;
-            }
-            Console.WriteLine("deck: " + string.Join(", ", Enumerable.Range(0, deckEditor.deckUnitCount).Select(i => unit(deckEditor.DeckIdByIndex(i)))));
-            Console.WriteLine("collection (" + deckEditor.filteredCollectionUnitCount + " of " + deckEditor.collectionUnitCount + "): "
-                + string.Join(", ", Enumerable.Range(0, deckEditor.filteredCollectionUnitCount).Select(i => unit(deckEditor.FilteredCollectionIdByIndex(i)))));
+                UnitTile u = deckEditor.GetTileById(t.tileId);
+                return (u == null ? t.tileId : t.tileId + " " + u.name + " r" + u.rarity + " L" + u.level) + (sacrifices.Contains(t.tileId) ? " (sacrifice)" : "");
+            }));
+            Console.WriteLine("deck: " + tiles(builder.deck_container));
+            Console.WriteLine("collection (" + deckEditor.filteredCollectionUnitCount + " of " + deckEditor.collectionUnitCount + "): " + tiles(builder.collection_container));
         }
 
         DialogSystem ds = DialogSystem.instance;

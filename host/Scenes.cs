@@ -395,7 +395,8 @@ static class Scenes
 
         t.AddComponent<Animator>();
         t.AddComponent<AudioSource>();
-        t.AddComponent<BoxCollider>();
+        // a thin hex-sized box: a tile lifted by the editor's drag offset is in front of the one below
+        t.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 0.1f);
         t.AddComponent<Dragable>();
         t.AddComponent<hexEffectHandler>();
         Tile tile = t.AddComponent<Tile>();
@@ -615,8 +616,9 @@ static class Scenes
         Transform canvas = Common();
         Currencies(canvas);
 
-        GameObject deck = Go("DeckContainer", null, 0f, 2f, 0f);
-        GameObject collection = Go("CollectionContainer", null, 0f, -2f, 0f);
+        // rows of slots 1.3 apart (DeckbuiderHandler.slotSpacing), the deck's six centred
+        GameObject deck = Go("DeckContainer", null, -3.25f, 2f, 0f);
+        GameObject collection = Go("CollectionContainer", null, -3.25f, -2f, 0f);
         collection.AddComponent<CollectionScroller>().container = Go("Content", collection.transform);
         GameObject unit3D = Go("Unit3DContainer", null, 3.6f, 1.6f, 4f);
         UnityEngine.Object.Instantiate(tilePrefab, unit3D.transform);
@@ -656,15 +658,27 @@ static class Scenes
         builder.collection_container = collection;
         builder.unit3D_container = unit3D;
         builder.hudHandler = deckHud;
+        builder.slotPrefab = EditorSlotPrefab();
+        builder.tilePrefab = tilePrefab;
         Button("ButtonPractice", canvas, "Practice", builder.startLocalMatch);
 
+        // the details and the training start off screen, where their setShow(false) puts them
         TileDetailHandler detail = Add<TileDetailHandler>("TileDetail", canvas);
+        detail.transform.localPosition = new Vector3(2000f, 0f, 0f);
         detail.special_icons = Sprites("Icons/special_", 3);
         detail.rarity_icons = Sprites("Icons/rarity_", 4);
         detail.type_icons = Sprites("Icons/type_", 3);
+        detail.titleHeader = Add<TextMeshProUGUI>("Title", detail.transform);
+        detail.backButton = Button("ButtonBack", canvas, "Back", builder.back);
+        Button("ButtonTraining", detail.transform, "Training", builder.showTraining);
+        builder.tileDetail = detail;
 
         UpgradehudHandler upgradeHud = Add<UpgradehudHandler>("UpgradeHud", canvas);
+        upgradeHud.transform.localPosition = new Vector3(2000f, 0f, 0f);
+        upgradeHud.title = Add<TextMeshProUGUI>("Title", upgradeHud.transform);
         UpgradeHandler upgrade = Add<UpgradeHandler>("Upgrade");
+        builder.upgradeHandler = upgrade;
+        upgradeHud.upgButton = Button("upgButton", upgradeHud.transform, "Train", upgrade.DoUpgrade);
         upgrade.hudHandler = upgradeHud;
         upgrade.collection_container = collection;
         upgrade.unit3Dcontainer = unit3D;
@@ -672,6 +686,28 @@ static class Scenes
         upgradeHud.reset = reset;
         upgradeHud.selectedPrefab = uiTilePrefab;
         upgradeHud.directions = Add<UpgradeDirectionsHelper>("Directions", upgradeHud.transform);
+    }
+
+    /// <summary>
+    /// A deck editor slot (DeckbuiderHandler lays one per tile): its background, its icon and the
+    /// unit's movement and class icons.
+    /// </summary>
+    static GameObject EditorSlotPrefab()
+    {
+        GameObject p = Prefab("EditorSlot");
+        GameObject background = Go("Background", p.transform);
+        GameObject icon = Go("Icon", p.transform);
+        background.AddComponent<SpriteRenderer>();
+        icon.AddComponent<SpriteRenderer>();
+        EditorSlot slot = p.AddComponent<EditorSlot>();
+        slot.background = background;
+        slot.icon = icon;
+        slot.icon_special = Add<SpriteRenderer>("IconSpecial", p.transform);
+        slot.icon_type = Add<SpriteRenderer>("IconType", p.transform);
+        slot.special_icons = Sprites("Icons/special_", 3);
+        slot.rarity_icons = Sprites("Icons/rarity_", 4);
+        slot.type_icons = Sprites("Icons/type_", 3);
+        return p;
     }
 
     static Filter MakeFilter(Transform parent, string name, Filter.FilterType type, string disabledText, params string[] values)

@@ -32,6 +32,14 @@ public class DeckbuiderHandler : MonoBehaviour {
 	private Tile unit3DTile;
     public GameObject unit3D_container;
     public DeckBuilderHudHandler hudHandler;
+	public TileDetailHandler tileDetail;
+	public UpgradeHandler upgradeHandler;
+	public GameObject slotPrefab;
+	public GameObject tilePrefab;
+	public float slotSpacing = 1.3f;
+
+	private enum View {deck, detail, training}
+	private View view = View.deck;
 
 	public event OnSelectedTileChanged onSelectedTileChanged;
 	public delegate void OnSelectedTileChanged(string tileId);
@@ -59,12 +67,134 @@ public class DeckbuiderHandler : MonoBehaviour {
         if (Engine.Instance.checkIfSplashscreenStarted())
         {
             this.deckEditor = Engine.Instance.deckEditorController;
+            deckEditor.onTilesChanged += layDeck;
+            deckEditor.onFilteredTilesChanged += layCollection;
+            doubleSelectAction = showDetail;
+            // The local copy is laid at once; the server's inventory replaces it when it arrives.
+            layDeck();
+            deckEditor.FilterChanged();
+            deckEditor.requestInventory();
         }
 	}
 
 	void Update () 
 	{
 	
+	}
+
+	void OnDestroy()
+	{
+		// Leaving the editor sends the edited deck to the server.
+		if(deckEditor)
+		{
+			deckEditor.onTilesChanged -= layDeck;
+			deckEditor.onFilteredTilesChanged -= layCollection;
+			deckEditor.UpdateDeckToServer();
+		}
+	}
+
+	private void layDeck()
+	{
+		layTiles(deck_container.transform, deckEditor.deckUnitCount, deckEditor.DeckIdByIndex, SlotType.Deck);
+	}
+
+	private void layCollection()
+	{
+		CollectionScroller scroller = collection_container.GetComponent<CollectionScroller>();
+		layTiles(scroller.container.transform, deckEditor.filteredCollectionUnitCount, deckEditor.FilteredCollectionIdByIndex, SlotType.Collection);
+		scroller.setBounds(-(deckEditor.filteredCollectionUnitCount - 1) * slotSpacing, 0);
+	}
+
+	/// <summary>
+	/// Replaces the slots under the container by a row of EditorSlots, each holding its unit's tile;
+	/// the tiles' drags go to this handler, or to the upgrade handler while training.
+	/// </summary>
+	private void layTiles(Transform container, int count, System.Func<int,string> idByIndex, SlotType type)
+	{
+		foreach(Transform child in container)
+		{
+			Destroy(child.gameObject);
+		}
+		for(int i = 0; i < count; i++)
+		{
+			UnitTile unit = deckEditor.GetTileById(idByIndex(i));
+			EditorSlot slot = Instantiate(slotPrefab, container).GetComponent<EditorSlot>();
+			slot.type = type;
+			slot.transform.localPosition = new Vector3(i * slotSpacing, 0, 0);
+			slot.setinfo(unit);
+			slot.setShowInfo(type == SlotType.Collection);
+			Tile tile = Instantiate(tilePrefab).GetComponent<Tile>();
+			tile.setNewParent(slot.transform, false);
+			tile.setTile(unit);
+			tile.setUiMode(Tile.UiMode.editor);
+			if(view == View.training)
+			{
+				tile.drag.onDragStart += upgradeHandler.TileDragStart;
+				tile.drag.onDrag += upgradeHandler.TileDrag;
+				tile.drag.onDragEnd += upgradeHandler.TileDragEnd;
+			}
+			else
+			{
+				tile.drag.onDragStart += TileDragStart;
+				tile.drag.onDrag += TileDrag;
+				tile.drag.onDragEnd += TileDragEnd;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The double select action: the selected unit's details.
+	/// </summary>
+	public void showDetail()
+	{
+		setView(View.detail);
+	}
+
+	/// <summary>
+	/// From the details: the selected unit's training.
+	/// </summary>
+	public void showTraining()
+	{
+		setView(View.training);
+	}
+
+	/// <summary>
+	/// Training goes back to the details, the details to the deck, and the deck leaves the editor.
+	/// </summary>
+	public void back()
+	{
+		if(view == View.deck)
+		{
+			Engine.Instance.sceneHelper.LoadScene("MainMenu");
+		}
+		else
+		{
+			setView(view - 1);
+		}
+	}
+
+	private void setView(View next)
+	{
+		// The view is set first, so the collection laid again on hiding or showing the training
+		// hands its drags to the right handler.
+		View prev = view;
+		view = next;
+		if(prev == View.training)
+		{
+			upgradeHandler.setShow(false);
+		}
+		UnitTile unit = deckEditor.GetTileById(selectedTileId);
+		setShow(view == View.deck);
+		tileDetail.setShow(view == View.detail);
+		if(view == View.detail)
+		{
+			tileDetail.setUnit(unit);
+		}
+		else if(view == View.training)
+		{
+			upgradeHandler.setShow(true);
+			upgradeHandler.setUnit(unit);
+		}
 	}
 
 

@@ -1,6 +1,7 @@
-// The deck editor and unit training: the deck edited in the DeckEditor scene, saved to the
-// game-server stand-in and read back by a new session; a training through UpgradeHandler against
-// the stand-in; the deck filters' rules; the sacrifice arithmetic of DeckEditorController.
+// The deck editor and unit training: the deck laid as tiles in the DeckEditor scene, edited by a
+// drag, saved to the game-server stand-in on leaving and read back by a new session; a training
+// through UpgradeHandler against the stand-in; the deck filters' rules; the sacrifice arithmetic
+// of DeckEditorController.
 using UnityEngine;
 
 public class DeckEditorTests
@@ -8,17 +9,18 @@ public class DeckEditorTests
     // The stand-in's starter units: the deck u1-u6, the collection u7-u12.
     static readonly string[] StarterDeck = { "u1", "u2", "u3", "u4", "u5", "u6" };
 
-    /// <summary>Opens the deck editor and waits for the player's units from the stand-in.</summary>
+    /// <summary>Opens the deck editor and waits for the player's units from the stand-in, laid as tiles.</summary>
     static DeckEditorController OpenEditor(GameRun run)
     {
         Engine.Instance.sceneHelper.LoadScene("DeckEditor");
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "DeckEditor" && GameRun.Find<FilterReset>() != null, 10));
-        run.RunUntil(() => false, 0.1f);
         DeckEditorController editor = Engine.Instance.deckEditorController;
-        editor.requestInventory();
-        Assert.True(run.RunUntil(() => editor.deckUnitCount == 6 && editor.collectionUnitCount == 6, 10), "no inventory");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "DeckEditor" && Tiles("DeckContainer").Length == 6 && Tiles("Content").Length == 6, 10), "no inventory");
+        run.RunUntil(() => false, 0.5f);
         return editor;
     }
+
+    static string[] Tiles(string container) =>
+        GameObject.Find(container).GetComponentsInChildren<Tile>().Select(t => t.tileId).ToArray();
 
     static string[] Deck(DeckEditorController editor) =>
         Enumerable.Range(0, editor.deckUnitCount).Select(editor.DeckIdByIndex).ToArray();
@@ -40,19 +42,22 @@ public class DeckEditorTests
         GameRun.Find<FilterReset>().Click();
         Assert.Equal(6, editor.filteredCollectionUnitCount);
 
-        Assert.True(editor.SwapEditorTile("u8", "u1"));
+        // the host's drag: a collection tile dropped onto a deck tile
+        GameRun.Drag("u8", "u1");
         // the second epic of one name, from either side of the swap
         Assert.False(editor.SwapEditorTile("u12", "u3"));
         Assert.False(editor.SwapEditorTile("u3", "u12"));
         Assert.NotNull(GameRun.Find<DialogWarning>());
         string[] deck = { "u8", "u2", "u3", "u4", "u5", "u6" };
         Assert.Equal(deck, Deck(editor));
+        Assert.Equal(deck, Tiles("DeckContainer"));
 
+        // leaving the editor sends the deck
         string[] saved = null;
         ServerMessageInventoryTilesChangeOk.OnMessage onSaved = m => saved = m.deck;
         ServerMessageInventoryTilesChangeOk.onMessage += onSaved;
-        editor.UpdateDeckToServer();
-        Assert.True(run.RunUntil(() => saved != null, 10));
+        GameObject.Find("ButtonBack").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(run.RunUntil(() => saved != null && GameRun.ActiveScene == "MainMenu", 10));
         ServerMessageInventoryTilesChangeOk.onMessage -= onSaved;
         Assert.Equal(deck, saved);
 

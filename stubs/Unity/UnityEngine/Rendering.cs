@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine, written for this project: rendering, camera, animation,
-// particles and physics as values kept; nothing is drawn, animated or simulated.
+// particles and physics as values kept; nothing is drawn, animated or simulated; a ray cast hits
+// box colliders.
 using System;
 using System.Collections.Generic;
 
@@ -280,7 +281,11 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider { }
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+    }
 
     public struct RaycastHit
     {
@@ -292,10 +297,39 @@ namespace UnityEngine
 
     public static class Physics
     {
+        /// <summary>
+        /// The nearest enabled box collider of an active object that the ray enters within
+        /// maxDistance; as in the engine, a collider that holds the ray's origin is not hit.
+        /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default(RaycastHit);
-            return false;
+            foreach (Object found in EngineLoop.FindObjects(typeof(BoxCollider)))
+            {
+                BoxCollider box = (BoxCollider)found;
+                if (!box.enabled || box.gameObject.isBlank) continue;
+                // the ray in the box's own axes and scale, where one step of d is one world unit
+                Vector3 o = box.transform.InverseTransformPoint(ray.origin) - box.center;
+                Vector3 d = box.transform.InverseTransformPoint(ray.origin + ray.direction) - box.transform.InverseTransformPoint(ray.origin);
+                float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, half = { box.size.x / 2f, box.size.y / 2f, box.size.z / 2f };
+                float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+                for (int i = 0; i < 3; i++)
+                {
+                    if (Math.Abs(ds[i]) < 1e-9f)
+                    {
+                        if (Math.Abs(os[i]) > half[i]) exit = float.NegativeInfinity;
+                        continue;
+                    }
+                    float a = (-half[i] - os[i]) / ds[i], b = (half[i] - os[i]) / ds[i];
+                    enter = Math.Max(enter, Math.Min(a, b));
+                    exit = Math.Min(exit, Math.Max(a, b));
+                }
+                if (enter > 0f && enter <= exit && enter <= maxDistance && (hitInfo.collider == null || enter < hitInfo.distance))
+                {
+                    hitInfo = new RaycastHit { collider = box, distance = enter, point = ray.GetPoint(enter) };
+                }
+            }
+            return hitInfo.collider != null;
         }
     }
 }
