@@ -548,8 +548,8 @@ static class Program
         DeckbuiderHandler builder = UnityEngine.Object.FindObjectOfType<DeckbuiderHandler>();
         if (deckEditor != null && builder != null)
         {
-            // the tiles laid in the deck's and the (filtered) collection's slots, in slot order
-            // and the sacrifices picked for a training
+            // the tiles laid in the deck's and the (filtered) collection's slots, in slot order,
+            // with the sacrifices picked for a training marked
             List<string> sacrifices = UnityEngine.Object.FindObjectOfType<UpgradeHandler>()?.sacrificeTileIds ?? new List<string>();
             string tiles(GameObject row) => string.Join(", ", row.GetComponentsInChildren<Tile>().Select(t =>
             {

@@ -273,7 +273,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        // there is no physics scene: a ray hits nothing
+        // not computed here: a ray cast on one collider hits nothing (Physics.Raycast is)
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default(RaycastHit);
