@@ -20,6 +20,7 @@ static class Scenes
     const string ToastPath = "Toasts/ToastBasic";
 
     static BoostedUnitItem boostedUnitPrefab;
+    static Button campaignButtonPrefab;
     static GameObject starPrefab, skullPrefab;
     static GameObject tilePrefab, highlightPrefab, boosterItemPrefab, abilityItemPrefab, qualItemPrefab,
         taskPrefab, achievementPrefab, chestPrefab, nextQuestPrefab, mailItemPrefab, chatItemPrefab, uiTilePrefab;
@@ -205,9 +206,17 @@ static class Scenes
         booster.bgs = Sprites("Shop/booster_bg_", 4);
         booster.imgs = Sprites("Shop/booster_", 4);
         abilityItemPrefab = Prefab("AbilityItem");
-        abilityItemPrefab.AddComponent<AbilityShopItem>();
+        AbilityShopItem ability = abilityItemPrefab.AddComponent<AbilityShopItem>();
         qualItemPrefab = Prefab("QualItem");
-        qualItemPrefab.AddComponent<QualShopItem>().imgs = Sprites("Shop/qual_", 6);
+        QualShopItem qual = qualItemPrefab.AddComponent<QualShopItem>();
+        qual.imgs = Sprites("Shop/qual_", 6);
+        // a tap on an item buys it
+        boosterItemPrefab.AddComponent<Button>().onClick.AddListener(booster.buy);
+        abilityItemPrefab.AddComponent<Button>().onClick.AddListener(ability.buy);
+        qualItemPrefab.AddComponent<Button>().onClick.AddListener(qual.buy);
+        // a campaign of the campaign map (CampaignMapController sets its label and tap)
+        campaignButtonPrefab = Prefab("CampaignButton").AddComponent<Button>();
+        Add<TextMeshProUGUI>("Text", campaignButtonPrefab.transform);
 
         // the task scene's rows (TaskSceneController sets their controller)
         TaskSceneController taskScene = Unset<TaskSceneController>();
@@ -475,11 +484,26 @@ static class Scenes
         toasts.container = Go("Toasts", toasts.transform).transform;
     }
 
+    /// <summary>
+    /// The hub: a button for each way on, each doing what the game's code does to open it (a duel
+    /// as the tutorial's rewards dialog and the event window's play start one).
+    /// </summary>
     static void MainMenu()
     {
         Transform canvas = Common();
         Add<TextMeshProUGUI>("Title", canvas).text = "Main menu";
         Currencies(canvas);
+        Button duel = Button("ButtonDuel", canvas, "Duel", () => Engine.Instance.createDuelMatch());
+        duel.onClick.AddListener(() => Engine.Instance.sceneHelper.LoadScene("MatchMaking"));
+        string[][] ways = {
+            new[] { "ButtonCampaign", "Campaign", "CampaignMap" }, new[] { "ButtonDeck", "Deck", "DeckEditor" },
+            new[] { "ButtonShop", "Shop", "Shop" }, new[] { "ButtonTasks", "Tasks", "TaskScene" },
+            new[] { "ButtonMail", "Mail", "MailScene" }, new[] { "ButtonEvent", "Event", "EventScene" },
+        };
+        foreach (string[] way in ways)
+        {
+            Button(way[0], canvas, way[1], () => Engine.Instance.sceneHelper.LoadScene(way[2]));
+        }
     }
 
     static void MatchMaking()
@@ -800,6 +824,10 @@ static class Scenes
         mail.replyText = Add<TextMeshProUGUI>("ReplyText", mail.views[3].transform);
         FeedbackHelper feedback = Add<FeedbackHelper>("Feedback", mail.views[2].transform);
         feedback.chatRect = mail.chatWindow.chatScrollRect.GetComponent<RectTransform>();
+        // the typed feedback and its Send button
+        feedback.text = Add<TextMeshProUGUI>("FeedbackText", feedback.transform);
+        feedback.send = Button("ButtonSend", feedback.transform, "Send", mail.sendFeedback);
+        mail.feedback = feedback;
         Button("ButtonInbox", canvas, "Inbox", () => mail.switchView(0));
         Button("ButtonChat", canvas, "Feedback", () => mail.switchView(1));
         Button("ButtonWrite", canvas, "Write", () => mail.switchView(2));
@@ -820,13 +848,15 @@ static class Scenes
 
         // rows that the battle log and the rankings fill (BattlelogHelper.setupItem, RankRowHelper.updateInfo)
         Transform log = Go("Battlelog", canvas).transform;
+        events.battlelogRows = new BattlelogHelper[3];
         for (int i = 0; i < 3; i++)
         {
-            BattlelogHelper row = Add<BattlelogHelper>("Row" + i, log);
+            BattlelogHelper row = events.battlelogRows[i] = Add<BattlelogHelper>("Row" + i, log);
             row.starPrefab = starPrefab;
             row.skullPrefab = skullPrefab;
         }
-        Add<RankRowHelper>("RankRow", Go("Rankings", canvas).transform);
+        Transform rankings = Go("Rankings", canvas).transform;
+        events.rankRows = Enumerable.Range(0, 10).Select(i => Add<RankRowHelper>("RankRow" + i, rankings)).ToArray();
     }
 
     static void CampaignMap()
@@ -834,6 +864,10 @@ static class Scenes
         Transform canvas = Common();
         Currencies(canvas);
         Add<TextMeshProUGUI>("Title", canvas).text = "Campaign map";
+        CampaignMapController map = Add<CampaignMapController>("CampaignMap", canvas);
+        map.campaignButtonPrefab = campaignButtonPrefab;
+        map.campaignHolder = Go("Campaigns", canvas).transform;
+        Button("ButtonBack", canvas, "Back", () => Engine.Instance.sceneHelper.LoadScene("MainMenu"));
     }
 
     static void DemoScene()

@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The league event scene: fills the event window from the config's current event and the
 /// player's league (with that league's rewards) and lists the boosted units, asks the server for
-/// the time left, and runs the window's buttons.
+/// the time left, and runs the window's buttons. The battle-log rows show the saved games, newest
+/// first; the ranking rows the rankings asked for on opening, the player's row with a background.
 /// </summary>
 public class EventSceneController : MonoBehaviour
 {
@@ -18,12 +19,15 @@ public class EventSceneController : MonoBehaviour
     public GameObject infoView;
     public BoostedUnitItem boostedUnitPrefab;
     public Transform boostedUnitsHolder;
+    public BattlelogHelper[] battlelogRows;
+    public RankRowHelper[] rankRows;
 
     void Start()
     {
         if (Engine.Instance.checkIfSplashscreenStarted())
         {
             ServerMessageSeasonTimeLeft.onMessage += seasonTimeLeft;
+            ServerMessageRankings.onMessage += rankings;
             Engine.Instance.platformInterface.backButtonPress += onBackButtonPress;
 
             EventInfo info = Engine.Instance.connection.config == null ? null : Engine.Instance.connection.config.currentEvent;
@@ -48,13 +52,20 @@ public class EventSceneController : MonoBehaviour
                     item.unitName.text = Localization.getLocalization("unit_name_" + unit.tile);
                 }
             }
+            List<LogItem> games = OfflineDataController.loadBattleLog().games;
+            for (int i = 0; i < battlelogRows.Length && i < games.Count; i++)
+            {
+                battlelogRows[i].setupItem(games[games.Count - 1 - i]);
+            }
             Engine.Instance.connection.requestSeasonTimeLeft();
+            Engine.Instance.connection.requestRankings();
         }
     }
 
     void OnDestroy()
     {
         ServerMessageSeasonTimeLeft.onMessage -= seasonTimeLeft;
+        ServerMessageRankings.onMessage -= rankings;
         if (Engine.Instance != null)
         {
             Engine.Instance.platformInterface.backButtonPress -= onBackButtonPress;
@@ -79,6 +90,16 @@ public class EventSceneController : MonoBehaviour
         if (eventWindow != null)
         {
             eventWindow.setTimerToWindow(message.timeLeft);
+        }
+    }
+
+    private void rankings(ServerMessageRankings message)
+    {
+        string pId = Engine.Instance.playerController.player.pId;
+        for (int i = 0; i < rankRows.Length && i < message.topPlayers.Length; i++)
+        {
+            RankingsItem item = message.topPlayers[i];
+            rankRows[i].updateInfo((i + 1).ToString(), item.nick, item.league.ToString(), item.score.ToString(), null, item.pId == pId, Color.black);
         }
     }
 

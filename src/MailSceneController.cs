@@ -18,6 +18,7 @@ public class MailSceneController : MonoBehaviour
     public Transform chatContent;
     public GameObject chatItemPrefab;
     public FeedbackWIndowHelper chatWindow;
+    public FeedbackHelper feedback;
 
     public TMPro.TextMeshProUGUI replyTitle;
     public TMPro.TextMeshProUGUI replyText;
@@ -247,6 +248,14 @@ public class MailSceneController : MonoBehaviour
         mMail.sendFeedbackMessage(mReplyTitle ?? "Feedback", text);
         mReplyTitle = null;
         switchView(chatView);
+    }
+
+    /// <summary>
+    /// The Send button of the new feedback view: sends the typed text.
+    /// </summary>
+    public void sendFeedback()
+    {
+        sendFeedback(feedback.text.text);
     }
 
     /// <summary>

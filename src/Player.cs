@@ -139,6 +139,9 @@ public class AchievementReward
 public class RankingsItem
 {
     public string pId { get; set; }
+    public string nick { get; set; }
+    public uint score { get; set; }
+    public uint league { get; set; }
 }
 
 [Serializable]

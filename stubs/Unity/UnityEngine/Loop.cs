@@ -603,7 +603,7 @@ namespace UnityEngine
             if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
             Type vt = v.GetType();
             if (vt.IsPrimitive || vt.IsEnum || v is string || vt.IsValueType || depth > 8) return v;
-            if (v is UnityEventBase ev) return ev.CloneEvent();
+            if (v is UnityEventBase ev) return ev.CloneEvent(map);
             if (v is Array a)
             {
                 Array na = (Array)a.Clone();

@@ -14,8 +14,13 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal abstract UnityEventBase CloneEvent();
+        internal abstract UnityEventBase CloneEvent(Dictionary<Object, Object> map);
         public abstract void RemoveAllListeners();
+
+        // A listener on an object of the copied tree follows it to the copy, as a persistent call
+        // of a prefab's event does in Unity.
+        internal static T Remap<T>(T call, Dictionary<Object, Object> map) where T : Delegate =>
+            call != null && call.Target is Object o && map.TryGetValue(o, out Object to) ? (T)Delegate.CreateDelegate(typeof(T), to, call.Method) : call;
     }
 
     [Serializable]
@@ -31,10 +36,10 @@ namespace UnityEngine.Events
             foreach (UnityAction a in m_Calls.ToArray()) a?.Invoke();
         }
 
-        internal override UnityEventBase CloneEvent()
+        internal override UnityEventBase CloneEvent(Dictionary<Object, Object> map)
         {
             UnityEvent e = (UnityEvent)MemberwiseClone();
-            e.m_Calls = new List<UnityAction>(m_Calls);
+            e.m_Calls = m_Calls.ConvertAll(c => Remap(c, map));
             return e;
         }
     }
@@ -52,10 +57,10 @@ namespace UnityEngine.Events
             foreach (UnityAction<T0> a in m_Calls.ToArray()) a?.Invoke(arg0);
         }
 
-        internal override UnityEventBase CloneEvent()
+        internal override UnityEventBase CloneEvent(Dictionary<Object, Object> map)
         {
             UnityEvent<T0> e = (UnityEvent<T0>)MemberwiseClone();
-            e.m_Calls = new List<UnityAction<T0>>(m_Calls);
+            e.m_Calls = m_Calls.ConvertAll(c => Remap(c, map));
             return e;
         }
     }
