@@ -1,6 +1,7 @@
 // The league event, rankings, battle log and profile: the player's league from the config's event
 // and the ranking (with the event scene's reward rows), the current rank from the rankings, the
-// battle log's newest 20 games, and a nick change through the game-server stand-in.
+// event scene's battle-log and rankings rows after a duel, the battle log's newest 20 games, and a
+// nick change through the game-server stand-in.
 
 public class EventTests
 {
@@ -37,6 +38,36 @@ public class EventTests
         Engine.Instance.connection.requestRankings();
         Assert.True(run.RunUntil(() => players.player.ranking.currentRank != 0, 5), "no rankings");
         Assert.Equal(9u, players.player.ranking.currentRank);   // below the stand-in's eight bots
+    }
+
+    [Fact]
+    public void AfterADuel_TheEventSceneShowsThatGameInItsBattleLogAndThePlayerInTheRankings()
+    {
+        using GameRun run = GameRun.AtMainMenu(s =>
+        {
+            s.MatchmakingDelay = 0.1;
+            s.FirstMoveDelay = 0.1;
+            s.BotDelay = 0.05;
+        });
+        // From the main menu to the event scene (as after the tutorial, which works out the league
+        // on a first launch), its play button, the duel on autoplay, and back to the event scene
+        // as the end dialog's Continue goes.
+        GameRun.Click("ButtonEvent");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "EventScene" && GameRun.Find<EventWindow>() != null && GameRun.Find<EventWindow>().progress.text != "", 5), "no event scene");
+        Assert.True(string.IsNullOrEmpty(GameRun.Find<EventSceneController>().battlelogRows[0].opponentName.text));
+        GameRun.Click("playButton");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && Engine.Instance.matchController.hasGamedata, 20), "no duel");
+        Engine.Instance.matchController.SendAutoplay(true);
+        Assert.True(run.RunUntil(() => Engine.Instance.matchController.isGameEnded, 20), "the duel did not end");
+        Engine.Instance.sceneHelper.LoadScene("EventScene");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "EventScene" && GameRun.Find<EventSceneController>() != null, 5), "no event scene after the duel");
+
+        EventSceneController scene = GameRun.Find<EventSceneController>();
+        LogItem game = Assert.Single(OfflineDataController.loadBattleLog().games);
+        Assert.Equal(game.opponentName, scene.battlelogRows[0].opponentName.text);
+        Assert.Equal(game.playerCurrentScore.ToString(), scene.battlelogRows[0].playerScore.text);
+        Assert.True(string.IsNullOrEmpty(scene.battlelogRows[1].opponentName.text));
+        Assert.True(run.RunUntil(() => scene.rankRows.Any(r => r.playerName.text == game.playerName), 5), "the player has no rankings row");
     }
 
     [Fact]

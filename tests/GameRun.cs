@@ -65,6 +65,10 @@ public sealed class GameRun : IDisposable
 
     public static string ActiveScene => SceneManager.GetActiveScene().name;
 
+    /// <summary>The host's typed `click NAME`: taps the active button or toggle of that name.</summary>
+    public static void Click(string name) =>
+        typeof(Scenes).Assembly.GetType("Program").GetMethod("Click", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { name });
+
     /// <summary>The host's typed `drag TILE SLOT`: plays a hand tile to a board slot through the game's drag handlers.</summary>
     public static void Drag(string tileId, string slot)
     {
