@@ -1745,14 +1745,15 @@ public class ConnectionManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Full reset. The retry budget and account are cleared, so the next doConnect runs the server
-    /// check and account registration again.
+    /// Full reset. A running sender is stopped and the retry budget and account are cleared, so the
+    /// next doConnect runs the server check and account registration again.
     /// </summary>
     public void restart()
     {
         Debug.Log("ConnectionManager: restart");
         socketRetryCount = 0;
         mAccount = null;
+        stopMessageProcessing();
         resetMsgQueues();
         resetState();
         startMessageProcessing();

@@ -1,6 +1,7 @@
 // Start-up and the connection: the splash of a player done with the tutorial connects to the
 // game-server stand-in (server check, account, player, config) and opens the main menu; without a
-// server the connection-error dialog opens, and its Retry goes back through the splash.
+// server the connection-error dialog opens, and its Retry goes back through the splash; the splash
+// loaded while connected restarts the running sender and connects again.
 
 public class StartupTests
 {
@@ -41,5 +42,15 @@ public class StartupTests
         Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu", 30), "Retry did not reach the main menu");
         Assert.NotNull(Engine.Instance.playerController.player);
         Assert.Null(GameRun.Find<DialogConnectionError>());
+    }
+
+    [Fact]
+    public void SplashLoadedWhileConnectedConnectsAgain()
+    {
+        using GameRun run = GameRun.AtMainMenu();
+        Engine.Instance.sceneHelper.LoadScene("SplashScreen");
+
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "SplashScreen", 5), "no splash");
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu", 30), "the splash stayed on Loading...");
     }
 }
