@@ -8,23 +8,25 @@ using TMPro;
 public class LibraryTests
 {
     [Fact]
-    public void FastActionCallsInOrderWithoutDuplicatesAndGoesOnAfterSelfRemoval()
+    public void FastActionCallsInOrderWithoutDuplicatesAndGoesOnAfterSelfOrOtherRemoval()
     {
         var action = new FastAction();
         var calls = new List<string>();
-        Action first = () => calls.Add("first");
         Action once = null;
         once = () => { calls.Add("once"); action.Remove(once); };
+        Action dropped = () => calls.Add("dropped");
+        Action first = () => { calls.Add("first"); action.Remove(dropped); };
         Action last = () => calls.Add("last");
-        action.Add(first);
         action.Add(once);
         action.Add(first);
+        action.Add(first);
+        action.Add(dropped);
         action.Add(last);
 
         action.Call();
         action.Call();
 
-        Assert.Equal(new[] { "first", "once", "last", "first", "last" }, calls);
+        Assert.Equal(new[] { "once", "first", "last", "first", "last" }, calls);
     }
 
     [Fact]

@@ -41,11 +41,12 @@ namespace TMPro
             var current = delegates.First;
             while (current != null)
             {
-                // Next is read before the callback runs, so a callback that removes its own node
-                // does not end the call.
+                // Next is read again after the callback while its node is still in the list, so a
+                // callback removed by it is skipped; a callback that removes its own node goes on
+                // with the Next read before it ran.
                 var next = current.Next;
                 current.Value();
-                current = next;
+                current = current.List != null ? current.Next : next;
             }
         }
     }
@@ -81,7 +82,7 @@ namespace TMPro
             {
                 var next = current.Next;
                 current.Value(a);
-                current = next;
+                current = current.List != null ? current.Next : next;
             }
         }
     }
@@ -119,7 +120,7 @@ namespace TMPro
             {
                 var next = current.Next;
                 current.Value(a, b);
-                current = next;
+                current = current.List != null ? current.Next : next;
             }
         }
     }
@@ -156,7 +157,7 @@ namespace TMPro
             {
                 var next = current.Next;
                 current.Value(a, b, c);
-                current = next;
+                current = current.List != null ? current.Next : next;
             }
         }
     }
