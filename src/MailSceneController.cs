@@ -118,7 +118,8 @@ public class MailSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// The chat window scrolls from the next frame on, after its own Start has run.
+    /// The chat window scrolls from the next frame on, after its own Start has run, unless the chat
+    /// was left in the meantime.
     /// </summary>
     private void scrollChat()
     {
@@ -131,7 +132,10 @@ public class MailSceneController : MonoBehaviour
     private IEnumerator scrollChatLater()
     {
         yield return null;
-        yield return chatWindow.scrollDown();
+        if (chatWindow.gameObject.activeInHierarchy)
+        {
+            yield return chatWindow.scrollDown();
+        }
     }
 
     private static void clear(Transform content)
