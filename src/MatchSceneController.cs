@@ -797,10 +797,13 @@ public class MatchSceneController : MonoBehaviour
     /// <summary>
     /// Plays queued board units one at a time until the match controller returns null. Only one
     /// instance runs, because activateAnimations starts it only while mAnimationsCoroutine is null,
-    /// and it clears that field on exit so a later board update can restart it.
+    /// and it clears that field on exit so a later board update can restart it. It yields before
+    /// the first unit, so the field is set before a handler that is ready at once comes back to
+    /// activateAnimations.
     /// </summary>
     private IEnumerator DoAnimations()
     {
+        yield return null;
         BoardUnit nextUnit = mMatchController.nextAnimationBoardUnit();
         while (nextUnit != null)
         {

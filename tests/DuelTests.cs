@@ -1,6 +1,6 @@
 // An online duel against the game-server stand-in's bot: matchmaking, a move dragged onto the board,
 // the rest on autoplay, and the end: the battle-log entry, the ranking and the coins the stand-in
-// computed.
+// computed; a move next to an enemy gives the turn back in order.
 
 public class DuelTests
 {
@@ -58,5 +58,30 @@ public class DuelTests
         MatchReward reward = Assert.Single(match.endRewards);
         Assert.Equal(won ? "duelWin" : "duelLoss", reward.rewardId);
         Assert.True(run.RunUntil(() => Engine.Instance.playerController.player.soft.coins == coinsBefore + reward.coins, 5), "no game finalized");
+    }
+
+    [Fact]
+    public void MoveNextToAnEnemy_TurnComesBackToThePlayer()
+    {
+        using GameRun run = GameRun.AtMainMenu(s => { s.Seed = 1; s.MatchmakingDelay = 0.1; s.FirstMoveDelay = 0.1; s.BotDelay = 0.05; });
+        Engine.Instance.createDuelMatch();
+        Engine.Instance.sceneHelper.LoadScene("MatchMaking");
+        MatchController match = Engine.Instance.matchController;
+        PlayerHandHandler hand = null;
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.isPlayerTurn
+            && (hand = GameRun.Find<PlayerHandHandler>()) != null && hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 20), "no turn of the player");
+
+        // The drop by hand is ready at once; the enemy next to it brings a fight into the queue.
+        Func<BoardHex, bool> enemy = h => h.tile != null && match.gameData.tiles[h.tile].owner != match.myPlayerNumber;
+        Tile tile = hand.handTiles.Find(t => t != null && t.Status == TileStatus.hand);
+        BoardHex hex = match.board.Values.First(h => match.IsMoveLegal(match.GetUnit(tile.tileId), h)
+            && match.board.Values.Any(e => enemy(e) && Math.Abs(e.x - h.x) + Math.Abs(e.y - h.y) + Math.Abs(e.z - h.z) == 2));
+        int onBoard = match.board.Values.Count(h => h.tile != null);
+        GameRun.Drag(tile.tileId, hex.boardHexId);
+
+        // The bot answers; then the player's turn shows as such.
+        Assert.True(run.RunUntil(() => match.board.Values.Count(h => h.tile != null) == onBoard + 2 && match.isPlayerTurn && match.animationCount == 0, 10), "no answer of the bot");
+        Assert.True(run.RunUntil(() => hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 5), "the hand stays disabled");
+        Assert.NotEqual("Opponent is playing...", GameRun.Find<HudController>().OpponentTurnBar.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
     }
 }
