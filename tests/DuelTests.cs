@@ -20,13 +20,8 @@ public class DuelTests
         Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu" && Engine.Instance.playerController.ongoingEvent != null, 30), "no league");
         uint coinsBefore = Engine.Instance.playerController.player.soft.coins;
 
-        Engine.Instance.createDuelMatch();
-        Engine.Instance.sceneHelper.LoadScene("MatchMaking");
+        PlayerHandHandler hand = StartDuel(run);
         MatchController match = Engine.Instance.matchController;
-        PlayerHandHandler hand = null;
-        // The versus screen closes, then the player's hand is enabled on the player's turn.
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.isPlayerTurn
-            && (hand = GameRun.Find<PlayerHandHandler>()) != null && hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 20), "no turn of the player");
         Assert.Equal(MatchController.MatchType.PVP, match.matchType);
 
         // One move dragged to a hex the game's own check allows; the stand-in answers with the board.
@@ -64,12 +59,8 @@ public class DuelTests
     public void MoveNextToAnEnemy_TurnComesBackToThePlayer()
     {
         using GameRun run = GameRun.AtMainMenu(s => { s.Seed = 1; s.MatchmakingDelay = 0.1; s.FirstMoveDelay = 0.1; s.BotDelay = 0.05; });
-        Engine.Instance.createDuelMatch();
-        Engine.Instance.sceneHelper.LoadScene("MatchMaking");
+        PlayerHandHandler hand = StartDuel(run);
         MatchController match = Engine.Instance.matchController;
-        PlayerHandHandler hand = null;
-        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.isPlayerTurn
-            && (hand = GameRun.Find<PlayerHandHandler>()) != null && hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 20), "no turn of the player");
 
         // The drop by hand is ready at once; the enemy next to it brings a fight into the queue.
         Func<BoardHex, bool> enemy = h => h.tile != null && match.gameData.tiles[h.tile].owner != match.myPlayerNumber;
@@ -83,5 +74,17 @@ public class DuelTests
         Assert.True(run.RunUntil(() => match.board.Values.Count(h => h.tile != null) == onBoard + 2 && match.isPlayerTurn && match.animationCount == 0, 10), "no answer of the bot");
         Assert.True(run.RunUntil(() => hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 5), "the hand stays disabled");
         Assert.NotEqual("Opponent is playing...", GameRun.Find<HudController>().OpponentTurnBar.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+    }
+
+    /// <summary>Starts a duel and runs until the player's turn with the hand enabled (after the versus screen).</summary>
+    static PlayerHandHandler StartDuel(GameRun run)
+    {
+        Engine.Instance.createDuelMatch();
+        Engine.Instance.sceneHelper.LoadScene("MatchMaking");
+        MatchController match = Engine.Instance.matchController;
+        PlayerHandHandler hand = null;
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.isPlayerTurn
+            && (hand = GameRun.Find<PlayerHandHandler>()) != null && hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 20), "no turn of the player");
+        return hand;
     }
 }
