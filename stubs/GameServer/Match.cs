@@ -361,7 +361,8 @@ public partial class Server
 
     /// <summary>
     /// The server moves for a side after the delay when it is the bot, or the player on autoplay; and
-    /// the player's turn times out after TurnSeconds, when the server moves for them.
+    /// the player's turn times out after TurnSeconds, when the server switches them to autoplay and
+    /// moves for them.
     /// </summary>
     void Schedule(Match g, double delay, uint who)
     {
@@ -374,7 +375,12 @@ public partial class Server
         else
             Later(TurnSeconds + 0.5, () =>
             {
-                if (g.turn == turn && g.Running && g.player.match == g) AutoMove(g);
+                if (g.turn == turn && g.Running && g.player.match == g)
+                {
+                    g.autoplay = true;
+                    g.Human.autoplay = "enabled";
+                    AutoMove(g);
+                }
             });
     }
 
