@@ -1,12 +1,13 @@
-// Campaign matches against the game-server stand-in: a campaign game played to its end and the
-// progress that CampaignController then reports; the unlock rule (every prerequisite needs one
+// Campaign matches against the seeded game-server stand-in: a campaign game played to its end and
+// the progress that CampaignController then reports; the unlock rule (every prerequisite needs one
 // finished tier), whose refusal by the stand-in takes the player back to the campaign map.
 
 public class CampaignTests
 {
-    /// <summary>The game at the main menu, with the stand-in's bot quick.</summary>
+    /// <summary>The game at the main menu, with the stand-in seeded and its bot quick.</summary>
     static GameRun StartAtMainMenu() => GameRun.AtMainMenu(s =>
     {
+        s.Seed = 1;
         s.FirstMoveDelay = 0.1;
         s.BotDelay = 0.05;
     });
@@ -35,23 +36,16 @@ public class CampaignTests
         Assert.Equal(0, campaigns.CampaignProgress("campaign1"));
         Assert.Equal(3, campaigns.CampaignTiersTomax("campaign1"));
 
-        // Tier one on autoplay until it is won; a lost game leaves the progress as it was.
-        MatchController match = null;
-        for (int tries = 1; ; tries++)
-        {
-            PlayCampaign("campaign1");
-            match = Engine.Instance.matchController;
-            Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.hasGamedata, 10), "no campaign game");
-            Assert.Equal(MatchController.MatchType.Campaign, match.matchType);
-            Assert.NotNull(match.gameData.campaignGameId);
-            Assert.Equal("Bandit Chief", match.getOpponentName());
-            match.SendAutoplay(true);
-            Assert.True(run.RunUntil(() => match.isGameEnded, 20), "the campaign game did not end");
-            if (match.hasPlayerWon()) break;
-            run.RunUntil(() => false, 0.5f);
-            Assert.Equal(0, campaigns.CampaignProgress("campaign1"));
-            Assert.True(tries < 4, "no win in " + tries + " games");
-        }
+        // Tier one on autoplay: the seeded stand-in meets the same game each run, which the player wins.
+        PlayCampaign("campaign1");
+        MatchController match = Engine.Instance.matchController;
+        Assert.True(run.RunUntil(() => GameRun.ActiveScene == "Match" && match.hasGamedata, 10), "no campaign game");
+        Assert.Equal(MatchController.MatchType.Campaign, match.matchType);
+        Assert.NotNull(match.gameData.campaignGameId);
+        Assert.Equal("Bandit Chief", match.getOpponentName());
+        match.SendAutoplay(true);
+        Assert.True(run.RunUntil(() => match.isGameEnded, 20), "the campaign game did not end");
+        Assert.True(match.hasPlayerWon());
 
         // The first-time reward of tier one, and the progress the stand-in recorded.
         MatchReward reward = Assert.Single(match.endRewards);
