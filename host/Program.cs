@@ -21,7 +21,7 @@ static class Program
         Scenes.Register();
         SceneManager.LoadScene(Scenes.First);
 
-        var reader = new Thread(ReadCommands) { IsBackground = true, Name = "commands" };
+        var reader = new Thread(() => { ReadCommands(Console.In); EngineLoop.Post(() => Execute("quit")); }) { IsBackground = true, Name = "commands" };
         reader.Start();
 
         EngineLoop.RunUntil(() =>
@@ -42,13 +42,14 @@ static class Program
 
     /// <summary>
     /// Runs on its own thread; each command is posted into the main loop, so commands run between
-    /// frames in the order they came. `wait S` holds the next command back while the loop runs S
-    /// seconds. The end of the input quits as `quit` does.
+    /// frames in the order they came, the next one after the frame of the last is over. `wait S`
+    /// holds the next command back while the loop runs S seconds. Returns at `quit` or the end of
+    /// the input, which quits as `quit` does.
     /// </summary>
-    static void ReadCommands()
+    static void ReadCommands(TextReader input)
     {
         string line;
-        while (!quitting && (line = Console.In.ReadLine()) != null)
+        while (!quitting && (line = input.ReadLine()) != null)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
@@ -71,14 +72,17 @@ static class Program
                 done.Wait();
                 continue;
             }
-            string cmd = line;
-            EngineLoop.Post(() => Execute(cmd));
             if (words[0] == "quit")
             {
                 return;
             }
+            // the next command waits until the frame of this one is over (what it destroyed is gone),
+            // as a frame ends between two taps: a post made while the loop runs the posted ones runs next frame
+            var ran = new ManualResetEventSlim();
+            string cmd = line;
+            EngineLoop.Post(() => { Execute(cmd); EngineLoop.Post(ran.Set); });
+            ran.Wait();
         }
-        EngineLoop.Post(() => Execute("quit"));
     }
 
     static void Echo(string line)

@@ -25,9 +25,6 @@ public class DeckEditorTests
     static string[] Deck(DeckEditorController editor) =>
         Enumerable.Range(0, editor.deckUnitCount).Select(editor.DeckIdByIndex).ToArray();
 
-    static string[] Shown(DeckEditorController editor) =>
-        Enumerable.Range(0, editor.filteredCollectionUnitCount).Select(editor.FilteredCollectionIdByIndex).OrderBy(id => id).ToArray();
-
     [Fact]
     public void DeckIsFilteredSwappedSavedAndReadBackByANewSession()
     {
@@ -35,12 +32,13 @@ public class DeckEditorTests
         DeckEditorController editor = OpenEditor(run);
         Assert.Equal(StarterDeck, Deck(editor));
 
-        Filter rarity = GameObject.Find("FilterRarity").GetComponent<Filter>();
-        rarity.Click();
-        rarity.Click();
-        Assert.Equal(new[] { "u11" }, Shown(editor));
-        GameRun.Find<FilterReset>().Click();
-        Assert.Equal(6, editor.filteredCollectionUnitCount);
+        // the filter taps typed as a player's: `show` lists only the tiles the filter keeps
+        string shown = run.Type("click Filters/FilterRarity", "click Filters/FilterRarity", "show", "click FilterReset", "show");
+        Assert.Contains("collection (1 of 6): u11 unc_swim_inf1 r2 L1" + Environment.NewLine, shown);
+        string reset = shown.Split(Environment.NewLine).Last(l => l.StartsWith("collection"));
+        Assert.StartsWith("collection (6 of 6): ", reset);
+        string[] listed = reset.Split(", ");
+        Assert.Equal((6, 6), (listed.Length, listed.Distinct().Count()));
 
         // the host's drag: a collection tile dropped onto a deck tile
         GameRun.Drag("u8", "u1");

@@ -69,6 +69,29 @@ public sealed class GameRun : IDisposable
     public static void Click(string name) =>
         typeof(Scenes).Assembly.GetType("Program").GetMethod("Click", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { name });
 
+    /// <summary>
+    /// Typed commands (no `wait`) read by the start program's own reader on its thread while the
+    /// loop runs; what the game and the commands printed meanwhile.
+    /// </summary>
+    public string Type(params string[] lines)
+    {
+        TextWriter console = Console.Out;
+        var printed = new StringWriter();
+        MethodInfo read = typeof(Scenes).Assembly.GetType("Program").GetMethod("ReadCommands", BindingFlags.NonPublic | BindingFlags.Static);
+        var reader = new Thread(() => read.Invoke(null, new object[] { new StringReader(string.Join("\n", lines)) }));
+        Console.SetOut(printed);
+        try
+        {
+            reader.Start();
+            Assert.True(RunUntil(() => !reader.IsAlive, 10), "commands not run");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
+    }
+
     /// <summary>The host's typed `drag TILE SLOT`: plays a hand tile to a board slot through the game's drag handlers.</summary>
     public static void Drag(string tileId, string slot)
     {
