@@ -13,8 +13,6 @@ using TMPro;
 static class Program
 {
     static volatile bool quitting;
-    static float waitUntil = -1f;
-    static ManualResetEventSlim waitDone;
 
     static int Main()
     {
@@ -24,16 +22,7 @@ static class Program
         var reader = new Thread(() => { ReadCommands(Console.In); EngineLoop.Post(() => Execute("quit")); }) { IsBackground = true, Name = "commands" };
         reader.Start();
 
-        EngineLoop.RunUntil(() =>
-        {
-            if (waitDone != null && Time.time >= waitUntil)
-            {
-                var done = waitDone;
-                waitDone = null;
-                done.Set();
-            }
-            return quitting;
-        }, float.MaxValue);
+        EngineLoop.RunUntil(() => quitting, float.MaxValue);
         Console.Out.Flush();
         // sockets and timers of the game may still hold threads
         Environment.Exit(0);
@@ -63,26 +52,38 @@ static class Program
                 if (words.Length != 2 || !float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
                 {
                     string bad = line;
-                    EngineLoop.Post(() => { Echo(bad); Console.WriteLine("error: wait needs the number of seconds"); });
+                    RunInLoop(() => { Echo(bad); Console.WriteLine("error: wait needs the number of seconds"); });
                     continue;
                 }
-                var done = new ManualResetEventSlim();
                 string echo = line;
-                EngineLoop.Post(() => { Echo(echo); waitUntil = Time.time + seconds; waitDone = done; });
-                done.Wait();
+                RunInLoop(() => Echo(echo), seconds);
                 continue;
             }
             if (words[0] == "quit")
             {
                 return;
             }
-            // the next command waits until the frame of this one is over (what it destroyed is gone),
-            // as a frame ends between two taps: a post made while the loop runs the posted ones runs next frame
-            var ran = new ManualResetEventSlim();
             string cmd = line;
-            EngineLoop.Post(() => { Execute(cmd); EngineLoop.Post(ran.Set); });
-            ran.Wait();
+            RunInLoop(() => Execute(cmd));
         }
+    }
+
+    /// <summary>
+    /// Runs the action in the main loop and returns once the frame it ran in is over (what it
+    /// destroyed is gone), as a frame ends between two taps, and the loop has run the seconds after it.
+    /// </summary>
+    static void RunInLoop(Action action, float seconds = 0f)
+    {
+        var done = new ManualResetEventSlim();
+        float until = 0f;
+        // a post made while the loop runs the posted actions runs in the next frame
+        void check()
+        {
+            if (Time.time >= until) done.Set();
+            else EngineLoop.Post(check);
+        }
+        EngineLoop.Post(() => { action(); until = Time.time + seconds; EngineLoop.Post(check); });
+        done.Wait();
     }
 
     static void Echo(string line)

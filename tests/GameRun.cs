@@ -70,7 +70,7 @@ public sealed class GameRun : IDisposable
         typeof(Scenes).Assembly.GetType("Program").GetMethod("Click", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { name });
 
     /// <summary>
-    /// Typed commands (no `wait`) read by the start program's own reader on its thread while the
+    /// Typed commands read by the start program's own reader on its thread while the
     /// loop runs; what the game and the commands printed meanwhile.
     /// </summary>
     public string Type(params string[] lines)
