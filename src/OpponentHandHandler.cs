@@ -56,9 +56,11 @@ public class OpponentHandHandler : MonoBehaviour {
         int unitsCount = mMatch.matchType == MatchController.MatchType.local ? mMatch.gameData.localOpponentHandCount : mMatch.gameData.opponentHandCount;
 
         // Tiles are only ever added here, never removed, so a smaller hand leaves the existing
-        // tiles untouched.
+        // tiles untouched. The hand is shifted once, when it is first filled.
         if(mHandTiles.Count < unitsCount) {
-            transform.Translate(-Vector3.right * unitsCount);
+            if(mHandTiles.Count == 0) {
+                transform.Translate(-Vector3.right * unitsCount);
+            }
             tileObj = new GameObject[unitsCount];
             lerpTargets = new Vector3[unitsCount];
 

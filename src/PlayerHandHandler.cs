@@ -538,6 +538,18 @@ public class PlayerHandHandler : MonoBehaviour {
                 focusIndex = i;
             }
         }
+
+        // Each slot gets its weight's share of the spaced width, in a row centred on the hand,
+        // tileBetween apart, and is scaled to that width.
+        float left = -effectWidth / 2f;
+        for(int i = 0; i < tileCount; i++) {
+            float width = spacedWidth * weights[i] / weightSum;
+            Vector3 pos = mHandSlots[i].transform.localPosition;
+            pos.x = left + width / 2f;
+            mHandSlots[i].transform.localPosition = pos;
+            mHandSlots[i].transform.localScale = Vector3.one * Mathf.Min(width * tileUnit2Scale, tileMaxScale);
+            left += width + tileBetween;
+        }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // An online duel against the game-server stand-in's bot: matchmaking, a move dragged onto the board,
 // the rest on autoplay, and the end: the battle-log entry, the ranking and the coins the stand-in
 // computed; a move next to an enemy gives the turn back in order.
+using UnityEngine;
 
 public class DuelTests
 {
@@ -74,6 +75,41 @@ public class DuelTests
         Assert.True(run.RunUntil(() => match.board.Values.Count(h => h.tile != null) == onBoard + 2 && match.isPlayerTurn && match.animationCount == 0, 10), "no answer of the bot");
         Assert.True(run.RunUntil(() => hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 5), "the hand stays disabled");
         Assert.NotEqual("Opponent is playing...", GameRun.Find<HudController>().OpponentTurnBar.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void DuelOnAutoplay_HandFocusScalesTheRow_OpponentHandKeepsItsPlaceAndCount()
+    {
+        using GameRun run = GameRun.AtMainMenu(s => { s.Seed = 1; s.MatchmakingDelay = 0.1; s.FirstMoveDelay = 0.1; s.BotDelay = 0.05; });
+        PlayerHandHandler hand = StartDuel(run);
+        MatchController match = Engine.Instance.matchController;
+        OpponentHandHandler opponent = GameRun.Find<OpponentHandHandler>();
+        Vector3 opponentPlace = opponent.transform.position;
+
+        // A move and the bot's answer; the turn change lays the hand out around its focus (x 0).
+        Tile tile = hand.handTiles.Find(t => t != null && t.Status == TileStatus.hand);
+        GameRun.Drag(tile.tileId, match.board.Values.First(h => match.IsMoveLegal(match.GetUnit(tile.tileId), h)).boardHexId);
+        Assert.True(run.RunUntil(() => match.isPlayerTurn && match.animationCount == 0 && hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 10), "no turn of the player");
+        Transform[] slots = hand.handTiles.Where(t => t != null && t.Status == TileStatus.hand).Select(t => t.transform.parent).OrderBy(s => s.position.x).ToArray();
+        Transform nearest = slots.OrderBy(s => Math.Abs(s.position.x)).First();
+        Assert.True(slots.All(s => s == nearest || s.localScale.x < nearest.localScale.x), "the focus shows on no slot");
+        for (int i = 1; i < slots.Length; i++)
+        {
+            Assert.True(slots[i].position.x - slots[i - 1].position.x >= 0.1f, "slots overlap");
+        }
+
+        // The rest on autoplay: the opponent's hand never holds more tiles than it has, nor moves.
+        int most = 0;
+        GameRun.Find<HudController>().buttonAutoplay.isOn = true;
+        Assert.True(run.RunUntil(() => { most = Math.Max(most, opponent.handTiles.Count); return match.isGameEnded; }, 30), "the duel did not end");
+        Assert.InRange(most, 1, 4);
+        Assert.Equal(opponentPlace, opponent.transform.position);
+        // Every opponent tile on the board shows the unit played there.
+        foreach (TerrainSlot slot in GameRun.Find<MatchSceneController>().mBoardSlots.Where(s => s.GetComponentInChildren<Tile>() != null))
+        {
+            Tile shown = slot.GetComponentInChildren<Tile>();
+            Assert.Equal(match.board[slot.boardId].tile, shown.tileId);
+        }
     }
 
     /// <summary>Starts a duel and runs until the player's turn with the hand enabled (after the versus screen).</summary>
