@@ -87,14 +87,16 @@ public class TileTester : MonoBehaviour {
             weigth += weigths[i];
         }
 
+        float left = 0;
         for (int i = 0; i < numSlots; i++) {
             var scale = Mathf.Min((numSlots * (weigths[i] / weigth)), tileMaxScale);
 
 
             Vector3 pos = mHandSlots[i].transform.localPosition;
-            // Places each slot at scale times its index, which packs larger slots by the same
-            // step.
-            pos.x = scale * i;
+            // Places each slot after the widths of the slots before it, so larger slots take
+            // more room.
+            pos.x = left + scale / 2;
+            left += scale;
             mHandSlots[i].transform.localPosition = pos;
 
 

@@ -30,7 +30,7 @@ public class shadowFollow : MonoBehaviour
             // Drops the target's height so the shadow stays level with the parent.
             tarPos.y = 0;
             // Then just apply the new local value with the original offset
-            transform.localPosition = tarPos + offset;
+            transform.localPosition = tarPos - offset;
         }
         
     }
