@@ -1061,9 +1061,9 @@ public class PlayerHandHandler : MonoBehaviour {
                 prevSlot.TileExit();
             }
             prevSlot = null;
+            lastHoverId = -1;
             if(prevIndicator != null) {
                 prevIndicator = null;
-                lastHoverId = -1;
             }
         }
     }

@@ -905,7 +905,7 @@ public class Tile : MonoBehaviour
 			chip2dRenderer.color = ClientConfig.chip2dPlayer;
 			// Comparing before assigning avoids reassigning the same shared material every time
 			// the colour is updated.
-			if (chip3dRenderer.material != mBlueMaterial)
+			if (chip3dRenderer.sharedMaterial != mBlueMaterial)
 			{
 				chip3dRenderer.material = mBlueMaterial;
 			}
@@ -913,7 +913,7 @@ public class Tile : MonoBehaviour
 		else
 		{
 			chip2dRenderer.color = ClientConfig.chip2dOpponent;
-			if (chip3dRenderer.material != mRedMaterial)
+			if (chip3dRenderer.sharedMaterial != mRedMaterial)
 			{
 				chip3dRenderer.material = mRedMaterial;
 			}
@@ -1218,9 +1218,8 @@ public class Tile : MonoBehaviour
 		Vector3 wedgeSWStartPos = wedgeSW.localPosition;
 		Vector3 wedgeNWStartPos = wedgeNW.localPosition;
 
-		// Only 20 steps with i < 20, so the last lerp uses t = 0.95 and nothing snaps the wedges
-		// to z afterwards; they stop just short of the target unless a later call moves them.
-		for (int i = 0; i < 20; i++)
+		// 21 steps with i <= 20, so the last lerp uses t = 1 and the wedges end at z.
+		for (int i = 0; i <= 20; i++)
 		{
 			wedgeN.localPosition = Vector3.Lerp(wedgeNStartPos, new Vector3(wedgeNStartPos.x, wedgeNStartPos.y, z), (float)i / 20);
 			wedgeNE.localPosition = Vector3.Lerp(wedgeNEStartPos, new Vector3(wedgeNEStartPos.x, wedgeNEStartPos.y, z), (float)i / 20);

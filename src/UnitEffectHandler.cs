@@ -44,7 +44,7 @@ public class UnitEffectHandler : MonoBehaviour {
         if (GetComponentInParent<Tile>())
         {
             tile = GetComponentInParent<Tile>();
-            genericDestructionPrefab = Resources.Load<GameObject>("TileFX/infantry");
+            genericDestructionPrefab = Resources.Load<GameObject>("TileFX/" + tile.unitType);
         }
 
         genericDefendPrefab = Resources.Load<GameObject>("TileFX/PrefabShield");

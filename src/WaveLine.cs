@@ -68,10 +68,11 @@ public class WaveLine : MonoBehaviour {
 				wo.obj.transform.localScale = ObjectPrefab.transform.localScale * (1 - 2 * Mathf.Abs (0.5f - wo.t));
 				objects [i] = wo;
 				if (wo.t > 1) {
-					// Removing inside the forward loop shifts the next element into index i, so it
-					// skips a frame.
+					// Removing inside the forward loop shifts the next element into index i, so i
+					// steps back to move it this frame too.
 					objects.Remove (wo);
 					Destroy (wo.obj);
+					i--;
 				}
 				
 			}

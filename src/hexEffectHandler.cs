@@ -56,6 +56,8 @@ public class hexEffectHandler : MonoBehaviour
                 {
                     setAlpha(1);
                     _lastAlpha = 1;
+                    // No distance above the start is 1, so the next one fades again.
+                    _lastDistance = 1;
                 }
             }
         }
@@ -64,6 +66,7 @@ public class hexEffectHandler : MonoBehaviour
     public void resetAlpha()
     {
         setAlpha(1);
+        _lastAlpha = 1;
         _lastDistance = 0;
         _tracking = false;
     }
