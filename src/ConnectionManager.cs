@@ -302,7 +302,7 @@ public class ConnectionManager : MonoBehaviour
     /// <summary>
     /// Only the return to foreground (pauseStatus false) acts. During a match the session is
     /// abandoned and the game returns to the splash scene. Elsewhere the session is resumed with
-    /// its queued messages.
+    /// its queued messages, unless offline mode is on.
     /// </summary>
     void OnApplicationPause(bool pauseStatus)
     {
@@ -316,7 +316,7 @@ public class ConnectionManager : MonoBehaviour
                 resetState();
                 Engine.Instance.sceneHelper.LoadScene("SplashScreen");
             }
-            else
+            else if (mConnectionStatus != ConnectionStatus.Offline)
             {
                 resumeConnection();
             }
@@ -706,8 +706,8 @@ public class ConnectionManager : MonoBehaviour
 
     void createSecureConnection()
     {
-        // Guard against opening a second socket while one is still connecting. It is cleared only
-        // when this socket opens or errors.
+        // Guard against opening a second socket while one is still connecting. It is cleared when
+        // this socket opens, errors or is closed.
         if (!accSocketOpening)
         {
             accSocketOpening = true;
@@ -729,6 +729,7 @@ public class ConnectionManager : MonoBehaviour
             // mAccountSocket treat this socket as stale.
             var socket = mAccountSocket;
             mAccountSocket = null;
+            accSocketOpening = false;
             socket.OnOpen -= OnAccountOpen;
             socket.OnMessage -= OnAccountMessageReceived;
             socket.OnClosed -= OnAccountClosed;
@@ -775,6 +776,7 @@ public class ConnectionManager : MonoBehaviour
             // status for this socket.
             var socket = mGameSocket;
             mGameSocket = null;
+            gameSocketOpening = false;
             socket.OnOpen -= OnGameOpen;
             socket.OnMessage -= OnGameMessageReceived;
             socket.OnClosed -= OnGameClosed;
@@ -1305,6 +1307,9 @@ public class ConnectionManager : MonoBehaviour
         {
             gameSocketOpening = false;
             mGameSocket = null;
+            // As on a close, the player is registered on no socket now; a handshake step keeps its status.
+            if (mConnectionStatus == ConnectionStatus.PlayerRegistered)
+                mConnectionStatus = ConnectionStatus.Undefined;
         }
         // Same shared budget as the account socket. More than five errors in a row without a
         // received message end in a timeout report.

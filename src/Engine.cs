@@ -69,7 +69,7 @@ public class Engine : MonoBehaviour
 
       if ( mEngine == null )
       {
-        // Prefers an engine already placed in a scene; only an engine built here runs initialize.
+        // Prefers an engine already placed in a scene; either one runs initialize.
         mEngine = FindObjectOfType<Engine>();
 
         if ( mEngine == null )
@@ -77,8 +77,8 @@ public class Engine : MonoBehaviour
           GameObject obj = new GameObject();
           obj.name = "GameEngine";
           mEngine = obj.AddComponent<Engine>();
-          mEngine.initialize();
         }
+        mEngine.initialize();
       }
 
       return mEngine;
@@ -140,9 +140,10 @@ public class Engine : MonoBehaviour
 
     Debug.Log("-------------ENGINE: OnDestroy");
 
-    // Any engine being destroyed, including a duplicate from Awake, sets this flag and makes
-    // Instance return null from then on.
-    applicationIsQuitting = true;
+    // Only the singleton engine being destroyed sets this flag and makes Instance return null from
+    // then on; a duplicate removed in Awake does not.
+    if ( mEngine == this )
+      applicationIsQuitting = true;
   }
 
   private void OnApplicationQuit()
