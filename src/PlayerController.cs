@@ -89,7 +89,7 @@ public class PlayerController : MonoBehaviour {
 	public int tokenClaimCount {get {
 			Player p = player;
 		int ret = 0;
-		if(p != null) {
+		if(p != null && p.dailyRewards.dailyTokens != null) {
 			if (p.dailyRewards.dailyTokens.slow.timeLeft <= 0) ret++;
 			if (p.dailyRewards.dailyTokens.fast.timeLeft <= 0) ret++;
         }
@@ -112,14 +112,14 @@ public class PlayerController : MonoBehaviour {
 		}
 	}
 	
-	public string nick {get{return mPlayer == null ? "" : mPlayer.player.nick;}}
+	public string nick {get{return player == null ? "" : mPlayer.player.nick;}}
 	
 	public bool nickChangeAllowed{
 		get { return mPlayer == null ? false : mPlayer.nickChangeAllowed; }
 		set { mPlayer.nickChangeAllowed = false; }
 	}
 	
-	public string avatar{get{return mPlayer == null ? "" : mPlayer.player.avatar;}}
+	public string avatar{get{return player == null ? "" : mPlayer.player.avatar;}}
 	
 	public bool isFirstLaunch {
 		get {
@@ -172,12 +172,14 @@ public class PlayerController : MonoBehaviour {
 		ServerMessageRankings.onMessage -= onRankingsReceived;
 		ServerMessageRewardClaimed.onMessage -= rewardClaimed;
 		ServerMessageRewardClaimFailed.onMessage -= rewardClaimFail;	
+		ServerMessageDailyTokenClaimed.onMessage -= tokenClaimed;
 		ServerMessageDailyTokensClaimFailed.onMessage -= tokenClaimFail;
 		ServerMessagePurchaseSuccessful.onMessage -= purchaseSuccess;
 		ServerMessageUnitTrained.onMessage -= unitTrainSuccess;
 		ServerMessageGameFinalized.onMessage -= gameFinalized;
 		ServerMessageUnitTrained.onMessage -= onUnitTrained;
 		ServerMessageAchievements.onMessage -= updateAchievements;
+		ServerMessagePlayerAvatarChanged.onMessage -= avatarUpdated;
 	}
 	
 	private bool isAchievementId(string id) {
@@ -464,11 +466,11 @@ public class PlayerController : MonoBehaviour {
 				int[] tiers = Engine.Instance.connection.config.currentEvent.topRewardAwardees;
 				
 				for (int i = 1; i < (tiers.Length + 1); i++) {
-					if (currentRank <= minRank) {
+					if (currentRank < minRank + tiers [i - 1]) {
 						currentEventTier = i - 1;
 						break;
 					}
-					minRank += tiers [i];
+					minRank += tiers [i - 1];
 				}
 			}
 		} else {

@@ -1,7 +1,7 @@
 // The league event, rankings, battle log and profile: the player's league from the config's event
 // and the ranking (with the event scene's reward rows), the current rank from the rankings, the
-// event scene's battle-log and rankings rows after a duel, the battle log's newest 20 games, and a
-// nick change through the game-server stand-in.
+// reward tier in the top league, the event scene's battle-log and rankings rows after a duel, the
+// battle log's newest 20 games, and a nick change through the game-server stand-in.
 
 public class EventTests
 {
@@ -38,6 +38,13 @@ public class EventTests
         Engine.Instance.connection.requestRankings();
         Assert.True(run.RunUntil(() => players.player.ranking.currentRank != 0, 5), "no rankings");
         Assert.Equal(9u, players.player.ranking.currentRank);   // below the stand-in's eight bots
+
+        // In the top league the rank picks the reward tier by the config's counts of awardees.
+        info.topRewardAwardees = new[] { 2, 3, 5, 10 };
+        players.updateRanking(new Ranking { score = 1700, league = 1, currentRank = 2 });
+        Assert.Equal(0, players.ongoingEvent.rewardTier);
+        players.updateRanking(new Ranking { score = 1700, league = 1, currentRank = 20 });
+        Assert.Equal(3, players.ongoingEvent.rewardTier);
     }
 
     [Fact]
