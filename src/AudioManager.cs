@@ -231,13 +231,13 @@ public class AudioManager : MonoBehaviour
             case SfxGroup.card_attack:
                 // Random.Range with ints excludes the upper bound, so every clip can be picked; an
                 // empty array throws.
-                PlaySoundFromSource(source, attackClips[Random.Range(0, attackClips.Length)], 1f, 0);
+                PlaySoundFromSource(source, attackClips[Random.Range(0, attackClips.Length)], pitch, pan);
                 break;
             case SfxGroup.card_zoom:
-                PlaySoundFromSource(source, zoomClips[Random.Range(0, zoomClips.Length)], 1f, 0);
+                PlaySoundFromSource(source, zoomClips[Random.Range(0, zoomClips.Length)], pitch, pan);
                 break;
             case SfxGroup.terrain_turn:
-                PlaySoundFromSource(source, turnClips[Random.Range(0, turnClips.Length)], 1f, 0);
+                PlaySoundFromSource(source, turnClips[Random.Range(0, turnClips.Length)], pitch, pan);
                 break;
             // Any other group plays nothing.
             default:
@@ -250,7 +250,7 @@ public class AudioManager : MonoBehaviour
 
     public void PlayRandomSound(SfxGroup groupName, float pitch = 1f, float pan = 0f)
     {
-        PlayRandomSoundFromSource(sfxSource, groupName, 1f, 0);
+        PlayRandomSoundFromSource(sfxSource, groupName, pitch, pan);
     }
 
     IEnumerator FadeAudio(AudioSource source, bool fadeIn)

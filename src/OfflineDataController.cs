@@ -106,7 +106,7 @@ public static class OfflineDataController
 		FileStream file = null;
 		try
 		{
-			file = File.Open(UnityEngine.Application.persistentDataPath+"/"+filename, FileMode.OpenOrCreate);
+			file = File.Open(UnityEngine.Application.persistentDataPath+"/"+filename, FileMode.Create);
 			bf.Serialize(file, data);
 			file.Dispose();
 		}
