@@ -119,8 +119,9 @@ public class DeckEditorController:MonoBehaviour {
 		inventoryRetrieved = true;
 		mDeckModel.allUnits = inventory.collection;
 		// Local deck edits made offline take priority. They are pushed to the server instead of
-		// being replaced.
-		if(isDeckChanged(mDeckModel.deck,inventory.deck)){
+		// being replaced. An empty local deck (no local data yet) holds no edits: the server's
+		// deck is taken.
+		if(mDeckModel.deck.Count > 0 && isDeckChanged(mDeckModel.deck,inventory.deck)){
 			connection.updateDeck(mDeckModel.deck.ToArray());
 			SetDeck(mDeckModel.deck);
 		} else {

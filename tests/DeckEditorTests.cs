@@ -59,15 +59,20 @@ public class DeckEditorTests
         ServerMessageInventoryTilesChangeOk.onMessage -= onSaved;
         Assert.Equal(deck, saved);
 
-        // a new session without the local copy reads the deck from the stand-in
+        // a new session without the local copy reads the deck from the stand-in and sends no empty deck
         File.Delete(Path.Combine(run.DataDir, "playerCollection.dat"));
         run.Restart();
         Assert.True(run.RunUntil(() => GameRun.ActiveScene == "MainMenu", 30));
         string[] readBack = null;
+        string refused = null;
         ServerMessageInventoryTiles.OnMessage onInventory = m => readBack = m.deck;
+        ServerMessageInventoryTilesChangeFailed.OnMessage onRefused = m => refused = m.cause;
         ServerMessageInventoryTiles.onMessage += onInventory;
+        ServerMessageInventoryTilesChangeFailed.onMessage += onRefused;
         editor = OpenEditor(run);
         ServerMessageInventoryTiles.onMessage -= onInventory;
+        ServerMessageInventoryTilesChangeFailed.onMessage -= onRefused;
+        Assert.Null(refused);
         Assert.Equal(deck, readBack);
         Assert.Equal(deck, Deck(editor));
     }
