@@ -158,6 +158,8 @@ public class DialogTutorial : DialogBase
 
     private void playGoAwayAnimation(UnityAction action)
     {
+        // The button's tap leaves with this dialog, so a second tap during the wait does nothing.
+        buttonYes.onClick.RemoveAllListeners();
         StartCoroutine(playGoAwayAnimationCR(action));
     }
 

@@ -1,6 +1,6 @@
 // The tutorial: a new player (empty data folder) starts in part one on the 7-hex board; a move the
 // match or the tutorial refuses leaves the board as it was (a closed slot shows its hint), a legal
-// capture wins, opens the win dialog and saves part two.
+// capture wins, opens the win dialog and saves part two; its Continue starts part two once.
 
 public class TutorialTests
 {
@@ -46,5 +46,9 @@ public class TutorialTests
         Assert.Equal(TileStatus.board, tile.Status);
         Assert.Equal(2u, match.gameData.tiles["2"].owner);
         Assert.True(run.RunUntil(() => GameRun.Find<DialogTutorial>() != null, 5));
+
+        // Continue tapped twice during the dialog's go-away wait: part two starts once.
+        string printed = run.Type("click buttonYes", "click buttonYes", "wait 3");
+        Assert.Single(printed.Split(Environment.NewLine), l => l.Contains("1btnContinue") && l.StartsWith("GameAnalytics"));
     }
 }
