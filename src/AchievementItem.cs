@@ -54,7 +54,7 @@ public class AchievementItem : TaskItem
                 }
                 else
                 {
-                    title.text += " " + getCurrentAchievementGroup(cur+1, achievement.data.Length);
+                    title.text += " " + getCurrentAchievementGroup(next, achievement.data.Length);
                     rewardText.text = achievement.rewards[next][0].qual.ToString();
                     // At the top level the row shows as finished and compares against the last
                     // limit.
@@ -104,13 +104,12 @@ public class AchievementItem : TaskItem
 
     public override void updateUnclaimedRewards()
     {
+        foreach (Transform child in unclaimedRewardsHolder)
+        {
+            Destroy(child.gameObject);
+        }
         if (unclaimedRewards.Count > 0)
         {
-            foreach (Transform child in unclaimedRewardsHolder)
-            {
-                Destroy(child.gameObject);
-            }
-
             for (int i = 0; i < unclaimedRewards.Count; i++)
             {
                 GameObject prefab = Instantiate(rewardPrefab, unclaimedRewardsHolder);

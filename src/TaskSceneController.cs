@@ -142,8 +142,7 @@ public class TaskSceneController : MonoBehaviour
             subheaderTime.text = ValmeniaUtilities.timeSpan2string(left);
 
             // A negative time means the daily reset has passed. Player data is requested once and
-            // the loop ends, since the coroutine stops itself and does not resume after the next
-            // yield.
+            // the loop ends, also on the first pass, before the handle is assigned.
             if (left.CompareTo(System.TimeSpan.Zero)<0)
             {
                 Engine.Instance.connection.requestPlayerData();
@@ -151,6 +150,7 @@ public class TaskSceneController : MonoBehaviour
                 {
                     StopCoroutine(updateSubheaderCo);
                 }
+                yield break;
             }
 
             yield return new WaitForSeconds(1);

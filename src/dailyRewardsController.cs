@@ -135,13 +135,13 @@ public class DailyRewardsController : MonoBehaviour {
 
     }
 
-    /// <summary>
-    /// Only the server message handlers are detached here; the playerController events stay
-    /// subscribed.
-    /// </summary>
     private void OnDestroy() {
         ServerMessageDailyRewardsQuestUpdate.onMessage -= updateDailyRewardsQuestData;
         ServerMessageDailyTokenClaimed.onMessage -= updateDailyRewardsUsingTokenData;
+        if (mPlayerController != null) {
+            mPlayerController.onPlayerDataUpdated -= playerUpdated;
+            mPlayerController.onRewardClaimed -= rewardClaimed;
+        }
     }
 
 
@@ -407,6 +407,7 @@ public class DailyRewardsController : MonoBehaviour {
                         // This quest is no longer in the active set, so it is never offered for
                         // refresh.
                         item.allowRefresh = false;
+                        item.done = true;
                         item.unclaimedRewards.Add(rew);
 
                         // Rebuilds an item for a reward whose quest is no longer active; it shows
