@@ -61,12 +61,15 @@ public class BringToFront : MonoBehaviour
         }
         else
         {
-            // Without animation, the alpha is set and the object is deactivated right away,
-            // whatever the opacity.
+            // Without animation, the alpha is set at once; as after a fade, the backdrop turns
+            // itself off only at no opacity.
             Color c = img.color;
             c.a = opacity;
             img.color = c;
-            gameObject.SetActive(false);
+            if (opacity <= 0)
+            {
+                gameObject.SetActive(false);
+            }
         }
     }
 

@@ -106,7 +106,11 @@ public class CollectionScroller : MonoBehaviour {
 	/// </summary>
 	public float getBoundPos()
 	{
-		// Divides by zero when both bounds are equal.
+		// Equal bounds hold the container at the right bound, as setBoundPos does: position 0.
+		if(boundRigth == boundLeft)
+		{
+			return 0;
+		}
 		return (container.transform.localPosition.x - boundRigth)/(boundLeft - boundRigth);
 	}
 

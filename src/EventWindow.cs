@@ -48,7 +48,7 @@ public class EventWindow : MonoBehaviour
             {
                 // Once timerRunning is set, the call changes only the label, so the running value
                 // stays as it is.
-                setTimerToWindow((uint)currentTimer);
+                setTimerToWindow((uint)Mathf.Max(currentTimer, 0f));
                 delay = 0f;
             }
         }

@@ -29,9 +29,8 @@ public class FeedbackWIndowHelper : MonoBehaviour
         float t = 0;
         float time = 0.4f;
 
-        // t grows by deltaTime / 0.4 but stops at 0.4, so the loop ends after about 0.16 s with
-        // the spacing near 38, not 20.
-        while (t < 0.4f)
+        // t grows by deltaTime / 0.4 up to 1, so the spacing eases to 20 over 0.4 s.
+        while (t < 1f)
         {
             t += Time.deltaTime / time;
             vert.spacing = Mathf.Lerp(start, 20, t);

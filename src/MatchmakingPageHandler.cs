@@ -59,7 +59,8 @@ public class MatchmakingPageHandler : MonoBehaviour {
                 Engine.Instance.sceneHelper.LoadPreviousScene();
 			}
         }
-        // Runs even when the splash check fails; the tutorial branch does not need player.
+        // Runs even when the splash check fails; the tutorial branch does not need player, and
+        // without it the picture is a random one.
         setTutorialScreen();
 
 	}
@@ -99,7 +100,7 @@ public class MatchmakingPageHandler : MonoBehaviour {
         if (Engine.Instance.matchController == null || Engine.Instance.matchController.matchType == MatchController.MatchType.Tutorial) {
             spinnerImage.SetActive(false);
             title.SetActive(false);
-        } else if (player.player.ranking.games < 3) {
+        } else if (player != null && player.player.ranking.games < 3) {
             tutorialScreen.sprite = tutorials[player.player.ranking.games];
         } else {
             int rand = Random.Range(0, tutorials.Length);

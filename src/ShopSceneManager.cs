@@ -284,8 +284,11 @@ public class ShopSceneManager : MonoBehaviour
       details.buttonYes.buttonTitle = Localization.getLocalization("btn_toshop");
       details.buttonYes.action = () =>
       {
-        // Only switches the listed offers. shoptypeIndex and the paging labels are left unchanged.
+        // The qual category as paging reaches it: its index, labels and paging buttons.
+        shoptypeIndex = System.Array.IndexOf(shoptypes, "qual");
         changeShoptype(ShopOfferType.qual);
+        button_Prev.SetActive(shoptypeIndex > 0);
+        button_Next.SetActive(shoptypeIndex + 1 < shoptypes.Length);
       };
       details.buttonNo = new DialogButtonDetails();
       details.buttonNo.buttonTitle = Localization.getLocalization("btn_cancel");

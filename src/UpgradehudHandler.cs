@@ -190,7 +190,7 @@ public class UpgradehudHandler : MonoBehaviour
 			xpFillRt.sizeDelta = new Vector2(xpFill_delta.x, udpY);
 
 			float valueExp = Mathf.Clamp01((float)trainUnit.exp / levelReq);
-			xpFill.dividePos = valueExp / percExp;
+			xpFill.dividePos = percExp > 0 ? valueExp / percExp : 0;
 
 			directions.setTrainDirections(resultUnit.trainDirections);
 		}
