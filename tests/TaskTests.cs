@@ -1,6 +1,7 @@
 // Tasks, quests and achievements: a finished daily task claimed through PlayerController and
 // ConnectionManager from the game-server stand-in, with DailyRewardsController's lists and the keys
-// balance after it; and a claim the stand-in refuses in the task scene.
+// balance after it; a claim the stand-in refuses in the task scene; the back button after leaving it.
+using UnityEngine;
 
 public class TaskTests
 {
@@ -72,5 +73,19 @@ public class TaskTests
         Assert.True(row.claimButton.interactable);
         row.claimButton.onClick.Invoke();
         Assert.True(run.RunUntil(() => player.chestTokens.ctCom == 4, 10), "the next claim is ignored");
+    }
+
+    [Fact]
+    public void TaskSceneLeftByBackNoLongerAnswersTheBackButton()
+    {
+        using GameRun run = GameRun.AtMainMenu();
+        Engine.Instance.sceneHelper.LoadScene("TaskScene");
+        Assert.True(run.RunUntil(() => GameRun.Find<TaskSceneController>() != null, 10), "no task scene");
+        run.Type("key Escape", "wait 1");
+        Assert.Equal("MainMenu", GameRun.ActiveScene);
+        // the main menu has no back handler of its own: back leaves it as it is
+        GameObject title = GameObject.Find("Title");
+        run.Type("key Escape", "wait 1");
+        Assert.True(title != null, "back loaded the main menu again");
     }
 }
