@@ -747,11 +747,12 @@ public class LocalMatchController : MonoBehaviour
 	public void turnAutoplayOn (int playerIndex)
 	{
 		demoGameData.players [playerIndex].autoplay = "enabled";
-		// Any wait already running is cancelled first, so only one autoplay coroutine is ever
-		// tracked. A new one starts only when it is this player's turn.
+		// On this player's turn the wait already running is cancelled first, so only one autoplay
+		// coroutine is ever tracked; the other player's wait goes on. A new one starts only when it
+		// is this player's turn.
 		ServerMessageAutoplayEnabled.createMessage ("{'command': 'autoplayEnabled'}");
 		//There's an ongoing coroutine to wait 4 seconds before playing, if it's the player's turn then play right away
-		if (autoplayWait != null) {
+		if (autoplayWait != null && demoGameData.activePlayer == demoGameData.players [playerIndex].playerNumber) {
 			Debug.Log ("turnAutoplayOff stopcoroutine");
 			StopCoroutine (autoplayWait);
 			autoplayWait = null;
@@ -767,7 +768,7 @@ public class LocalMatchController : MonoBehaviour
 		ServerMessageAutoplayDisabled.createMessage ("{'command': 'autoplayDisabled'}");
 
 		//There's an ongoing coroutine to wait 4 seconds before playing, stop it to wait for player's move again
-		if (autoplayWait != null) {
+		if (autoplayWait != null && demoGameData.activePlayer == demoGameData.players [playerIndex].playerNumber) {
 			Debug.Log ("turnAutoplayOff stopcoroutine");
 			StopCoroutine (autoplayWait);
 			autoplayWait = null;
@@ -885,7 +886,7 @@ public class LocalMatchController : MonoBehaviour
 		//If the next player is autoplay on then play
 		if (demoGameData.players [demoGameData.activePlayer - 1].autoplay == null
 		    || demoGameData.players [demoGameData.activePlayer - 1].autoplay == "enabled") {
-			StartCoroutine (autoPlayUnit ());
+			autoplayWait = StartCoroutine (autoPlayUnit ());
 		}
 	}
 

@@ -134,18 +134,53 @@ public class LocalMatchTests
         Assert.Equal((uint)game.tiles.Count + 1, sent.players[0].score + sent.players[1].score);
     }
 
+    [Fact]
+    public void AutoplayToggledOrForfeited_DuringTheWait_PlaysNoExtraMove()
+    {
+        using var run = new GameRun(false);
+        GameData game = Game(Hex(0, 0, 0), Hex(0, 1, -1), Hex(1, 0, -1), Hex(1, -1, 0), Hex(0, -1, 1), Hex(-1, 0, 1), Hex(-1, 1, 0));
+        for (int i = 1; i <= 6; i++)
+        {
+            Put(game, Unit(i.ToString(), (uint)(i % 2 + 1), "infantry", null, 1, 1, 1, 1, 1, 1), null);
+        }
+        game.players[0].autoplay = null;   // the computer, as the local match sets it up
+        LocalMatchController local = Local(game);
+        var sent = new List<GameData>();
+        ServerMessageGameData.OnMessage onData = m => sent.Add(m.game);
+        ServerMessageGameData.onMessage += onData;
+        try
+        {
+            // The player moves, turns autoplay on during the computer's wait, and after the
+            // computer's move (4 s on) toggles it off and on again during the wait for their own move.
+            local.playUnit("1", "0,0,0");
+            StepUntil(() => false, 1);
+            local.enableAutoplay();
+            StepUntil(() => false, 4);
+            Assert.Equal(2, sent.Count);
+            local.disableAutoplay();
+            local.enableAutoplay();
+            StepUntil(() => false, 5);
+            // Only the player's move, 4 s after the toggle, and nothing after the forfeit.
+            Assert.Equal(3, sent.Count);
+            Assert.Equal(1u, sent[2].activePlayer);
+            local.forfeit();
+            StepUntil(() => false, 5);
+            Assert.Equal(4, sent.Count);
+            Assert.Equal("gameForfeited", sent[3].gameStatus);
+        }
+        finally
+        {
+            ServerMessageGameData.onMessage -= onData;
+        }
+    }
+
     /// <summary>
     /// The player's move through LocalMatchController.playUnit on the given match state; the game
     /// data it publishes (null when refused) and the cause of a refusal.
     /// </summary>
     static GameData Play(GameData game, string tileId, string hexId, out string illegalCause)
     {
-        LocalMatchController local = new GameObject("LocalMatch").AddComponent<LocalMatchController>();
-        typeof(LocalMatchController).GetField("demoGameData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(local, game);
-        foreach (MatchPlayer player in game.players)
-        {
-            player.handSize = game.tiles.Values.Count(t => t.owner == player.playerNumber && t.status == "hand");
-        }
+        LocalMatchController local = Local(game);
         GameData sent = null;
         string cause = null;
         ServerMessageGameData.OnMessage onData = m => sent = m.game;
@@ -166,6 +201,18 @@ public class LocalMatchTests
         return sent;
     }
 
+    /// <summary>A LocalMatchController on that match state, with the hand sizes from the tiles in hand.</summary>
+    static LocalMatchController Local(GameData game)
+    {
+        LocalMatchController local = new GameObject("LocalMatch").AddComponent<LocalMatchController>();
+        typeof(LocalMatchController).GetField("demoGameData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(local, game);
+        foreach (MatchPlayer player in game.players)
+        {
+            player.handSize = game.tiles.Values.Count(t => t.owner == player.playerNumber && t.status == "hand");
+        }
+        return local;
+    }
+
     /// <summary>Steps the main loop in game time (no waiting in real time) until the condition holds.</summary>
     static bool StepUntil(Func<bool> condition, float gameSeconds)
     {
@@ -177,8 +224,8 @@ public class LocalMatchTests
         return condition();
     }
 
-    /// <summary>The player (number 2) to move; the computer (1) started; nobody on autoplay. Play sets
-    /// the hand sizes from the tiles in hand.</summary>
+    /// <summary>The player (number 2) to move; the computer (1) started; nobody on autoplay. Local
+    /// sets the hand sizes from the tiles in hand.</summary>
     static GameData Game(params BoardHex[] hexes)
     {
         GameData game = new GameData();
