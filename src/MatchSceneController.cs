@@ -1052,9 +1052,9 @@ public class MatchSceneController : MonoBehaviour
 
 
     /// <summary>
-    /// Runs only when the unit has defenders; a unit with a null defender list never calls
-    /// OnAnimationReady here. The routine waits for any camera move to finish, then holds the queue
-    /// with mWaitingForAnimation for combatAnimationRuntime seconds.
+    /// Animates only when the unit has defenders; a unit with a null defender list reports ready at
+    /// once. The routine waits for any camera move to finish, then holds the queue with
+    /// mWaitingForAnimation for combatAnimationRuntime seconds.
     /// </summary>
     IEnumerator DoCombatAnimation(BoardUnit unit)
     {
@@ -1118,8 +1118,8 @@ public class MatchSceneController : MonoBehaviour
             yield return new WaitForSeconds(combatAnimationRuntime);
 
             mWaitingForAnimation = false;
-            OnAnimationReady(null);
         }
+        OnAnimationReady(null);
     }
 
     private void sureWinAnimation(BoardUnit unit)
@@ -1196,9 +1196,10 @@ public class MatchSceneController : MonoBehaviour
             int[] neighbors = mMatchController.hexNeighbours(parentSlot.hexId);
             for (int i = 0; i < neighbors.Length; i++)
             {
-                if (mBoardSlots[i].transform.childCount != 0)
+                // The neighbour table numbers the slots from 1.
+                if (mBoardSlots[neighbors[i] - 1].transform.childCount != 0)
                 {
-                    Tile unit = mBoardSlots[i].GetComponentInChildren<Tile>();
+                    Tile unit = mBoardSlots[neighbors[i] - 1].GetComponentInChildren<Tile>();
                     if (tile.ownerId != unit.ownerId)
                     {
                         neighborlist.Add(unit);

@@ -1,6 +1,8 @@
 // An online duel against the game-server stand-in's bot: matchmaking, a move dragged onto the board,
 // the rest on autoplay, and the end: the battle-log entry, the ranking and the coins the stand-in
-// computed; a move next to an enemy gives the turn back in order.
+// computed; a move next to an enemy gives the turn back in order, and a combat without defenders
+// does not hold it; each unit's neighbouring enemies are the enemies in the slots around it.
+using System.Reflection;
 
 public class DuelTests
 {
@@ -56,7 +58,7 @@ public class DuelTests
     }
 
     [Fact]
-    public void MoveNextToAnEnemy_TurnComesBackToThePlayer()
+    public void MoveNextToAnEnemy_TurnComesBack_NeighbouringEnemiesAreTheAdjacentOnes()
     {
         using GameRun run = GameRun.AtMainMenu(s => { s.Seed = 1; s.MatchmakingDelay = 0.1; s.FirstMoveDelay = 0.1; s.BotDelay = 0.05; });
         PlayerHandHandler hand = StartDuel(run);
@@ -74,6 +76,37 @@ public class DuelTests
         Assert.True(run.RunUntil(() => match.board.Values.Count(h => h.tile != null) == onBoard + 2 && match.isPlayerTurn && match.animationCount == 0, 10), "no answer of the bot");
         Assert.True(run.RunUntil(() => hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 5), "the hand stays disabled");
         Assert.NotEqual("Opponent is playing...", GameRun.Find<HudController>().OpponentTurnBar.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+
+        // The enemy units next to each unit on the board are those in the slots around its own.
+        MatchSceneController scene = GameRun.Find<MatchSceneController>();
+        Func<TerrainSlot, TerrainSlot, bool> adjacent = (a, b) => match.GetBoardCoordOfIndex(a.hexId).Zip(match.GetBoardCoordOfIndex(b.hexId), (p, q) => Math.Abs(p - q)).Sum() == 2;
+        foreach (TerrainSlot slot in scene.mBoardSlots.Where(s => s.GetComponentInChildren<Tile>() != null))
+        {
+            Tile unit = slot.GetComponentInChildren<Tile>();
+            IEnumerable<string> enemies = scene.mBoardSlots.Where(s => adjacent(s, slot)).Select(s => s.GetComponentInChildren<Tile>())
+                .Where(t => t != null && t.ownerId != unit.ownerId).Select(t => t.tileId);
+            Assert.Equal(enemies.Order(), scene.getNeighboringEnemyUnits(unit).Select(t => t.tileId).Order());
+        }
+    }
+
+    [Fact]
+    public void CombatWithoutDefenders_DoesNotHoldTheNextTurnChange()
+    {
+        using GameRun run = GameRun.AtMainMenu(s => { s.Seed = 1; s.MatchmakingDelay = 0.1; s.FirstMoveDelay = 0.1; s.BotDelay = 0.05; });
+        PlayerHandHandler hand = StartDuel(run);
+        MatchController match = Engine.Instance.matchController;
+
+        // A combat unit with no defender list, queued ahead of the units of the next move.
+        var queue = (List<BoardUnit>)typeof(MatchController).GetField("mNewAnimations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(match);
+        queue.Add(new BoardUnit(null, null, "combat", match.myPlayerNumber));
+        // Away from the enemy, so that no fight of the move itself gives the hand back.
+        Tile tile = hand.handTiles.Find(t => t != null && t.Status == TileStatus.hand);
+        BoardHex hex = match.board.Values.First(h => match.IsMoveLegal(match.GetUnit(tile.tileId), h)
+            && !match.board.Values.Any(e => e.tile != null && Math.Abs(e.x - h.x) + Math.Abs(e.y - h.y) + Math.Abs(e.z - h.z) == 2));
+        GameRun.Drag(tile.tileId, hex.boardHexId);
+
+        Assert.True(run.RunUntil(() => match.isPlayerTurn && match.animationCount == 0 && match.gameData.tiles[tile.tileId].status == "board", 10), "the animations of the move wait");
+        Assert.True(run.RunUntil(() => hand.handTiles.Exists(t => t != null && t.drag.dragEnabled), 5), "the turn change waits");
     }
 
     /// <summary>Starts a duel and runs until the player's turn with the hand enabled (after the versus screen).</summary>
