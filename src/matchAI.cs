@@ -464,9 +464,10 @@ class matchAI
             // set first.
             tile.location = boardHex;
             Int32 flippedTiles = calculateFlippedTiles(gameTileId, tile, tiles);
-            // Restored before scoring, so totalPower may still hold the modified sum;
-            // calculateTileValue uses only rarity.
+            // Restored before scoring, and totalPower with them; calculateTileValue uses only
+            // rarity.
             tile.power = origTilePower;
+            tile.totalPower = tile.sumPower();
             // Example with weight 10: two flips of an epic-valued 5 give 100, minus 10 times a
             // common cost of 1 gives 90, plus 0..rndMod.
             Int32 moveValue = (flippingValue*flippedTiles) - (weightValue*calculateTileValue(tile)) + UnityEngine.Random.Range(0, rndMod+1);
