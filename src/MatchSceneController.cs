@@ -62,6 +62,7 @@ public class MatchSceneController : MonoBehaviour
     internal GameObject FlyingIndicator4;
 
     private Coroutine mCameraMovement;
+    private Coroutine mDelayedDrag;
     private Coroutine highlightCo;
     private Coroutine mAnimationsCoroutine;
     private int animCount;
@@ -241,8 +242,8 @@ public class MatchSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Both branches re-run handleHighlight(true); it stops highlights under autoplay and restarts
-    /// them otherwise.
+    /// Both branches re-run handleHighlight; it stops highlights under autoplay and otherwise
+    /// restarts them on the player's turn.
     /// </summary>
     private void AutoplayUpdated(bool enabled)
     {
@@ -256,7 +257,7 @@ public class MatchSceneController : MonoBehaviour
         else
         {
             mHudController.DisableAutoplay();
-            handleHighlight(true);
+            handleHighlight(mMatchController.isPlayerTurn);
         }
         SetDragAndCamera(mMatchController.isPlayerTurn);
     }
@@ -465,6 +466,10 @@ public class MatchSceneController : MonoBehaviour
             StopCoroutine(mCameraMovement);
             mCameraMovement = null;
         }
+        if (mDelayedDrag != null)
+        {
+            StopCoroutine(mDelayedDrag);
+        }
 
         if (mMatchController.isAutoplay)
         {
@@ -474,7 +479,7 @@ public class MatchSceneController : MonoBehaviour
         else if (isPlayerTurn && !mMatchController.isGameEnded)
         {
             mCameraMovement = StartCoroutine(mCamera.ViewToPlayer());
-            StartCoroutine(DelayedEnableDrag(0.5f));
+            mDelayedDrag = StartCoroutine(DelayedEnableDrag(0.5f));
         }
         else
         {
