@@ -276,6 +276,8 @@ public class TutorialMatchController : MonoBehaviour
         StopAllCoroutines();
 
         Engine.Instance.platformInterface.backButtonPress -= onBackButtonPress;
+        ServerMessagePlayerRegistered.onMessage -= onPlayerRegistered;
+        ServerMessageInventoryTiles.onMessage -= onInventory;
     }
 
     /// <summary>
