@@ -62,6 +62,7 @@ public class MatchSceneController : MonoBehaviour
     internal GameObject FlyingIndicator4;
 
     private Coroutine mCameraMovement;
+    private Coroutine mDelayedDrag;
     private Coroutine highlightCo;
     private Coroutine mAnimationsCoroutine;
     private int animCount;
@@ -241,8 +242,8 @@ public class MatchSceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Both branches re-run handleHighlight(true); it stops highlights under autoplay and restarts
-    /// them otherwise.
+    /// Both branches re-run handleHighlight; it stops highlights under autoplay and otherwise
+    /// restarts them on the player's turn.
     /// </summary>
     private void AutoplayUpdated(bool enabled)
     {
@@ -256,7 +257,7 @@ public class MatchSceneController : MonoBehaviour
         else
         {
             mHudController.DisableAutoplay();
-            handleHighlight(true);
+            handleHighlight(mMatchController.isPlayerTurn);
         }
         SetDragAndCamera(mMatchController.isPlayerTurn);
     }
@@ -465,6 +466,10 @@ public class MatchSceneController : MonoBehaviour
             StopCoroutine(mCameraMovement);
             mCameraMovement = null;
         }
+        if (mDelayedDrag != null)
+        {
+            StopCoroutine(mDelayedDrag);
+        }
 
         if (mMatchController.isAutoplay)
         {
@@ -474,7 +479,7 @@ public class MatchSceneController : MonoBehaviour
         else if (isPlayerTurn && !mMatchController.isGameEnded)
         {
             mCameraMovement = StartCoroutine(mCamera.ViewToPlayer());
-            StartCoroutine(DelayedEnableDrag(0.5f));
+            mDelayedDrag = StartCoroutine(DelayedEnableDrag(0.5f));
         }
         else
         {
@@ -1052,9 +1057,9 @@ public class MatchSceneController : MonoBehaviour
 
 
     /// <summary>
-    /// Runs only when the unit has defenders; a unit with a null defender list never calls
-    /// OnAnimationReady here. The routine waits for any camera move to finish, then holds the queue
-    /// with mWaitingForAnimation for combatAnimationRuntime seconds.
+    /// Animates only when the unit has defenders; a unit with a null defender list reports ready at
+    /// once. The routine waits for any camera move to finish, then holds the queue with
+    /// mWaitingForAnimation for combatAnimationRuntime seconds.
     /// </summary>
     IEnumerator DoCombatAnimation(BoardUnit unit)
     {
@@ -1118,8 +1123,8 @@ public class MatchSceneController : MonoBehaviour
             yield return new WaitForSeconds(combatAnimationRuntime);
 
             mWaitingForAnimation = false;
-            OnAnimationReady(null);
         }
+        OnAnimationReady(null);
     }
 
     private void sureWinAnimation(BoardUnit unit)
@@ -1196,9 +1201,10 @@ public class MatchSceneController : MonoBehaviour
             int[] neighbors = mMatchController.hexNeighbours(parentSlot.hexId);
             for (int i = 0; i < neighbors.Length; i++)
             {
-                if (mBoardSlots[i].transform.childCount != 0)
+                // The neighbour table numbers the slots from 1.
+                if (mBoardSlots[neighbors[i] - 1].transform.childCount != 0)
                 {
-                    Tile unit = mBoardSlots[i].GetComponentInChildren<Tile>();
+                    Tile unit = mBoardSlots[neighbors[i] - 1].GetComponentInChildren<Tile>();
                     if (tile.ownerId != unit.ownerId)
                     {
                         neighborlist.Add(unit);
