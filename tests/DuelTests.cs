@@ -70,7 +70,7 @@ public class DuelTests
         Func<BoardHex, bool> enemy = h => h.tile != null && match.gameData.tiles[h.tile].owner != match.myPlayerNumber;
         Tile tile = hand.handTiles.Find(t => t != null && t.Status == TileStatus.hand);
         BoardHex hex = match.board.Values.First(h => match.IsMoveLegal(match.GetUnit(tile.tileId), h)
-            && match.board.Values.Any(e => enemy(e) && Math.Abs(e.x - h.x) + Math.Abs(e.y - h.y) + Math.Abs(e.z - h.z) == 2));
+            && match.board.Values.Any(e => enemy(e) && Adjacent(e, h)));
         int onBoard = match.board.Values.Count(h => h.tile != null);
         GameRun.Drag(tile.tileId, hex.boardHexId);
 
@@ -81,11 +81,10 @@ public class DuelTests
 
         // The enemy units next to each unit on the board are those in the slots around its own.
         MatchSceneController scene = GameRun.Find<MatchSceneController>();
-        Func<TerrainSlot, TerrainSlot, bool> adjacent = (a, b) => match.GetBoardCoordOfIndex(a.hexId).Zip(match.GetBoardCoordOfIndex(b.hexId), (p, q) => Math.Abs(p - q)).Sum() == 2;
         foreach (TerrainSlot slot in scene.mBoardSlots.Where(s => s.GetComponentInChildren<Tile>() != null))
         {
             Tile unit = slot.GetComponentInChildren<Tile>();
-            IEnumerable<string> enemies = scene.mBoardSlots.Where(s => adjacent(s, slot)).Select(s => s.GetComponentInChildren<Tile>())
+            IEnumerable<string> enemies = scene.mBoardSlots.Where(s => Adjacent(match.board[s.boardId], match.board[slot.boardId])).Select(s => s.GetComponentInChildren<Tile>())
                 .Where(t => t != null && t.ownerId != unit.ownerId).Select(t => t.tileId);
             Assert.Equal(enemies.Order(), scene.getNeighboringEnemyUnits(unit).Select(t => t.tileId).Order());
         }
@@ -104,7 +103,7 @@ public class DuelTests
         // Away from the enemy, so that no fight of the move itself gives the hand back.
         Tile tile = hand.handTiles.Find(t => t != null && t.Status == TileStatus.hand);
         BoardHex hex = match.board.Values.First(h => match.IsMoveLegal(match.GetUnit(tile.tileId), h)
-            && !match.board.Values.Any(e => e.tile != null && Math.Abs(e.x - h.x) + Math.Abs(e.y - h.y) + Math.Abs(e.z - h.z) == 2));
+            && !match.board.Values.Any(e => e.tile != null && Adjacent(e, h)));
         GameRun.Drag(tile.tileId, hex.boardHexId);
 
         Assert.True(run.RunUntil(() => match.isPlayerTurn && match.animationCount == 0 && match.gameData.tiles[tile.tileId].status == "board", 10), "the animations of the move wait");
@@ -145,6 +144,9 @@ public class DuelTests
             Assert.Equal(match.board[slot.boardId].tile, shown.tileId);
         }
     }
+
+    /// <summary>Whether the two hexes are next to each other on the board.</summary>
+    static bool Adjacent(BoardHex a, BoardHex b) => Math.Abs(a.x - b.x) + Math.Abs(a.y - b.y) + Math.Abs(a.z - b.z) == 2;
 
     /// <summary>Starts a duel and runs until the player's turn with the hand enabled (after the versus screen).</summary>
     static PlayerHandHandler StartDuel(GameRun run)
