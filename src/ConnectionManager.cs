@@ -1144,16 +1144,16 @@ public class ConnectionManager : MonoBehaviour
             socketRetryCount = 0;
             MessageHelper message = JsonFx.Json.JsonReader.Deserialize<MessageHelper>(messageFromServer);
             Debug.Log("Received:" + message.command);
-            var arr = mSentAccountMessages.FindAll(m => { return m.expectedResponseFound(message.command); });
-            foreach (var x in arr)
+            var answered = mSentAccountMessages.FindAll(m => { return m.expectedResponseFound(message.command); });
+            foreach (var sent in answered)
             {
-                Debug.Log("Sent message found for " + x.command);
-                if (x.sendCo != null)
+                Debug.Log("Sent message found for " + sent.command);
+                if (sent.sendCo != null)
                 {
-                    StopCoroutine(x.sendCo);
-                    x.sendCo = null;
+                    StopCoroutine(sent.sendCo);
+                    sent.sendCo = null;
                 }
-                platformInterface.BackendResponseTime(x);
+                platformInterface.BackendResponseTime(sent);
             }
             // Every sent account message answered by this command is removed, not only the first.
             int found = mSentAccountMessages.RemoveAll(m => { return m.expectedResponseFound(message.command); });
@@ -1240,16 +1240,16 @@ public class ConnectionManager : MonoBehaviour
             // Any incoming game message also counts as an answer to an outstanding ping, so its
             // retry coroutine stops and its response time is reported. The RemoveAll below only
             // uses expectedResponseFound, so the ping entry itself stays in the list.
-            var arr = mSentGameMessages.FindAll(m => { return m.expectedResponseFound(message.command) || (m is ClientMessagePing); });
-            foreach (var x in arr)
+            var answered = mSentGameMessages.FindAll(m => { return m.expectedResponseFound(message.command) || (m is ClientMessagePing); });
+            foreach (var sent in answered)
             {
-                Debug.Log("Sent message found for " + x.command);
-                if (x.sendCo != null)
+                Debug.Log("Sent message found for " + sent.command);
+                if (sent.sendCo != null)
                 {
-                    StopCoroutine(x.sendCo);
-                    x.sendCo = null;
+                    StopCoroutine(sent.sendCo);
+                    sent.sendCo = null;
                 }
-                platformInterface.BackendResponseTime(x);
+                platformInterface.BackendResponseTime(sent);
             }
             // Removes every sent message that this command answers, not just the oldest one, so
             // duplicate requests are all resolved by one reply.
