@@ -454,8 +454,7 @@ public class ClientMessageStartMatchmaking : MessageSerializer
         // Command spelled with a lowercase m; the server matches the exact string.
         command = "startmatchMaking";
         // Five waits between resends, longer than the default, since matchmaking may take time.
-        float[] tWaits = new float[5] { 3.0f, 5.0f, 10.0f, 10.0f, 20.0f };
-        repeatWaitsOverreride = tWaits;
+        repeatWaitsOverreride = new float[5] { 3.0f, 5.0f, 10.0f, 10.0f, 20.0f };
         addExpectedResponse(new ServerMessageGameData());
         addExpectedResponse(new ServerMessagePlayerExitCompleted());
         addExpectedResponse(new ServerMessageMatchMakingFailed());
@@ -641,8 +640,7 @@ public class ClientMessagePing : MessageSerializer
         command = "requestPing";
         addExpectedResponse(new ServerMessagePingResponse());
         // Short waits so a lost ping is noticed quickly.
-        float[] tWaits = new float[2] { 2.0f, 3.0f };
-        repeatWaitsOverreride = tWaits;
+        repeatWaitsOverreride = new float[2] { 2.0f, 3.0f };
     }
 }
 
