@@ -108,8 +108,8 @@ public class PlatformInterface : MonoBehaviour {
 		}
 	}
 
-	public void setGroup(string g) {
-		this.group = g;
+	public void setGroup(string newGroup) {
+		this.group = newGroup;
 		GameAnalytics.SetCustomDimension01(group);
 	}
 
@@ -146,8 +146,7 @@ public class PlatformInterface : MonoBehaviour {
 	}
 	
 	public void BackendTimeout(MessageSerializer message){
-		DateTime now = DateTime.Now;
-		TimeSpan duration = now - message.SendStartTime;
+		TimeSpan duration = DateTime.Now - message.SendStartTime;
 		GameAnalytics.NewDesignEvent("backend:timeout:" + message.command, (float)duration.TotalMilliseconds);
 		Singleton<AndroidGoogleAnalytics>.Instance.SendEvent("backend", "timeout", message.command, (int)duration.TotalMilliseconds);
 		Dictionary<string, object> parameters = new Dictionary<string, object> ();
@@ -157,8 +156,7 @@ public class PlatformInterface : MonoBehaviour {
 	}
 	
 	public void BackendResponseTime(MessageSerializer message){
-		DateTime now = DateTime.Now;
-		TimeSpan duration = now - message.SendStartTime;
+		TimeSpan duration = DateTime.Now - message.SendStartTime;
 		GameAnalytics.NewDesignEvent("backend:responsetime:" + message.command, (float)duration.TotalMilliseconds);
 		Singleton<AndroidGoogleAnalytics>.Instance.SendTiming("backend", (int)duration.TotalMilliseconds, "responsetime", message.command);
 		Dictionary<string, object> parameters = new Dictionary<string, object> ();
