@@ -220,14 +220,14 @@ public class PlayerController : MonoBehaviour {
 					pvpEventRewards.Add(r);
 				}
 				else {
-					string t = getRewardType(r.rewardId);
-					if (t == "real") {
+					string rewardType = getRewardType(r.rewardId);
+					if (rewardType == "real") {
 						achievementsRewards.Add(r);
-					} else if (t == "task") {
+					} else if (rewardType == "task") {
 						tasksRewards.Add(r);
-					} else if (t == "quest") {
+					} else if (rewardType == "quest") {
 						questRewards.Add(r);
-					} else if (t == "campaign") {
+					} else if (rewardType == "campaign") {
 						campaignRewards.Add (r);
 					} else {
 						otherRewards.Add(r);
@@ -451,11 +451,11 @@ public class PlayerController : MonoBehaviour {
     }
 
 	private void getRewardTier() {
-		OngoingLeagueEventInfo l = ongoingEvent;
-		if(l == null)
+		OngoingLeagueEventInfo leagueInfo = ongoingEvent;
+		if(leagueInfo == null)
 			return;
-		int leagueLevel = l.leagueLevel;
-		int leagueMaxLevel = l.leagueMaxLevel;
+		int leagueLevel = leagueInfo.leagueLevel;
+		int leagueMaxLevel = leagueInfo.leagueMaxLevel;
 		int currentRank = (int)player.ranking.currentRank;
 		int currentEventTier = 0;
 		if (leagueLevel == leagueMaxLevel) {
@@ -476,7 +476,7 @@ public class PlayerController : MonoBehaviour {
 		} else {
 			currentEventTier = 0;
 		}
-		l.rewardTier = currentEventTier;
+		leagueInfo.rewardTier = currentEventTier;
 	}
 
 	// Event firing 
