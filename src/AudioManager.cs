@@ -135,12 +135,12 @@ public class AudioManager : MonoBehaviour
        // Buttons get a sound chosen by object name; toggles always get the plain click.
        if(validateTouch())
         {
-            GameObject gObject = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+            GameObject selectedObject = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
             
-           if(gObject.GetComponent<Button>() != null){
-               playButtonSound(gObject.name);
+           if(selectedObject.GetComponent<Button>() != null){
+               playButtonSound(selectedObject.name);
            }
-           else if (gObject.GetComponent<Toggle>() != null) { 
+           else if (selectedObject.GetComponent<Toggle>() != null) { 
 
                 PlaySound(SfxSingle.button_click, 1f, 0);
             }
