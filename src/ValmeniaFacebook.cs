@@ -42,13 +42,13 @@ public static class ValmeniaFacebook {
 	}
 
 	public static void LogAppEvent(
-		string locEvent,
+		string logEvent,
 		float? valueToSum = null,
 		Dictionary<string, object> parameters = null) {
 		if (FB.IsInitialized) {
-			FB.LogAppEvent(locEvent, valueToSum, parameters);
+			FB.LogAppEvent(logEvent, valueToSum, parameters);
 		} else {
-			waiting.Add(() =>{ FB.LogAppEvent(locEvent, valueToSum, parameters); });
+			waiting.Add(() =>{ FB.LogAppEvent(logEvent, valueToSum, parameters); });
 			init();
 		}
 	}
