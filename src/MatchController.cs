@@ -130,8 +130,7 @@ public class MatchController : MonoBehaviour {
     {
         get
         {
-            MatchPlayer player = getPlayerData(true);
-            return player.ranking;
+            return getPlayerData(true).ranking;
         }
     }
 
@@ -142,8 +141,7 @@ public class MatchController : MonoBehaviour {
     {
         get
         {
-            MatchPlayer player = getPlayerData(true);
-            return player.endRewards;
+            return getPlayerData(true).endRewards;
         }
     }
 
@@ -154,8 +152,7 @@ public class MatchController : MonoBehaviour {
     {
         get
         {
-            MatchPlayer player = getPlayerData(true);
-            return player.advRewards;
+            return getPlayerData(true).advRewards;
         }
     }
 
@@ -223,10 +220,9 @@ public class MatchController : MonoBehaviour {
                 // Remaining time is the server's turnTimeLeft minus the local time elapsed since
                 // that value arrived. For example, 30 s received 12 s ago gives 18 s. The result
                 // goes negative once the turn time has run out.
-                DateTime now = System.DateTime.Now;
-                TimeSpan t = now - timeLeftReceived;
-                TimeSpan t2 = TimeSpan.FromSeconds(mGameData.turnTimeLeft);
-                return t2 - t;
+                TimeSpan elapsed = System.DateTime.Now - timeLeftReceived;
+                TimeSpan turnTime = TimeSpan.FromSeconds(mGameData.turnTimeLeft);
+                return turnTime - elapsed;
             }
             return TimeSpan.FromSeconds(0);
         }
@@ -452,8 +448,7 @@ public class MatchController : MonoBehaviour {
         OnGameData(gameData);
 
         // Reset turn timer to last received sync from server
-        BoardUnit bu = new BoardUnit(null, null, "turnChange", mGameData.activePlayer);
-        mNewAnimations.Add(bu); 
+        mNewAnimations.Add(new BoardUnit(null, null, "turnChange", mGameData.activePlayer)); 
     }
 
     #endregion
@@ -486,7 +481,7 @@ public class MatchController : MonoBehaviour {
             }
             // Realtime wait, so the 4 s ping interval holds even when Time.timeScale is paused or
             // changed.
-            yield return new WaitForSecondsRealtime((float)4);
+            yield return new WaitForSecondsRealtime(4f);
         }
     }
 
@@ -616,11 +611,11 @@ public class MatchController : MonoBehaviour {
 
     public IEnumerator PulseTutorialFlyingIndicators()
     {
-        MatchSceneController MSC = GameObject.FindObjectOfType<MatchSceneController>();
+        MatchSceneController matchScene = GameObject.FindObjectOfType<MatchSceneController>();
 
-        Transform indic1 = MSC.FlyingIndicator1.transform;
-        Transform indic2 = MSC.FlyingIndicator2.transform;
-        Transform indic3 = MSC.FlyingIndicator3.transform;
+        Transform indic1 = matchScene.FlyingIndicator1.transform;
+        Transform indic2 = matchScene.FlyingIndicator2.transform;
+        Transform indic3 = matchScene.FlyingIndicator3.transform;
 
         // Two pulses. Each one grows the three indicators by 20 steps of 0.02 (0.4 in total), then
         // shrinks them by the same amount, so they end at their starting scale. The flight canvas
@@ -644,7 +639,7 @@ public class MatchController : MonoBehaviour {
             }
         }
 
-        MSC.tutorialFlightCanvas.SetActive(false);
+        matchScene.tutorialFlightCanvas.SetActive(false);
     }
 
     #endregion
@@ -802,8 +797,8 @@ public class MatchController : MonoBehaviour {
         else
         {
             // Opponent index: player 1 maps to index 1 and player 2 maps to index 0.
-            int otherPlayerNumber = (myPlayerNumber == 1) ? 1 : 0;
-            return mGameData.players[otherPlayerNumber];
+            int opponentIndex = (myPlayerNumber == 1) ? 1 : 0;
+            return mGameData.players[opponentIndex];
         }
     }
 
@@ -1039,8 +1034,7 @@ public class MatchController : MonoBehaviour {
     // Returns neighboring units and terrains for BoardHex
     public BattleInfo GetNeighboursInfoForHex(string targetHexId)
     {
-        BoardHex targetHex = GetBoardHex(targetHexId);
-        return GetNeighboursInfoForHex(targetHex);
+        return GetNeighboursInfoForHex(GetBoardHex(targetHexId));
     }
 
     // Returns neighboring units and terrains for BoardHex
@@ -1434,8 +1428,7 @@ public class MatchController : MonoBehaviour {
                     {
                         // A card that changed status into the hand is animated as a draw from the
                         // deck.
-                        BoardUnit u2 = new BoardUnit(null, tile.Key, "deckToHand", tile.Value.owner);
-                        newUnits.Add(u2);
+                        newUnits.Add(new BoardUnit(null, tile.Key, "deckToHand", tile.Value.owner));
                     }
                     else
                     {
@@ -1466,13 +1459,11 @@ public class MatchController : MonoBehaviour {
                     // queues "powerIncrease", and equal totals queue nothing.
                     int powerDiff = (int)(newTile.sumPower() - oldTile.sumPower());
                     if(powerDiff > 0) {
-                        BoardUnit uPowInc = new BoardUnit(hex.Value, hex.Value.tile, "powerIncrease", mGameData.tiles[hex.Value.tile].owner);
-                        mNewAnimations.Add(uPowInc);
+                        mNewAnimations.Add(new BoardUnit(hex.Value, hex.Value.tile, "powerIncrease", mGameData.tiles[hex.Value.tile].owner));
                     }
                     else if (powerDiff < 0)
                     {
-                        BoardUnit uPowDec = new BoardUnit(hex.Value, hex.Value.tile, "powerDecrease", mGameData.tiles[hex.Value.tile].owner);
-                        mNewAnimations.Add(uPowDec);
+                        mNewAnimations.Add(new BoardUnit(hex.Value, hex.Value.tile, "powerDecrease", mGameData.tiles[hex.Value.tile].owner));
                     }
                 }
 
@@ -1488,14 +1479,14 @@ public class MatchController : MonoBehaviour {
                     BoardUnit combatUnit = new BoardUnit(hex.Value, hex.Value.tile, "combat", mGameData.tiles[hex.Value.tile].owner);
                     // Enemies that are adjacent in both boards, matched by tile id, held their
                     // ground and become "sureDef".
-                    List<BoardHex> surviveHex = enemyHexList.Where(list2 => oldEnemyHexList.Any(list1 => list1.tile == list2.tile)).ToList();
-                    List<BoardUnit> deffenders = new List<BoardUnit>();
+                    List<BoardHex> surviveHex = enemyHexList.Where(newHex => oldEnemyHexList.Any(oldHex => oldHex.tile == newHex.tile)).ToList();
+                    List<BoardUnit> defenders = new List<BoardUnit>();
 
                     foreach(BoardHex h in surviveHex)
                     {
                         BoardUnit defender = new BoardUnit(h, h.tile, "sureDef", mGameData.tiles[h.tile].owner);
                         defender.attacker = u;
-                        deffenders.Add(defender);
+                        defenders.Add(defender);
                     }
 
                     foreach (BoardHex h in oldEnemyHexList)
@@ -1506,11 +1497,11 @@ public class MatchController : MonoBehaviour {
                         {
                             BoardUnit defender = new BoardUnit(h, h.tile, "sureWin", mGameData.tiles[h.tile].owner);
                             defender.attacker = u;
-                            deffenders.Add(defender);
+                            defenders.Add(defender);
                         }
                     }
 
-                    combatUnit.defenders = deffenders;
+                    combatUnit.defenders = defenders;
 
                     mNewAnimations.Add(combatUnit);
                 }
@@ -1525,13 +1516,11 @@ public class MatchController : MonoBehaviour {
         // Send turnchange animation
         if (previousData == null)
         {
-            BoardUnit bu = new BoardUnit(null, null, "turnChange", mGameData.activePlayer);
-            mNewAnimations.Add(bu);
+            mNewAnimations.Add(new BoardUnit(null, null, "turnChange", mGameData.activePlayer));
         }
         else if (mGameData.activePlayer != previousData.activePlayer)
         {
-            BoardUnit bu = new BoardUnit(null, null, "turnChange", mGameData.activePlayer);
-            mNewAnimations.Add(bu);
+            mNewAnimations.Add(new BoardUnit(null, null, "turnChange", mGameData.activePlayer));
         }
     }
 
