@@ -288,7 +288,7 @@ public class MatchSceneController : MonoBehaviour
 
             if (!string.IsNullOrEmpty(origBoardHex.tile))
             {
-                string temp = origBoardHex.tile;
+                string tileId = origBoardHex.tile;
                 Tile unit = createTile();
                 boardTiles.Add(unit);
                 t.hideTerrainObject(0);
@@ -296,10 +296,10 @@ public class MatchSceneController : MonoBehaviour
                 {
                     GameObject newUnit = unit.gameObject;
                     newUnit.transform.SetParent(t.transform, false);
-                    mMatchController.tiles[temp].tileId = temp;
+                    mMatchController.tiles[tileId].tileId = tileId;
 
                     unit.Status = TileStatus.board;
-                    unit.setTile(mMatchController.tiles[temp], true);
+                    unit.setTile(mMatchController.tiles[tileId], true);
                     Destroy(unit.GetComponent<Dragable>());
                     StartCoroutine(unit.Hide2DImage(0.5f));
                     unit.setOwner(unit.ownerId == mMatchController.myPlayerNumber);
@@ -1032,12 +1032,12 @@ public class MatchSceneController : MonoBehaviour
     /// The owner color is then reapplied from the ownerId that was set before the coroutine
     /// started.
     /// </summary>
-    IEnumerator DoTileWin(float delay, Tile atck, Tile def)
+    IEnumerator DoTileWin(float delay, Tile attacker, Tile def)
     {
         yield return new WaitForSeconds(delay);
         if (def.unitEffectHandler)
         {
-            atck.executeDestroyEffects(def.unitEffectHandler);
+            attacker.executeDestroyEffects(def.unitEffectHandler);
             def.executeDeathEffect();
         }
         yield return new WaitForSeconds(colorDelay);
@@ -1215,16 +1215,16 @@ public class MatchSceneController : MonoBehaviour
         return neighborlist;
     }
 
-    private bool FindHexCoord(Dictionary<string, BoardHex> boardUnits, string tileId, out
+    private bool FindHexCoord(Dictionary<string, BoardHex> board, string tileId, out
         BoardHex coord)
     {
         coord = null;
 
-        foreach (BoardHex unit in boardUnits.Values)
+        foreach (BoardHex hex in board.Values)
         {
-            if (unit.tile != null && unit.tile.Equals(tileId))
+            if (hex.tile != null && hex.tile.Equals(tileId))
             {
-                coord = unit;
+                coord = hex;
                 return true;
             }
         }
@@ -1358,8 +1358,8 @@ public class MatchSceneController : MonoBehaviour
 
             // boardId is a comma-separated coordinate string; the third field is passed as the
             // row.
-            string[] temp = mBoardSlots[slotIndex].boardId.Split(',');
-            StartCoroutine(randomUnitRotation(slotIndex, int.Parse(temp[2]), tile));
+            string[] coords = mBoardSlots[slotIndex].boardId.Split(',');
+            StartCoroutine(randomUnitRotation(slotIndex, int.Parse(coords[2]), tile));
             StartCoroutine(tile.ChangeLayerOrder(-5, 0.0f));
             if (!player)
             {
@@ -1453,8 +1453,8 @@ public class MatchSceneController : MonoBehaviour
             mWaitingForAnimation = false;
             Debug.Log("-----------------------------mWaitingForAnimation-false-----------------------------");
 
-            string[] temp = mBoardSlots[slotIndex].boardId.Split(',');
-            StartCoroutine(randomUnitRotation(slotIndex, int.Parse(temp[2]), tile));
+            string[] coords = mBoardSlots[slotIndex].boardId.Split(',');
+            StartCoroutine(randomUnitRotation(slotIndex, int.Parse(coords[2]), tile));
             StartCoroutine(tile.ChangeLayerOrder(-5, 0.0f));
             if (!player)
             {
@@ -1545,12 +1545,12 @@ public class MatchSceneController : MonoBehaviour
     /// Refreshes neighbor battle info for board tiles, and for hand tiles already placed on the
     /// board.
     /// </summary>
-    private void updateEvent_2()
+    private void updateNeighbourInfo()
     {
         foreach (Tile t in boardTiles)
         {
-            BattleInfo sence = mMatchController.GetNeighboursInfoForUnit(t.tileId);
-            t.setNeighbours(sence);
+            BattleInfo battleInfo = mMatchController.GetNeighboursInfoForUnit(t.tileId);
+            t.setNeighbours(battleInfo);
         }
 
         foreach (Tile tile in mHandHandler.handTiles)
@@ -1558,8 +1558,8 @@ public class MatchSceneController : MonoBehaviour
 
             if (tile.Status == TileStatus.board)
             {
-                BattleInfo sence = mMatchController.GetNeighboursInfoForUnit(tile.tileId);
-                tile.setNeighbours(sence);
+                BattleInfo battleInfo = mMatchController.GetNeighboursInfoForUnit(tile.tileId);
+                tile.setNeighbours(battleInfo);
             }
         }
     }
@@ -1569,7 +1569,7 @@ public class MatchSceneController : MonoBehaviour
     /// </summary>
     public void forceUpdateEvent(int mode)
     {
-        updateEvent_2();
+        updateNeighbourInfo();
     }
 
     /// <summary>
@@ -1581,11 +1581,11 @@ public class MatchSceneController : MonoBehaviour
     {
         MatchUnit unit = mMatchController.GetUnit(tileId);
 
-        TerrainSlot[] myArray = mMatchController.matchType == MatchController.MatchType.Tutorial
+        TerrainSlot[] slots = mMatchController.matchType == MatchController.MatchType.Tutorial
             ? mTutorialSlots
             : mBoardSlots;
 
-        foreach (TerrainSlot slot in myArray)
+        foreach (TerrainSlot slot in slots)
         {
 
             BattleIndicator slotBattleIndicators = slot.GetComponent<BattleIndicator>();
@@ -1683,8 +1683,8 @@ public class MatchSceneController : MonoBehaviour
     private void tilePlayed(Tile tile, TerrainSlot slot)
     {
         mHudController.playerPlayedTile();
-        string[] temp = slot.boardId.Split(',');
-        randomRotate(slot.hexId, int.Parse(temp[2]), tile);
+        string[] coords = slot.boardId.Split(',');
+        randomRotate(slot.hexId, int.Parse(coords[2]), tile);
         //Plays spawn effect and sound for tile.
         tile.startSpawn(tile.ownerId == mMatchController.myPlayerNumber);
         if (mMatchController.matchType == MatchController.MatchType.Tutorial)
