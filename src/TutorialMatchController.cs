@@ -1166,10 +1166,10 @@ public class TutorialMatchController : MonoBehaviour
     {
         bool isIllegalMove = false;
         string cause = "notDefined";
-        int p = playerIndex;
-        int q = 0;
-        if (p == 0) q = 1;
-        BoardHex bHex;
+        int currIndex = playerIndex;
+        int otherIndex = 0;
+        if (currIndex == 0) otherIndex = 1;
+        BoardHex targetHex;
         GameData gData = demoGameData;
         // Moves are accepted only while the match is in the playersFull or gameStarted state.
         if (gData.gameStatus != "playersFull" && gData.gameStatus != "gameStarted")
@@ -1181,7 +1181,7 @@ public class TutorialMatchController : MonoBehaviour
         {
             // A wrong turn is only recorded here. The checks below still run and can replace the
             // cause with a later one.
-            if (gData.activePlayer != gData.players[p].playerNumber)
+            if (gData.activePlayer != gData.players[currIndex].playerNumber)
             {
                 isIllegalMove = true;
                 cause = "notPlayersTurn";
@@ -1189,8 +1189,8 @@ public class TutorialMatchController : MonoBehaviour
 
             // The dictionary indexer throws on a hex id that is not on the board, so the null
             // check that follows never sees an unknown id.
-            bHex = gData.board[boardHexId];
-            if (bHex == null || bHex.tile != null)
+            targetHex = gData.board[boardHexId];
+            if (targetHex == null || targetHex.tile != null)
             {
                 isIllegalMove = true;
                 cause = "hexAlreadyOccupied";
@@ -1202,19 +1202,19 @@ public class TutorialMatchController : MonoBehaviour
             }
             // Skipped once any earlier check has failed, so the cause reported is the first of
             // these conditions that applied.
-            if (!isIllegalMove && gData.tiles[gameTileId].owner != gData.players[p].playerNumber)
+            if (!isIllegalMove && gData.tiles[gameTileId].owner != gData.players[currIndex].playerNumber)
             {
                 isIllegalMove = true;
                 cause = "attemptToPlayOpponentsTile";
             }
             // Mountains accept only flying tiles. Water accepts flying or swimming tiles, and no
             // other terrain is rejected here.
-            if (!isIllegalMove && bHex.special == "mountain" && gData.tiles[gameTileId].special != "flying")
+            if (!isIllegalMove && targetHex.special == "mountain" && gData.tiles[gameTileId].special != "flying")
             {
                 isIllegalMove = true;
                 cause = "attemptToPlayToMountain";
             }
-            else if (!isIllegalMove & bHex.special == "water" && gData.tiles[gameTileId].special != "flying" && gData.tiles[gameTileId].special != "swimming")
+            else if (!isIllegalMove & targetHex.special == "water" && gData.tiles[gameTileId].special != "flying" && gData.tiles[gameTileId].special != "swimming")
             {
                 isIllegalMove = true;
                 cause = "attemptToPlayToWater";
@@ -1333,12 +1333,12 @@ public class TutorialMatchController : MonoBehaviour
 
     private bool isFlippedHex(string attackerGTId, string defenderGTId, int attackerPower, int defenderPower, string attackerType, string defenderType)
     {
-        bool isFlippedHex = false;
+        bool flipped = false;
         // Strict comparison, so a 3 against a 3 only flips through the type rule below. A 4
         // against a 3 always flips.
         if (attackerPower > defenderPower)
         {
-            isFlippedHex = true;
+            flipped = true;
         }
         else if (attackerPower == defenderPower)
         {
@@ -1350,10 +1350,10 @@ public class TutorialMatchController : MonoBehaviour
                 || (attackerType == "ranged" && defenderType == "infantry")
                 )
             {
-                isFlippedHex = true;
+                flipped = true;
             }
         }
-        return isFlippedHex;
+        return flipped;
     }
 
     private Dictionary<string, string> getNeighboringEnemyTileIds(MatchUnit targetTile)
@@ -1457,19 +1457,19 @@ public class TutorialMatchController : MonoBehaviour
     private void doPlayTile(int playerIndex, string gameTileId, string boardHexId)
     {
         GameData gData = demoGameData;
-        BoardHex bHex = gData.board[boardHexId];
+        BoardHex targetHex = gData.board[boardHexId];
         MatchUnit tile = gData.tiles[gameTileId];
-        int p = playerIndex;
-        int q = 0;
-        if (p == 0) q = 1;
-        uint newOwner = gData.players[p].playerNumber;
+        int currIndex = playerIndex;
+        int otherIndex = 0;
+        if (currIndex == 0) otherIndex = 1;
+        uint newOwner = gData.players[currIndex].playerNumber;
         // Terrain changes the tile's own powers before captures are worked out, so a bonus or
         // penalty counts toward the flips made by this same move.
-        handleSpecialBonuses(bHex, tile);
-        bHex.tile = gameTileId;
+        handleSpecialBonuses(targetHex, tile);
+        targetHex.tile = gameTileId;
         tile.status = "board";
-        tile.location = bHex;
-        gData.players[p].handSize--;
+        tile.location = targetHex;
+        gData.players[currIndex].handSize--;
 
         // Refills the hand with at most one deck tile of the mover. The handSize-- above and the
         // ++ here leave the count unchanged whenever a tile is drawn.
@@ -1478,7 +1478,7 @@ public class TutorialMatchController : MonoBehaviour
             if (kvp.Value.owner == newOwner && kvp.Value.status == "deck")
             {
                 kvp.Value.status = "hand";
-                gData.players[p].handSize++;
+                gData.players[currIndex].handSize++;
                 break;
             }
         }
@@ -1501,18 +1501,18 @@ public class TutorialMatchController : MonoBehaviour
     private void setTileToBoard(int playerIndex, string gameTileId, string boardHexId, bool activatePlayer = false)
     {
         GameData gData = demoGameData;
-        BoardHex bHex = gData.board[boardHexId];
+        BoardHex targetHex = gData.board[boardHexId];
         MatchUnit tile = gData.tiles[gameTileId];
-        int p = playerIndex;
-        int q = 0;
-        if (p == 0) { q = 1; }
-        uint newOwner = gData.players[p].playerNumber;
+        int currIndex = playerIndex;
+        int otherIndex = 0;
+        if (currIndex == 0) { otherIndex = 1; }
+        uint newOwner = gData.players[currIndex].playerNumber;
 
         // Unlike doPlayTile, this applies no terrain bonus, draws no card, changes no hand size
         // and makes no captures. It only puts the tile in place.
-        bHex.tile = gameTileId;
+        targetHex.tile = gameTileId;
         tile.status = "board";
-        tile.location = bHex;
+        tile.location = targetHex;
 
         // When activatePlayer is set the turn passes to the other player, so whoever moves next
         // follows from which setTileToBoard call had the flag.
@@ -1692,8 +1692,8 @@ public class TutorialMatchController : MonoBehaviour
                 baseTile.rarity = 1;
                 baseTile.type = "ranged";	// infantry, ranged, cavalry
                 // A deck tile of owner 1. doPlayTile draws it into the hand after player 1's move.
-                MatchUnit playerCav1 = createMatchUnitFromUnit(baseTile, 1, gameTileId, "deck", null);
-                demoGameData.tiles[gameTileId] = playerCav1;
+                MatchUnit enemyCav1 = createMatchUnitFromUnit(baseTile, 1, gameTileId, "deck", null);
+                demoGameData.tiles[gameTileId] = enemyCav1;
                 unitId++;
 
                 gameTileId = unitId.ToString();
@@ -1805,8 +1805,8 @@ public class TutorialMatchController : MonoBehaviour
                 baseTile.rarity = 1;
                 baseTile.type = "cavalry";	// infantry, ranged, cavalry
                 baseTile.special = "flying";	// swimming, flying,
-                MatchUnit enemyFlyer = createMatchUnitFromUnit(baseTile, 2, gameTileId, "hand", null);
-                demoGameData.tiles[gameTileId] = enemyFlyer;
+                MatchUnit playerFlyer3 = createMatchUnitFromUnit(baseTile, 2, gameTileId, "hand", null);
+                demoGameData.tiles[gameTileId] = playerFlyer3;
                 unitId++;
                 break;
 
