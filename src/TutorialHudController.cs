@@ -161,22 +161,21 @@ public class TutorialHudController : MonoBehaviour
         {
             hintText.text = messages[message];
 
-            var temp = Instantiate(hintPrefab, transform);
+            var hintCard = Instantiate(hintPrefab, transform);
             // New card starts 1000 units off to the right and slides to x = 0 in 0.35 s while the
             // old one leaves to the left.
-            temp.GetComponent<RectTransform>().anchoredPosition = new Vector2(1000f, -175);
-            StartCoroutine(ValmeniaTween.moveToLocal(temp.GetComponent<RectTransform>(), new Vector2(0f, -175), 0.35f,
+            hintCard.GetComponent<RectTransform>().anchoredPosition = new Vector2(1000f, -175);
+            StartCoroutine(ValmeniaTween.moveToLocal(hintCard.GetComponent<RectTransform>(), new Vector2(0f, -175), 0.35f,
                 ValmeniaTweenCurve.cosine));
 
             if (currentHint != null)
             {
                 // Captured before currentHint is reassigned so the coroutine hides the old card,
                 // not the new one.
-                var currentHintTemp = currentHint;
-                StartCoroutine(hintHiding(currentHintTemp));
+                StartCoroutine(hintHiding(currentHint));
             }
 
-            currentHint = temp;
+            currentHint = hintCard;
         }
 
         // TryAgain as the first hint keeps lastHint at None, so delayedHideHint hides the card
@@ -191,15 +190,15 @@ public class TutorialHudController : MonoBehaviour
         }
     }
 
-    private IEnumerator hintHiding(GameObject temp)
+    private IEnumerator hintHiding(GameObject hintCard)
     {
-        if (temp != null)
+        if (hintCard != null)
         {
-            yield return ValmeniaTween.moveToLocal(temp.GetComponent<RectTransform>(), new Vector2(-1000f, -175), 0.35f, ValmeniaTweenCurve.cosine);
+            yield return ValmeniaTween.moveToLocal(hintCard.GetComponent<RectTransform>(), new Vector2(-1000f, -175), 0.35f, ValmeniaTweenCurve.cosine);
             // Checked again because the card may be destroyed elsewhere during the 0.35 s slide.
-            if (temp != null)
+            if (hintCard != null)
             {
-                Destroy(temp);
+                Destroy(hintCard);
             }
         }
     }
