@@ -871,9 +871,9 @@ public class LocalMatchController : MonoBehaviour
 
 	private void LocalPlayUnit (int playerIndex, string gameTileId, string boardHexId)
 	{
-		validityReturn returnType = checkMoveValidity (playerIndex, gameTileId, boardHexId);
-		if (returnType.isIllegalMove) {
-			string msg = "{'command':'illegalMove', 'cause':'" + returnType.cause + "'}";
+		validityReturn validity = checkMoveValidity (playerIndex, gameTileId, boardHexId);
+		if (validity.isIllegalMove) {
+			string msg = "{'command':'illegalMove', 'cause':'" + validity.cause + "'}";
 			ServerMessageIllegalMove.createMessage (msg);
 			return;
 		}

@@ -539,18 +539,18 @@ class matchAI
         }
         // Roll of 1..100; each band below is checked with a +1 so a value p covers exactly p
         // rolls.
-        Int32 level = UnityEngine.Random.Range(1, 101);
+        Int32 roll = UnityEngine.Random.Range(1, 101);
         if(moves.Count > 0) {
             AiMove move;
-            if(level < AI_SETUP[aiLevel].pBest + 1) {
+            if(roll < AI_SETUP[aiLevel].pBest + 1) {
                 move = flippedTilesMoves[0];
             }
-            else if(level < AI_SETUP[aiLevel].pBest + AI_SETUP[aiLevel].pFlip + 1 || 
+            else if(roll < AI_SETUP[aiLevel].pBest + AI_SETUP[aiLevel].pFlip + 1 || 
                 AI_SETUP[aiLevel].tlaFlip >= handTiles.Count) {
                     Int32 rndIndex = UnityEngine.Random.Range(0, flippedTilesMoves.Count);
                 move = flippedTilesMoves[rndIndex];
             }
-            else if(level < AI_SETUP[aiLevel].pBest + AI_SETUP[aiLevel].pFlip + AI_SETUP[aiLevel].pSpare + 1) {
+            else if(roll < AI_SETUP[aiLevel].pBest + AI_SETUP[aiLevel].pFlip + AI_SETUP[aiLevel].pSpare + 1) {
                 move = spareTilesMoves[0];
             }
             else {
