@@ -84,10 +84,10 @@ public class CampaignController: MonoBehaviour {
 	{
 		// Clamped at zero because progress can exceed the max tier, e.g. max 5 and progress 7
 		// gives 0, not -2.
-		int min = CampaignMaxTier(campaignId)- CampaignProgress(campaignId);
-		if(min<0)
+		int tiersLeft = CampaignMaxTier(campaignId)- CampaignProgress(campaignId);
+		if(tiersLeft<0)
 			return 0;
-		return min;
+		return tiersLeft;
 		
 	}
 

@@ -99,11 +99,11 @@ public class HudController : MonoBehaviour {
 
 	public void ForfeitButtonClick()
 	{
-		DialogForfeitDetails dd = new DialogForfeitDetails();
-		dd.buttonYes = new DialogButtonDetails{buttonTitle = "Yes", action = SendForfeit};
-		dd.buttonNo = new DialogButtonDetails{buttonTitle = "No", action = null};
+		DialogForfeitDetails details = new DialogForfeitDetails();
+		details.buttonYes = new DialogButtonDetails{buttonTitle = "Yes", action = SendForfeit};
+		details.buttonNo = new DialogButtonDetails{buttonTitle = "No", action = null};
 		
-		DialogSystem.instance.createDialog(dd);
+		DialogSystem.instance.createDialog(details);
 	}
 
 	void DemoForfeit()
