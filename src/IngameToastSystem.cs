@@ -45,13 +45,13 @@ public class IngameToastSystem : MonoBehaviour {
 	private IEnumerator showloop() {
         while(true) {
             if(toastStack.Count > 0) {
-                IngameToastBasic dtoast = toastStack[0];
+                IngameToastBasic toast = toastStack[0];
                 toastStack.RemoveAt(0);
 
-                dtoast.show();
-                yield return new WaitForSeconds(dtoast.duration + dtoast.showTime);
-                dtoast.hideAndDestroy();
-                yield return new WaitForSeconds(dtoast.hideTime);
+                toast.show();
+                yield return new WaitForSeconds(toast.duration + toast.showTime);
+                toast.hideAndDestroy();
+                yield return new WaitForSeconds(toast.hideTime);
             }
             yield return null;
         }
@@ -60,10 +60,10 @@ public class IngameToastSystem : MonoBehaviour {
 
 	public void createAndShowBasicToast(string text, toastIconType icon, float time = 5f) {
 		GameObject prefabObj = (GameObject)Resources.Load(toastBasicPath);
-		GameObject tobj = (GameObject)Instantiate(prefabObj);
+		GameObject toastObject = Instantiate(prefabObj);
 
-		IngameToastBasic toast = tobj.GetComponent<IngameToastBasic>();
-		RectTransform tobjRect = tobj.GetComponent<RectTransform>();
+		IngameToastBasic toast = toastObject.GetComponent<IngameToastBasic>();
+		RectTransform toastRect = toastObject.GetComponent<RectTransform>();
 
 		toast.text = text;
 		toast.iconType = icon;
@@ -71,8 +71,8 @@ public class IngameToastSystem : MonoBehaviour {
 
 		// The toast is queued here but only becomes visible when showloop reaches it. It is placed
 		// 250 units above the container's anchor.
-		tobjRect.SetParent(container, true); 
-		tobjRect.anchoredPosition = new Vector2(0f, 250f); 
+		toastRect.SetParent(container, true); 
+		toastRect.anchoredPosition = new Vector2(0f, 250f); 
 		toastStack.Add(toast);
 	}
 }
