@@ -56,11 +56,6 @@ public class DialogVsSreen : DialogBase
             false, true);
         ValmeniaUtilities.loadAvatar(lowerAvatar, vscreenDetail.playerAvatar,
             false, true);
-
-        RectTransform upperrt =
-            upperAvatar.GetComponent<RectTransform>();
-        RectTransform lowerrt =
-            upperAvatar.GetComponent<RectTransform>();
     }
 
 
