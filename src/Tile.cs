@@ -88,14 +88,14 @@ public class Tile : MonoBehaviour
 	public GameObject chip3D;
 	public GameObject chip2D;
 	private UnitTouchBehaviour unit3dTouchHandler;
-	private UnitEffectHandler testtt;
+	private UnitEffectHandler mUnitEffectHandler;
 	#endregion
 
 
 	public UnitEffectHandler unitEffectHandler
 	{
-		get { return testtt; }
-		set { testtt = value; }
+		get { return mUnitEffectHandler; }
+		set { mUnitEffectHandler = value; }
 	}
 
 	public teamColorSwitcher teamColor;
@@ -421,79 +421,79 @@ public class Tile : MonoBehaviour
 
 		// Every flag sprite is moved to the Ignore Raycast layer so it does not intercept touches
 		// meant for the tile.
-		int layerMask = LayerMask.NameToLayer("Ignore Raycast");
+		int ignoreRaycastLayer = LayerMask.NameToLayer("Ignore Raycast");
 		SpriteRenderer r = powerN.GetComponentInParent<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerNE.GetComponentInParent<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerNW.GetComponentInParent<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerS.GetComponentInParent<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerSE.GetComponentInParent<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerSW.GetComponentInParent<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 
 		r = powerN.GetComponentInChildren<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerNE.GetComponentInChildren<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerNW.GetComponentInChildren<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerS.GetComponentInChildren<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerSE.GetComponentInChildren<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 		r = powerSW.GetComponentInChildren<SpriteRenderer>();
 		if (r != null)
 		{
 			r.sprite = currentFlag;
-			r.gameObject.layer = layerMask;
+			r.gameObject.layer = ignoreRaycastLayer;
 		}
 
 		secondaryWedgeToggle(false);
@@ -505,7 +505,7 @@ public class Tile : MonoBehaviour
 	/// <param name="dif">Dif.</param>
 	public IEnumerator ChangeLayerOrder(int dif, float delay = 0.0f)
 	{
-		int layerMask = LayerMask.NameToLayer("Ignore Raycast");
+		int ignoreRaycastLayer = LayerMask.NameToLayer("Ignore Raycast");
 		// The layer is looked up before the delay. The orders are applied once after waiting.
 		yield return new WaitForSeconds(delay);
 		// Sorting orders relative to dif: chip -2, wedge sprites 0, extra sprites -1, 2D unit 1,
@@ -513,38 +513,38 @@ public class Tile : MonoBehaviour
 		foreach (SpriteRenderer ren in SpritesChangeLayer)
 		{
 			ren.sortingOrder = (-1 + dif);
-			ren.gameObject.layer = layerMask;
+			ren.gameObject.layer = ignoreRaycastLayer;
 		}
 
 		Unit2D.sortingOrder = 1 + dif;
-		Unit2D.gameObject.layer = layerMask;
+		Unit2D.gameObject.layer = ignoreRaycastLayer;
 
 		chip2dRenderer.sortingOrder = -2 + dif;
-		chip2dRenderer.gameObject.layer = layerMask;
+		chip2dRenderer.gameObject.layer = ignoreRaycastLayer;
 
 		powerN.sortingOrder = 3 + dif;
 		powerN.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 0 + dif;
-		powerN.gameObject.layer = layerMask;
+		powerN.gameObject.layer = ignoreRaycastLayer;
 
 		powerNE.sortingOrder = 3 + dif;
 		powerNE.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 0 + dif;
-		powerNE.gameObject.layer = layerMask;
+		powerNE.gameObject.layer = ignoreRaycastLayer;
 
 		powerNW.sortingOrder = 3 + dif;
 		powerNW.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 0 + dif;
-		powerNW.gameObject.layer = layerMask;
+		powerNW.gameObject.layer = ignoreRaycastLayer;
 
 		powerS.sortingOrder = 3 + dif;
 		powerS.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 0 + dif;
-		powerS.gameObject.layer = layerMask;
+		powerS.gameObject.layer = ignoreRaycastLayer;
 
 		powerSE.sortingOrder = 3 + dif;
 		powerSE.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 0 + dif;
-		powerSE.gameObject.layer = layerMask;
+		powerSE.gameObject.layer = ignoreRaycastLayer;
 
 		powerSW.sortingOrder = 3 + dif;
 		powerSW.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 0 + dif;
-		powerSW.gameObject.layer = layerMask;
+		powerSW.gameObject.layer = ignoreRaycastLayer;
 	}
 
 	/// <summary>
