@@ -191,9 +191,9 @@ public class TerrainSlot : Slot {
         }
     }
 
-	private Renderer r;
-	private Material o;
-	private Material m;
+	private Renderer highlightRenderer;
+	private Material highlightOldMaterial;
+	private Material highlightMaterial;
 	private Coroutine highligthCo;
 
 	public void TileEnter () {
@@ -228,8 +228,8 @@ public class TerrainSlot : Slot {
 		if (highligthCo != null) {
 			StopCoroutine (highligthCo);
 		}
-		if (r != null && o != null) {
-			r.material = o;
+		if (highlightRenderer != null && highlightOldMaterial != null) {
+			highlightRenderer.material = highlightOldMaterial;
 		}
 		highligthCo = null;
 	}
@@ -239,9 +239,9 @@ public class TerrainSlot : Slot {
 	/// here.
 	/// </summary>
 	public void highligth (float time) {
-		r = mTerrainGameObject.GetComponentInChildren<Renderer>();
-		o = r.sharedMaterial;
-		m = r.material;
+		highlightRenderer = mTerrainGameObject.GetComponentInChildren<Renderer>();
+		highlightOldMaterial = highlightRenderer.sharedMaterial;
+		highlightMaterial = highlightRenderer.material;
 		highligthCo = StartCoroutine (highligthIE (time));
 	}
 
@@ -251,8 +251,8 @@ public class TerrainSlot : Slot {
 	/// </summary>
 	private IEnumerator highligthIE (float time) {
 		int colorId = Shader.PropertyToID ("_Color");
-		r.material = m;
-		Color startColor = m.GetColor (colorId);
+		highlightRenderer.material = highlightMaterial;
+		Color startColor = highlightMaterial.GetColor (colorId);
 		Color endColor = Color.green;
 
 		float lerpTime = time/2;
@@ -261,7 +261,7 @@ public class TerrainSlot : Slot {
 		while (t <= 1) {
 			t += Time.deltaTime / lerpTime;
 			Color currentColor = Color.Lerp (startColor, endColor, t);
-			m.SetColor (colorId,  currentColor);
+			highlightMaterial.SetColor (colorId,  currentColor);
 			yield return null;
 		}
 
@@ -269,10 +269,10 @@ public class TerrainSlot : Slot {
 		while (t <= 1) {
 			t += Time.deltaTime / lerpTime;
 			Color currentColor = Color.Lerp (endColor, startColor, t);
-			m.SetColor (colorId,  currentColor);
+			highlightMaterial.SetColor (colorId,  currentColor);
 			yield return null;
 		}
-		r.material = o;
+		highlightRenderer.material = highlightOldMaterial;
 		highligthCo = null;
 	}
            
