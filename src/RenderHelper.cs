@@ -10,57 +10,57 @@ public class RenderHelper : MonoBehaviour
     /// </summary>
     public void setupRenderObject(string objectName, string special)
     {
-        var isFogObject = false;
+        var isDefaultModel = false;
 
-        var unityObject =
+        var prefab =
             Resources.Load<GameObject>("AnimPrefabs/" + objectName);
 
-        if (unityObject == null)
+        if (prefab == null)
         {
             // A special value other than empty, "swimming" or "flying" leaves the fallback null,
             // and the name lookup below throws.
             if (string.IsNullOrEmpty(special))
 
             {
-                unityObject =
+                prefab =
                     Resources.Load<GameObject>("AnimPrefabs/default_land");
             }
             else if (special.Equals("swimming"))
             {
-                unityObject =
+                prefab =
                     Resources.Load<GameObject>("AnimPrefabs/default_water");
             }
             else if (special.Equals("flying"))
             {
-                unityObject =
+                prefab =
                     Resources.Load<GameObject>("AnimPrefabs/default_air");
             }
 
             // Fallback models get a mirrored 0.75 scale and keep their prefab rotation.
-            isFogObject = true;
+            isDefaultModel = true;
         }
 
-        print("prefabnam = " + unityObject.name);
+        print("prefabnam = " + prefab.name);
 
         // Sets the scale on the loaded asset, so every later instance of this prefab also starts
         // at 0.4.
-        unityObject.transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
+        prefab.transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
 
-        var parent = Instantiate(unityObject, spawnPosition);
+        var preview = Instantiate(prefab, spawnPosition);
         // Animator turned off so the preview stays in a fixed pose; throws if the prefab has no
         // Animator.
-        parent.GetComponentInChildren<Animator>().enabled = false;
+        preview.GetComponentInChildren<Animator>().enabled = false;
         // Every child goes to layer 11 too, since layer is not inherited in Unity.
-        setLayerRecursively(parent, 11);
+        setLayerRecursively(preview, 11);
 
-        parent.transform.localPosition = new Vector3(0, 0, 0);
-        if (isFogObject)
+        preview.transform.localPosition = new Vector3(0, 0, 0);
+        if (isDefaultModel)
         {
-            parent.transform.localScale = new Vector3(-0.75f, 0.75f, 0.75f);
+            preview.transform.localScale = new Vector3(-0.75f, 0.75f, 0.75f);
         }
         else
         {
-            parent.transform.localEulerAngles = new Vector3(0, 0, 0);
+            preview.transform.localEulerAngles = new Vector3(0, 0, 0);
         }
     }
 

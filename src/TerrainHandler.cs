@@ -94,17 +94,17 @@ public class TerrainHandler : MonoBehaviour {
         // sharedMaterial is edited in place, so the tint reaches every object sharing that
         // material, not just this terrain. A type missing from the dictionary throws
         // KeyNotFoundException.
-        Material shader = terrains[type].GetComponentInChildren<Renderer>().sharedMaterial;   
+        Material material = terrains[type].GetComponentInChildren<Renderer>().sharedMaterial;   
         switch (state)
         {
             case TerrainState.Enabled:
-                shader.SetColor(colorID, ClientConfig.normal);
+                material.SetColor(colorID, ClientConfig.normal);
                 break;
             case TerrainState.Disabled:
-                shader.SetColor(colorID, ClientConfig.disabled);
+                material.SetColor(colorID, ClientConfig.disabled);
                 break;
             case TerrainState.Highlight:
-                shader.SetColor(colorID, Color.green);
+                material.SetColor(colorID, Color.green);
                 break;
         }
     }
