@@ -131,11 +131,11 @@ public class OpponentHandHandler : MonoBehaviour {
     /// </summary>
     public Tile getRandomTile(MatchUnit unitData) {
         if(mHandTiles.Count > 0) {
-            var fTile = mHandTiles[0];
-            fTile.setTile(unitData, true);
-            fTile.setOwner(TileOwner.opponent);
+            var firstTile = mHandTiles[0];
+            firstTile.setTile(unitData, true);
+            firstTile.setOwner(TileOwner.opponent);
             mHandTiles.RemoveAt(0);
-            return fTile;
+            return firstTile;
         }
 
         GameObject slot = testEnemySlots[0];

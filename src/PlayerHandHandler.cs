@@ -256,12 +256,12 @@ public class PlayerHandHandler : MonoBehaviour {
 
         // Collects the slots that have no child, in order, packed to the front, so the new tiles
         // fill the first free slots.
-        var _slots = new GameObject[slots.Length];
+        var freeSlots = new GameObject[slots.Length];
         var index = 0;
         for(int i = 0; i < slots.Length; i++) {
             GameObject slot = slots[i];
             if(slot != null && slot.transform.childCount == 0) {
-                _slots[index] = slot;
+                freeSlots[index] = slot;
                 index++;
             }
         }
@@ -270,7 +270,7 @@ public class PlayerHandHandler : MonoBehaviour {
         // slots reads a null entry.
         for(int i = 0; i < tileIds.Count; i++) {
             string id = tileIds[i];
-            GameObject slot = _slots[i];
+            GameObject slot = freeSlots[i];
             var slotComponent = slot.GetComponent<Slot>();
             slotComponent.type = SlotType.BattleDeck;
             // Deck slots are added to mHandSlots as well, so later spacing, dealing and
@@ -832,12 +832,12 @@ public class PlayerHandHandler : MonoBehaviour {
 
     IEnumerator SetDragOffset(Dragable drag, Vector3 offset) {
 
-        Vector3 starOffset = drag.offset;
+        Vector3 startOffset = drag.offset;
         float t = 0;
         float time = 0.5f;
         while(t < 1) {
             t += Time.deltaTime / time;
-            drag.offset = Vector3.Lerp(starOffset, offset, t);
+            drag.offset = Vector3.Lerp(startOffset, offset, t);
             yield return null;
         }
     }
@@ -903,7 +903,7 @@ public class PlayerHandHandler : MonoBehaviour {
                 tile.ScaleTo(tile.originalScale, 0.5f);
             } else if(target.CompareTag("None")) {
                 print("<color=red>[DEBUG] NONE FOUND</color>");
-                // mTutHud is set only in tutorial matches, yet this branch and the one at 827 do
+                // mTutHud is set only in tutorial matches, yet this branch and the one below do
                 // not check the match type.
                 mTutHud.showHint(TutorialMessage.TryAgain);
                 tile.MoveToParent(0.5f);
