@@ -98,10 +98,10 @@ public class FortisEffects : UnitEffectHandler {
 
         // Only trails on active children are found, so trails under inactive objects keep their
         // state.
-        Xft.XWeaponTrail[] comp = transform.GetComponentsInChildren<Xft.XWeaponTrail>();
-        for (int i = 0; i < comp.Length; i++) {
-            Debug.Log(comp[i].name);
-            comp[i].enabled = enabled;
+        Xft.XWeaponTrail[] trails = transform.GetComponentsInChildren<Xft.XWeaponTrail>();
+        for (int i = 0; i < trails.Length; i++) {
+            Debug.Log(trails[i].name);
+            trails[i].enabled = enabled;
         }
     }
 }

@@ -118,8 +118,8 @@ public class hexEffectHandler : MonoBehaviour
         playerEffects.gameObject.SetActive(true);
         playerEffects.Stop(true);
         // Only the GlowyStuff2 child keeps playing while the rest of the player effect is stopped.
-        Transform hex = playerEffects.transform.Find("GlowyStuff2");
-        hex.GetComponent<ParticleSystem>().Play();
+        Transform glow = playerEffects.transform.Find("GlowyStuff2");
+        glow.GetComponent<ParticleSystem>().Play();
     }
 
     public void showSuggestion(float time)
