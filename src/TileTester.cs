@@ -114,7 +114,7 @@ public class TileTester : MonoBehaviour {
         // arc around a point pushed one unit back in z.
         for (int i = handSize - 1; i >= 0; i--) {
             t = 0;
-            lerpTime = 1 / 1;
+            lerpTime = 1;
 
             while (t < lerpTime) {
                 var center = (((mHandTiles[i].transform.localPosition) + mHandSlots[i].transform.position) * 0.35f);
