@@ -154,7 +154,7 @@ public class DialogSystem : MonoBehaviour {
 		// The prefab at the mapped path must exist and have a DialogBase on its root. Otherwise
 		// the instance is still created but not tracked, and null is returned.
 		GameObject tdialog = (GameObject)Resources.Load(pathList[details.type]);
-		GameObject g = (GameObject)Instantiate(tdialog);
+		GameObject g = Instantiate(tdialog);
 
 		DialogBase dlg = g.GetComponent<DialogBase>();
 

@@ -138,9 +138,9 @@ public class MailItemHelper : MonoBehaviour
                 break;
         }
         
-        GameObject headerInstance = (GameObject)Instantiate(headerPrefab, headerIcon);
+        GameObject headerInstance = Instantiate(headerPrefab, headerIcon);
         headerInstance.transform.localPosition = new Vector3(0, 0, 0);
-        GameObject messageInstance = (GameObject)Instantiate(messagePrefab, messageTypeIcon);
+        GameObject messageInstance = Instantiate(messagePrefab, messageTypeIcon);
         messageInstance.transform.localPosition = new Vector3(0, 0, 0);
         
     }
@@ -193,7 +193,7 @@ public class MailItemHelper : MonoBehaviour
     public void setMessageAsRead()
     {
         Destroy(messageTypeIcon.GetChild(0).gameObject);
-        GameObject messageInstance = (GameObject)Instantiate(readMailIconPrefab, messageTypeIcon);
+        GameObject messageInstance = Instantiate(readMailIconPrefab, messageTypeIcon);
         messageInstance.transform.localPosition = new Vector3(0, 0, 0);
         isRead = true;
     }
