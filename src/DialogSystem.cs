@@ -126,13 +126,13 @@ public class DialogSystem : MonoBehaviour {
 	/// </summary>
 	public void reset() {
 		for(int i= dialogStack.Count - 1; i >= 0; i--) {
-			DialogBase dd = dialogStack[i];
-			dd.onClosed -= dialogClosed; 
-			dd.onOpacityChanged -= setModalityOpacity; 
+			DialogBase dialog = dialogStack[i];
+			dialog.onClosed -= dialogClosed; 
+			dialog.onOpacityChanged -= setModalityOpacity; 
 
-			dialogStack.Remove(dd);
+			dialogStack.Remove(dialog);
 
-			Destroy(dd.gameObject);
+			Destroy(dialog.gameObject);
 		}
 
 		setModality(false);
@@ -153,10 +153,10 @@ public class DialogSystem : MonoBehaviour {
 
 		// The prefab at the mapped path must exist and have a DialogBase on its root. Otherwise
 		// the instance is still created but not tracked, and null is returned.
-		GameObject tdialog = (GameObject)Resources.Load(pathList[details.type]);
-		GameObject g = Instantiate(tdialog);
+		GameObject prefab = (GameObject)Resources.Load(pathList[details.type]);
+		GameObject dialogObject = Instantiate(prefab);
 
-		DialogBase dlg = g.GetComponent<DialogBase>();
+		DialogBase dlg = dialogObject.GetComponent<DialogBase>();
 
 		if(dlg != null) {
 			dlg.setDetails(details);
