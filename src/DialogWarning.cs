@@ -25,26 +25,26 @@ public class DialogWarning : DialogBase
     public Button buttonYes;
     public TextMeshProUGUI buttonYesText;
 
-    private DialogWarningDetails confirmDetail;
+    private DialogWarningDetails warningDetail;
 
     public override void setDetails(DialogBaseDetails details)
     {
         base.setDetails(details);
-        confirmDetail = details as DialogWarningDetails;
+        warningDetail = details as DialogWarningDetails;
         if (title != null)
         {
-            title.text = confirmDetail.title;
+            title.text = warningDetail.title;
         }
 
         if (content != null)
         {
-            content.text = confirmDetail.content;
+            content.text = warningDetail.content;
         }
 
         // The caller's action, if any, runs first and is then followed by close.
-        if (confirmDetail.buttonYes != null)
+        if (warningDetail.buttonYes != null)
         {
-            DialogButtonDetails btnDetail = confirmDetail.buttonYes;
+            DialogButtonDetails btnDetail = warningDetail.buttonYes;
             buttonYesText.text = btnDetail.buttonTitle;
             buttonYes.onClick.RemoveAllListeners();
             if (btnDetail.action != null)
