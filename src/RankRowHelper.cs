@@ -24,12 +24,12 @@ public class RankRowHelper : MonoBehaviour
     /// A null img keeps the sprite already there. showBg picks white or a clear background. The
     /// same color is used for all four texts.
     /// </summary>
-    public void updateInfo(string num, string n, string r, string s, Sprite img, bool showBg, Color color)
+    public void updateInfo(string numberText, string nameText, string rankText, string scoreText, Sprite img, bool showBg, Color color)
     {
-        number.text = num;
-        playerName.text = n;
-        rank.text = r;
-        score.text = s;
+        number.text = numberText;
+        playerName.text = nameText;
+        rank.text = rankText;
+        score.text = scoreText;
         if(img != null)
         {
             image.sprite = img;
