@@ -298,8 +298,7 @@ public class CollectionScroller : MonoBehaviour {
 			break;
 
 			case state.scrolling:
-				Vector3 _point = getRayPoint();
-				scroll(_point);
+				scroll(getRayPoint());
 			break;
 
 			case state.dragging:
@@ -400,8 +399,8 @@ public class CollectionScroller : MonoBehaviour {
 			break;
 
 			case state.scrolling:
-			Vector3 point_1 = getRayPoint();
-			addSpeedBuf(calculatespeed(point_1,prevPoint));
+			Vector3 releasePoint = getRayPoint();
+			addSpeedBuf(calculatespeed(releasePoint,prevPoint));
 			Vector3 speed = getSpeedFromBuf();
 			// Only horizontal speed drives the slide.
 			speed.y = 0;
