@@ -207,8 +207,8 @@ public class UpgradeHandler : MonoBehaviour
 					d.missing = missing;
 					UnityEngine.Events.UnityAction confirmAction = new UnityEngine.Events.UnityAction(delegate ()
 					{
-						DialogWaitingDetails details2 = new DialogWaitingDetails();
-						waitingDialog = DialogSystem.instance.createDialog(details2);
+						DialogWaitingDetails waitingDetails = new DialogWaitingDetails();
+						waitingDialog = DialogSystem.instance.createDialog(waitingDetails);
 
 						// Subscribe right before the purchase so only this purchase's result
 						// drives training.
