@@ -157,16 +157,16 @@ public class TaskSceneController : MonoBehaviour
         }
     }
 
-    void purchaseSuccess(OfferConfig offer, Product products)
+    void purchaseSuccess(OfferConfig offer, Product product)
     {
         print(offer.productId + " was succesfully purchased");
         // A product carrying a chest opens the chest dialog; anything else gets a generic success
         // message.
-        if (products != null && products.chest != null)
+        if (product != null && product.chest != null)
         {
-            DialogOpenChestsDetails detailsAlias = new DialogOpenChestsDetails();
-            detailsAlias.chest = products.chest;
-            DialogSystem.instance.createDialog(detailsAlias);
+            DialogOpenChestsDetails chestDetails = new DialogOpenChestsDetails();
+            chestDetails.chest = product.chest;
+            DialogSystem.instance.createDialog(chestDetails);
         }
         else
         {
