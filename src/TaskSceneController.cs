@@ -475,8 +475,7 @@ public class TaskSceneController : MonoBehaviour
         // The cast relies on TaskType's values matching the view indices used by changeView: Task
         // 0, Key 1, Achievement 2. Passing dragged as true keeps changeView from moving the view
         // again.
-        TaskType type = (TaskType)view;
-        changeView(type, true);
+        changeView((TaskType)view, true);
     }
 
     void taskMode(bool enabled)
