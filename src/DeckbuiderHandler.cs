@@ -404,12 +404,12 @@ public class DeckbuiderHandler : MonoBehaviour {
 	
     public void startLocalMatch()
     {
-        DialogConfirmDetails dce = new DialogConfirmDetails();
+        DialogConfirmDetails details = new DialogConfirmDetails();
 
-        dce.title = "Start practice match";
-        dce.content = "Are you sure you want to start practice match";
+        details.title = "Start practice match";
+        details.content = "Are you sure you want to start practice match";
         // On confirm a local match is created before the match-making scene loads.
-        dce.buttonYes = new DialogButtonDetails()
+        details.buttonYes = new DialogButtonDetails()
         {
             buttonTitle = Localization.getLocalization("btn_yes"),
             action = delegate()
@@ -418,11 +418,11 @@ public class DeckbuiderHandler : MonoBehaviour {
                 Engine.Instance.sceneHelper.LoadScene("MatchMaking");
             }
         };
-        dce.buttonNo = new DialogButtonDetails()
+        details.buttonNo = new DialogButtonDetails()
         {
             buttonTitle = Localization.getLocalization("btn_no")
         };
 
-        DialogSystem.instance.createDialog(dce);
+        DialogSystem.instance.createDialog(details);
     }
 }
