@@ -19,8 +19,7 @@ public class ChatItemHelper : MonoBehaviour
         info = mail; 
         // The format string starts with a space, so the time reads as " HH:mm" with a leading
         // space.
-        string dateTimeString = string.Format("{0: HH:mm}", dateTime);
-        timestamp.text =  dateTimeString;
+        timestamp.text = string.Format("{0: HH:mm}", dateTime);
         message.text = mail.text;
     }
 }
