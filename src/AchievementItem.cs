@@ -112,8 +112,8 @@ public class AchievementItem : TaskItem
         {
             for (int i = 0; i < unclaimedRewards.Count; i++)
             {
-                GameObject prefab = Instantiate(rewardPrefab, unclaimedRewardsHolder);
-                prefab.GetComponentInChildren<TextMeshProUGUI>().text = "Level " + unclaimedRewards[i].level;
+                GameObject rewardItem = Instantiate(rewardPrefab, unclaimedRewardsHolder);
+                rewardItem.GetComponentInChildren<TextMeshProUGUI>().text = "Level " + unclaimedRewards[i].level;
             }
         }
     }
