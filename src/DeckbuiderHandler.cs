@@ -287,8 +287,7 @@ public class DeckbuiderHandler : MonoBehaviour {
 		RaycastHit hitInfo;
 		if(Physics.Raycast(ray,out hitInfo,10))
 		{
-			Transform t = hitInfo.transform;
-			Tile targetTile = t.GetComponent<Tile>();
+			Tile targetTile = hitInfo.transform.GetComponent<Tile>();
 			if(targetTile)
 			{
 				// Only moves the tiles if the controller accepts the swap; otherwise the tile
