@@ -186,8 +186,7 @@ public class UpgradehudHandler : MonoBehaviour
 			// Fill shows the result unit's experience; dividePos marks how much the current unit
 			// already had, e.g. 40 of 80 gives 0.5.
 			float percExp = Mathf.Clamp01((float)resultUnit.exp / levelReq);
-			float udpY = percExp * xpFill_delta.y;
-			xpFillRt.sizeDelta = new Vector2(xpFill_delta.x, udpY);
+			xpFillRt.sizeDelta = new Vector2(xpFill_delta.x, percExp * xpFill_delta.y);
 
 			float valueExp = Mathf.Clamp01((float)trainUnit.exp / levelReq);
 			xpFill.dividePos = percExp > 0 ? valueExp / percExp : 0;
