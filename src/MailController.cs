@@ -195,9 +195,9 @@ public class MailController : MonoBehaviour {
 			// When a playerFeedback has the same timeStamp as the entry before it, the two swap
 			// places, so the player's feedback comes before a reply stamped at the same time.
 			if (temp.timeStamp == feedbackMessages [i].timeStamp && feedbackMessages [i].type == "playerFeedback") {
-				MailMessage temp2 = feedbackMessages [i];
+				MailMessage playerFeedback = feedbackMessages [i];
 				feedbackMessages [i] = temp;
-				feedbackMessages [i - 1] = temp2;
+				feedbackMessages [i - 1] = playerFeedback;
 
 			}
 			// temp is taken after any swap, so it holds the moved-down entry and not the one now
