@@ -96,12 +96,12 @@ public class FeedbackHelper : MonoBehaviour {
     float moveChatWindow()
     {
         int height = 0;
-        using (AndroidJavaClass mytempclass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
-            AndroidJavaObject mytempView = mytempclass.GetStatic<AndroidJavaObject>("currentActivity").Get<AndroidJavaObject>("mUnityPlayer").Call<AndroidJavaObject>("getView");
+            AndroidJavaObject playerView = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity").Get<AndroidJavaObject>("mUnityPlayer").Call<AndroidJavaObject>("getView");
             using (AndroidJavaObject rect = new AndroidJavaObject("android.graphics.Rect"))
             {
-                mytempView.Call("getWindowVisibleDisplayFrame", rect);
+                playerView.Call("getWindowVisibleDisplayFrame", rect);
 
                 height = (Screen.height - rect.Call<int>("height"));
                 print(height);
