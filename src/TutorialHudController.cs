@@ -170,7 +170,7 @@ public class TutorialHudController : MonoBehaviour
 
             if (currentHint != null)
             {
-                // Captured before currentHint is reassigned so the coroutine hides the old card,
+                // Passed before currentHint is reassigned so the coroutine hides the old card,
                 // not the new one.
                 StartCoroutine(hintHiding(currentHint));
             }
